@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Windows.Forms;
+
+namespace Solveto.Windows.Forms
+{
+	public class HiddenNativeWindow : NativeWindow, IDisposable
+
+	{
+		protected string Text = "";
+
+		public HiddenNativeWindow()
+		{
+		}
+		#region IDisposable Members
+
+		public void Dispose()
+		{
+			DestroyHandle();
+			GC.SuppressFinalize(this);
+		}
+
+		protected void EnsureCreateHandle()
+		{
+			if (Handle != IntPtr.Zero) return;
+			CreateHandle();
+		}
+
+		protected void CreateHandle()
+		{
+			var cp = new CreateParams();
+			cp.Caption = Text;
+			cp.ClassName = "STATIC";
+			cp.X = cp.Y = cp.Width = cp.Height = 0;
+			cp.Style = 0x20000000; // WS_MINIMIZE
+			cp.ExStyle = 0;
+			OperatingSystem os = Environment.OSVersion;
+			if (os.Platform == PlatformID.Win32NT)
+			{
+				if (os.Version.Major >= 5)
+				{
+					cp.ExStyle |= 0x08000000; // WS_EX_NOACTIVATE
+				}
+			}
+			CreateHandle(cp);
+		}
+		#endregion
+	}
+}
