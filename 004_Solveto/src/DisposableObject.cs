@@ -15,6 +15,8 @@ namespace Solveto
         /// IDisposable obj = new MyDisposableObject();
         /// MyDisposableObject.TryDispose( ref obj );
         /// </example>
+        [System.Serializable]
+        [System.Runtime.Serialization.DataContract(IsReference = true)]
         public class DisposableObject : System.IDisposable
         {
                 ~DisposableObject()

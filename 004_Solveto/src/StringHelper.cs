@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Solveto
 {
@@ -53,6 +54,109 @@ namespace Solveto
                 }
             }
             return String.Join(separator, s);
+        }
+
+        /// <summary>
+        /// Joins the items with the separator; see <see cref="Join"/>.
+        /// </summary>
+        public static String ToString(IEnumerable items, String separator)
+        {
+            return Join(separator, items);
+        }
+
+        /// <summary>
+        /// Replaces every char of <paramref name="chars"/> in <paramref name="value"/> with
+        /// <paramref name="replacement"/>, or removes it when the replacement is '\0'.
+        /// </summary>
+        public static String Replace(String value, Char[] chars, Char replacement)
+        {
+            if (String.IsNullOrEmpty(value) || value.IndexOfAny(chars) < 0)
+                return value;
+
+            var sb = new StringBuilder(value.Length);
+            foreach (var ch in value)
+            {
+                if (Array.IndexOf(chars, ch) < 0)
+                    sb.Append(ch);
+                else if (replacement != '\0')
+                    sb.Append(replacement);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Parses a composite format string ("text {0} text") from <paramref name="start"/>.
+        /// <paramref name="onLiteral"/> gets each run of literal text, <paramref name="onPlaceholder"/>
+        /// the index part of each placeholder, both as (format, index, count).
+        /// "{{" and "}}" are literal braces.
+        /// </summary>
+        public static void ParseFormatString(String format, int start, Action<String, int, int> onLiteral, Action<String, int, int> onPlaceholder)
+        {
+            Logging.ValidateArgumentIsNotNull(format, "format");
+
+            int c = format.Length;
+            int head = start;
+            int i = start;
+            while (i < c)
+            {
+                var ch = format[i];
+                if (ch != '{' && ch != '}')
+                {
+                    ++i;
+                    continue;
+                }
+
+                if (i > head)
+                    onLiteral(format, head, i - head);
+
+                if (i + 1 < c && format[i + 1] == ch)
+                {
+                    // escaped brace
+                    onLiteral(format, i, 1);
+                    i += 2;
+                    head = i;
+                    continue;
+                }
+
+                if (ch == '}')
+                    throw new FormatException(format);
+
+                int end = format.IndexOf('}', i + 1);
+                if (end < 0)
+                    throw new FormatException(format);
+
+                int ichIndex = i + 1;
+                int cchIndex = end - ichIndex;
+                int sep = format.IndexOfAny(new[] { ',', ':' }, ichIndex, cchIndex);
+                if (sep >= 0)
+                    cchIndex = sep - ichIndex;
+                onPlaceholder(format, ichIndex, cchIndex);
+
+                i = end + 1;
+                head = i;
+            }
+            if (c > head)
+                onLiteral(format, head, c - head);
+        }
+
+        static readonly Regex _reFormatPlaceholder = new Regex(@"\{(?<name>[^{}:]+)(?::(?<options>[^{}]*))?\}", RegexOptions.Compiled);
+
+        /// <summary>
+        /// Replaces the named placeholders "{name}" or "{name:options}" in <paramref name="format"/>
+        /// with what <paramref name="evaluator"/> returns for (name, options).
+        /// A placeholder for which the evaluator returns null is left as it is.
+        /// </summary>
+        public static String ReplaceFormat(String format, Func<String, String, String> evaluator)
+        {
+            if (String.IsNullOrEmpty(format))
+                return format;
+
+            return _reFormatPlaceholder.Replace(format, m =>
+            {
+                var options = m.Groups["options"];
+                var value = evaluator(m.Groups["name"].Value, options.Success ? options.Value : null);
+                return value ?? m.Value;
+            });
         }
 
         public static IEnumerable<String> Split(String value, Char separator)

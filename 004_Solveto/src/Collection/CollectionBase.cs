@@ -29,7 +29,7 @@ namespace Solveto.Collection
 
         public void TrimExcess()
         {
-            CollectionHelper.TrimExcess(this);
+            CollectionHelper.TrimExcess<T>((System.Collections.IList)Items);
         }
 
 

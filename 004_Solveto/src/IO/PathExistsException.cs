@@ -6,7 +6,7 @@ namespace Solveto.IO
     public class PathExistsException : IOException
     {        
         public PathExistsException(string name)
-            :base(string.Format(Resources.PathExistsException, name))
+            :base(string.Format(Properties.Resources.PathExistsException, name))
         {
         }
 

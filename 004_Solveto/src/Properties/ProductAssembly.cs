@@ -137,11 +137,10 @@ namespace Solveto.Properties
                 if (asm == null)
                 {
                     Logging.Fail("GetEntryAssembly");
+                    // as Logging does: without an entry assembly (a host that runs this code) take this one
+                    asm = Assembly.GetExecutingAssembly();
                 }
-                else
-                {
-                    _Default = new ProductAssembly(asm);
-                }
+                _Default = new ProductAssembly(asm);
 
                 // URL を準備
                 Settings settings = Settings.Default;

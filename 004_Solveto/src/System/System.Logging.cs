@@ -420,6 +420,12 @@ namespace System
                         }
                 }
 
+                public static void Format( System.Text.StringBuilder buffer, Exception err, string format, object[] args )
+                {
+                        Format( buffer, format, args );
+                        Format( buffer, err );
+                }
+
                 private static void Format( System.Text.StringBuilder buffer, Exception err )
                 {
                         if ( err != null )
@@ -562,6 +568,11 @@ namespace System
                         TraceEvent( System.Diagnostics.TraceEventType.Warning, null, format, args );
                 }
 
+                public static void Warning( Exception err, string format, params object[] args )
+                {
+                        TraceEvent( System.Diagnostics.TraceEventType.Warning, err, format, args );
+                }
+
                 #endregion
 
                 #region Error
@@ -616,6 +627,17 @@ namespace System
                                 {
                                         throw new ArgumentException();
                                 }
+                        }
+                }
+
+                /// <summary>
+                /// True while the Shift key, which also turns the assert UI off, is held down.
+                /// </summary>
+                public static bool IsDebugKeyPressed
+                {
+                        get
+                        {
+                                return ( System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Shift ) != 0;
                         }
                 }
 
@@ -683,6 +705,12 @@ namespace System
                 #region Argument Validation Methods
 
                 #region IsArgumentNotNull
+
+                [System.Diagnostics.DebuggerNonUserCode()]
+                public static void ValidateArgumentIsNotNull( object arg )
+                {
+                        ValidateArgumentIsNotNull( arg, null );
+                }
 
                 [System.Diagnostics.DebuggerNonUserCode()]
                 public static void ValidateArgumentIsNotNull( object arg, string paramName )

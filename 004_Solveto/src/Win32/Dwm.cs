@@ -32,10 +32,18 @@ namespace Solveto.Win32
             IntPtr hWnd,
             ref DWM_BLURBEHIND pBlurBehind);
 
-        private static Boolean IsCompositionEnabled
+        /// <summary>
+        /// True when dwmapi is present (Windows Vista and later).
+        /// </summary>
+        public static Boolean IsApiAvailable
+        {
+            get { return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6; }
+        }
+
+        public static Boolean IsCompositionEnabled
         {
             get { try { return DwmIsCompositionEnabled(); } catch (DllNotFoundException) { return false; } }
-            set { try { DwmEnableComposition(value ? 1 : 0); } catch (DllNotFoundException) { throw new NotSupportedException(); } }
+            private set { try { DwmEnableComposition(value ? 1 : 0); } catch (DllNotFoundException) { throw new NotSupportedException(); } }
         }
 
         public static Boolean EnableComposition(Boolean value)

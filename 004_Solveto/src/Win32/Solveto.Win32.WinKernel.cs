@@ -35,8 +35,16 @@ namespace Solveto.Win32
 
 		public static IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
 
+		[Flags]
+		public enum FormatMessageFlags
+		{
+			FromIgnoreInserts	= 0x00000200,	// FORMAT_MESSAGE_IGNORE_INSERTS
+			FromSystem			= 0x00001000,	// FORMAT_MESSAGE_FROM_SYSTEM
+			ArgumentArray		= 0x00002000,	// FORMAT_MESSAGE_ARGUMENT_ARRAY
+		}
+
 		[DllImport("kernel32", SetLastError=true)]
-		public static extern int FormatMessage(int dwFlags, string lpSource, int dwMessageId, int dwLanguageId, StringBuilder lpBuffer, int nSize, string Arguments);
+		public static extern uint FormatMessage(FormatMessageFlags dwFlags, string lpSource, int dwMessageId, int dwLanguageId, StringBuilder lpBuffer, int nSize, string Arguments);
 
 		[DllImport("kernel32", SetLastError=true)]
 		public static extern int GetTempFileName(string lpPathName, string lpPrefixString, int uUnique, StringBuilder lpTempFileName);

@@ -16,7 +16,9 @@ namespace Solveto.Win32
             ERROR_INSUFFICIENT_BUFFER   = 122,
             ERROR_ALREADY_EXISTS        = 183,
             ERROR_NO_MORE_ITEMS         = 259,
-            ERROR_HOTKEY_ALREADY_REGISTERED = 1409
+            ERROR_INVALID_WINDOW_HANDLE = 1400,
+            ERROR_HOTKEY_ALREADY_REGISTERED = 1409,
+            RPC_S_SERVER_UNAVAILABLE    = 1722
         }
 
         public enum Facility
@@ -106,6 +108,11 @@ namespace Solveto.Win32
             return len != 0 ? buffer.ToString() : null;
         }
 
+        public static bool IsWin32(Exception e, int code)
+        {
+            return Is(e, (Code)code);
+        }
+
         public static bool Is(Exception e, params Code[] codes)
         {
             Code code = GetErrorCode(e);
@@ -118,5 +125,14 @@ namespace Solveto.Win32
             }
             return false;
         }
+    }
+
+    /// <summary>
+    /// Win32 error codes as int constants, for <see cref="Win32Error.IsWin32"/>.
+    /// </summary>
+    public static class Win32ErrorCode
+    {
+        public const int ERROR_INVALID_WINDOW_HANDLE = (int)Win32Error.Code.ERROR_INVALID_WINDOW_HANDLE;
+        public const int RPC_S_SERVER_UNAVAILABLE = (int)Win32Error.Code.RPC_S_SERVER_UNAVAILABLE;
     }
 }

@@ -41,6 +41,8 @@ namespace Solveto.Win32 {
         /// </summary>
         [Flags]
         public enum ConnectedState : uint {
+            //no state known yet.
+            Unknown = 0x00000000,
             //local system uses a modem to connect to the internet.
             Modem = 0x00000001,
             //Local system uses a LAN to connect to the internet.

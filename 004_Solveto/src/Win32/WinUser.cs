@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Drawing;
 using System.Runtime.InteropServices;
 
 using nint = System.IntPtr;
@@ -71,7 +72,42 @@ namespace Solveto.Win32
             /// WM_HOTKEY message
             /// Posted when the user presses a hot key registered - wParam = hot-key identifier ( the low word of lParam is the modifier and the high word is the vk.)
             /// </summary>
-            HotKey      = 0x312 // WM_HOTKEY
+            HotKey      = 0x312, // WM_HOTKEY
+            WM_HOTKEY   = HotKey,
+            /// <summary>
+            /// WM_USER: the first message number free for a window class's own messages.
+            /// </summary>
+            WM_USER     = 0x400
+        }
+
+        [Flags]
+        public enum SetWindowPosFlags : uint
+        {
+            SWP_NOSIZE          = 0x0001,
+            SWP_NOMOVE          = 0x0002,
+            SWP_NOZORDER        = 0x0004,
+            SWP_NOACTIVATE      = 0x0010,
+            SWP_SHOWWINDOW      = 0x0040,
+            SWP_HIDEWINDOW      = 0x0080,
+        }
+
+        [DllImport("user32")]
+        public static extern nint GetDesktopWindow();
+
+        [DllImport("user32", EntryPoint = "PostMessage", SetLastError = true)]
+        private static extern bool PostMessageCore(nint hWnd, WindowMessage Msg, nint wParam, nint lParam);
+
+        public static bool PostMessage(nint hWnd, WindowMessage msg, int wParam, int lParam)
+        {
+            return PostMessageCore(hWnd, msg, new nint(wParam), new nint(lParam));
+        }
+
+        [DllImport("user32", EntryPoint = "SetWindowPos", SetLastError = true)]
+        private static extern bool SetWindowPosCore(nint hWnd, nint hWndInsertAfter, int X, int Y, int cx, int cy, SetWindowPosFlags uFlags);
+
+        public static bool SetWindowPos(nint hWnd, nint hWndInsertAfter, Rectangle bounds, SetWindowPosFlags flags)
+        {
+            return SetWindowPosCore(hWnd, hWndInsertAfter, bounds.X, bounds.Y, bounds.Width, bounds.Height, flags);
         }
 
         [DllImport("user32", SetLastError = true)]

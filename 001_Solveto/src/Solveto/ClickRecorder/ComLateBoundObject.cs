@@ -34,7 +34,7 @@ namespace Solveto.ClickRecorder {
 
 		public void Dispose() {
 			if (IsBound) {
-				Marshal.ReleaseComObject(_Object);
+				if (Marshal.IsComObject(_Object)) Marshal.ReleaseComObject(_Object);
 				_Object = null;
 			}
 		}

@@ -735,6 +735,8 @@ namespace Solveto.ClickRecorder
             int count = items.Length;
             using (var progressForm = ProgressForm.Create(owner, busyText, count + 1))
             {
+                try
+                {
                 int n = 0;
                 foreach (CaptureItem item in items)
                 {
@@ -742,11 +744,15 @@ namespace Solveto.ClickRecorder
                     n++;
                     progressForm.ProgressValue = n;
                 }
+                }
+                finally
+                {
                 if (fClose)
                 {
                     writer.Close();
                 }
                 progressForm.ProgressValue = count + 1;
+                }
             }
         }
 

@@ -8,6 +8,8 @@ using Solveto.Windows.Forms;
 using System.Windows.Forms;
 using System.IO;
 
+using Word = Microsoft.Office.Interop.Word;
+
 namespace Solveto.ClickRecorder
 {
 	public static partial class WordUtil
@@ -111,13 +113,29 @@ namespace Solveto.ClickRecorder
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(wordapp);
+				if (Marshal.IsComObject(wordapp)) Marshal.ReleaseComObject(wordapp);
 			}
 		}
 
 		public static Word.Document CreateDocument()
 		{
 			return CreateDocument(null);
+		}
+
+		public static Word.Document CreateDocument(string template)
+		{
+			Word.Documents docs = (Word.Documents)WordApplication.Documents;
+			try
+			{
+				object missing = System.Reflection.Missing.Value;
+				object objTemplate = string.IsNullOrEmpty(template) ? missing : template;
+				object newTemplate = false;
+				return docs.Add(ref objTemplate, ref newTemplate, ref missing, ref missing);
+			}
+			finally
+			{
+				if (Marshal.IsComObject(docs)) Marshal.ReleaseComObject(docs);
+			}
 		}
 
 		public static Word.Document OpenDocument(string path)
@@ -150,7 +168,7 @@ namespace Solveto.ClickRecorder
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(docs);
+				if (Marshal.IsComObject(docs)) Marshal.ReleaseComObject(docs);
 			}
 		}
 
@@ -181,7 +199,7 @@ namespace Solveto.ClickRecorder
 				if (fSaveChanges)
 					throw;
 			}
-			Marshal.ReleaseComObject(worddoc);
+			if (Marshal.IsComObject(worddoc)) Marshal.ReleaseComObject(worddoc);
 		}
 
 		public static bool FindSpecial(Word.Range rng, string find)
@@ -226,8 +244,8 @@ namespace Solveto.ClickRecorder
 					}
 					finally
 					{
-						Marshal.ReleaseComObject(sel);
-						Marshal.ReleaseComObject(wordapp);
+						if (Marshal.IsComObject(sel)) Marshal.ReleaseComObject(sel);
+						if (Marshal.IsComObject(wordapp)) Marshal.ReleaseComObject(wordapp);
 					}
 				}
 			}
@@ -325,9 +343,9 @@ namespace Solveto.ClickRecorder
 				System.Logging.Verbose("Addin found: " + s);
 				if (String.Compare(s, addinPath, true) == 0)
 					addin.Delete();
-				Marshal.ReleaseComObject(addin);
+				if (Marshal.IsComObject(addin)) Marshal.ReleaseComObject(addin);
 			}
-			Marshal.ReleaseComObject(addins);
+			if (Marshal.IsComObject(addins)) Marshal.ReleaseComObject(addins);
 		}
 	}
 }

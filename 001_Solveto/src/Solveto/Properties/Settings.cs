@@ -26,7 +26,7 @@ namespace Solveto.Properties
 	//  The SettingsLoaded event is raised after the setting values are loaded.
 	//  The SettingsSaving event is raised before the setting values are saved.
 	[global::System.CodeDom.Compiler.GeneratedCode( "Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "9.0.0.0" )]
-	internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase
+	internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
 	{
 		/// <summary>
 		/// Upper bound for the image counter. It caps the wrap limit when ImageNumberDigits would

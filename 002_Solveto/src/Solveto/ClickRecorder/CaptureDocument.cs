@@ -97,7 +97,7 @@ namespace Solveto.ClickRecorder
             if (TrySaveData(path)) return;
             CaptureDocument docPrev = null;
 
-            Uri uriBase = new Uri(path);
+            Uri uriBase = new Uri(Path.GetFullPath(path));
             Uri uriPrev = Uri;
             try
             {
@@ -138,7 +138,7 @@ namespace Solveto.ClickRecorder
         {
             Logging.ValidateArgumentIsNotNullNorEmpty(path, "path");
             CaptureDocument doc;
-            Uri uri = new Uri(path);
+            Uri uri = new Uri(Path.GetFullPath(path));
             FileMode fileMode = FileMode.Open;
             FileAccess fileAccess = FileAccess.Read;
             Package pkg = Package.Open(path, fileMode, fileAccess);
@@ -192,6 +192,7 @@ namespace Solveto.ClickRecorder
             {
                 Logging.Fail(err);
             }
+            pkg.Flush();
         }
 
 
@@ -265,17 +266,22 @@ namespace Solveto.ClickRecorder
                     }
                     return true;
                 case ".XAML":
-                    {
-                        XmlWriterSettings settings = new XmlWriterSettings();
-                        settings.Indent = true;
-                        using (XmlWriter xmlw = XmlWriter.Create(path, settings))
-                        {
-                            XamlWriter.Save(this, xmlw);
-                        }
-                        return true;
-                    }
+                    SaveXaml(path);
+                    return true;
                 default:
                     return false;
+            }
+        }
+
+
+        // apart from TrySaveData: PresentationFramework is missing on Mono and only this needs it
+        void SaveXaml(string path)
+        {
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+            using (XmlWriter xmlw = XmlWriter.Create(path, settings))
+            {
+                XamlWriter.Save(this, xmlw);
             }
         }
 

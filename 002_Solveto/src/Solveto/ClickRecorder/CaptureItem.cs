@@ -18,6 +18,9 @@ namespace Solveto.ClickRecorder
     [KnownType(typeof(IntPtr))]
     [KnownType(typeof(Point))]
     [KnownType(typeof(Rectangle))]
+    [KnownType(typeof(CaptureMouseItem))]
+    [KnownType(typeof(CaptureKeyItem))]
+    [KnownType(typeof(CaptureGroupItem))]
     [DataContract(IsReference = true)]
     [System.Serializable()]
     public abstract class CaptureItem : Solveto.Collection.DisposableLinkedNodeBase<CaptureItem> 
@@ -198,6 +201,7 @@ namespace Solveto.ClickRecorder
         [FlagsAttribute]
         public enum RenderOptions
         {
+            None = 0,
             Default = 0,
             Print = 0,
             IgnoreClip = 1,
@@ -644,7 +648,7 @@ namespace Solveto.ClickRecorder
                 imgi = 2;
             }
             CaptureTargetItem cti = this as CaptureTargetItem;
-            if (cti != null && cti.CompositionFlags != CompositionFlags.None)
+            if (cti != null && cti.CompositionFlags != CaptureItemCompositionFlags.None)
             {
                 imgi |= 1;
             }

@@ -71,7 +71,7 @@ namespace Solveto.ClickRecorder
             string relpath = string.Format(ImagePathFormat, index);
             Uri relative = new Uri(relpath, UriKind.Relative);
             Logging.Verbose("CaptureDocument.LoadImage(<{0}>)", relative);
-            PackagePart part = pkg.GetPart(relative);
+            PackagePart part = pkg.PartExists(relative) ? pkg.GetPart(relative) : null;
             if (part == null)
             {
                 Logging.Fail("CaptureDocument.LoadImage(<{0}>): File not found", relpath);

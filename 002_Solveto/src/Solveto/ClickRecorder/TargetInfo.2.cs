@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Solveto.Collection;
 using Solveto.Drawing;
-using Solveto.External.Soap;
 
 namespace Solveto.ClickRecorder
 {
@@ -59,7 +58,7 @@ namespace Solveto.ClickRecorder
             }
         }
 
-		public TargetInfoCollection List
+		public new TargetInfoCollection List
 		{
 			get
 			{

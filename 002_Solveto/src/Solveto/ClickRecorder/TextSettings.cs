@@ -12,8 +12,6 @@ using Solveto.IO;
 using Solveto.Win32;
 using System.Windows.Input;
 using System.Windows.Forms;
-using System.Text.RegularExpressions;
-using System.Linq;
 
 namespace Solveto.ClickRecorder
 {

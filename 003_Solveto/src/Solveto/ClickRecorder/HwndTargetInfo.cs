@@ -13,8 +13,11 @@ namespace Solveto.ClickRecorder {
   [KnownType(typeof(ScreenTargetInfo))]
   [KnownType(typeof(MsgBoxTargetInfo))]
   public unsafe partial class HwndTargetInfo : MsaaTargetInfo {
+    [NonSerialized]
     unsafe HWND__* _hWnd;
+    [NonSerialized]
     unsafe HWND__* _hWndParent;
+    [NonSerialized]
     unsafe HWND__* _hWndOwner;
 
     [DataMember(Name = "HwndType")]
@@ -108,7 +111,6 @@ namespace Solveto.ClickRecorder {
 
     override public IntPtr Hwnd {
       get { return new IntPtr(this._hWnd); }
-      private set { this._hWnd = (HWND__*) value.ToPointer(); }
     }
 
     [DataMember(Name = "Hwnd")]

@@ -252,7 +252,7 @@ namespace Solveto.Windows.Forms
 				} else if (this._UnregisterButton.Checked) {
 					if (ApplicationHelper.IsSecretKeyPressed) {
 						if (MessageBox.Show(this,
-							Resources.RegisterConfirmClear,
+							Properties.Resources.RegisterConfirmClear,
 							Text, MessageBoxButtons.YesNo,
 							MessageBoxIcon.Question) == DialogResult.Yes) {
 							ProductAssembly.Default.ClearRegistrations();

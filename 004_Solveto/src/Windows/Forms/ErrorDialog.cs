@@ -68,7 +68,7 @@ namespace Solveto.Windows.Forms
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show(this, Resources.ErrorDialogSendFailed + Environment.NewLine + Environment.NewLine + err.Message,
+				MessageBox.Show(this, Properties.Resources.ErrorDialogSendFailed + Environment.NewLine + Environment.NewLine + err.Message,
 					Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
 				UseWaitCursor = false;

@@ -6,6 +6,8 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Solveto.Windows.Forms;
 
+using Word = Microsoft.Office.Interop.Word;
+
 namespace Solveto.ClickRecorder.DocWriter {
 	public class DocWordWriter : DocWriter {
 		public enum PictureMode : int {
@@ -74,7 +76,7 @@ namespace Solveto.ClickRecorder.DocWriter {
 
 		public override void Dispose() {
 			if (caret != null) {
-				Marshal.ReleaseComObject(caret);
+				if (Marshal.IsComObject(caret)) Marshal.ReleaseComObject(caret);
 				caret = null;
 			}
 			if (worddoc != null) {
@@ -82,14 +84,14 @@ namespace Solveto.ClickRecorder.DocWriter {
 				worddoc = null;
 			}
 			if (rngItem != null) {
-				Marshal.ReleaseComObject(rngItem);
+				if (Marshal.IsComObject(rngItem)) Marshal.ReleaseComObject(rngItem);
 				if (rngItemText == rngItem) {
 					rngItemText = null;
 				}
 				rngItem = null;
 			}
 			if (rngItemText != null) {
-				Marshal.ReleaseComObject(rngItemText);
+				if (Marshal.IsComObject(rngItemText)) Marshal.ReleaseComObject(rngItemText);
 				rngItemText = null;
 			}
 			if (wordtempl != null) {
@@ -130,7 +132,7 @@ namespace Solveto.ClickRecorder.DocWriter {
 					string dir = Path.GetDirectoryName(FileName);
 					((Word._Application)app).ChangeFileOpenDirectory(dir);
 				} finally {
-					Marshal.ReleaseComObject(app);
+					if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
 				}
 				System.Logging.Assert(FileName != null, "FileName");
 				if (!SaveWordDocument(FileName)) {
@@ -229,10 +231,10 @@ namespace Solveto.ClickRecorder.DocWriter {
 							}
 						}
 					} finally {
-						Marshal.ReleaseComObject(shape);
+						if (Marshal.IsComObject(shape)) Marshal.ReleaseComObject(shape);
 					}
 				} finally {
-					Marshal.ReleaseComObject(shapes);
+					if (Marshal.IsComObject(shapes)) Marshal.ReleaseComObject(shapes);
 				}
 				if (isTemporary) {
 					System.Logging.Verbose("Deleting temporary file: " + path, "DocWordWriter.Write");
@@ -257,7 +259,7 @@ namespace Solveto.ClickRecorder.DocWriter {
 					object end = caret.End;
 					Word.Range rng = ((Word._Document)worddoc).Range(ref start, ref end);
 					rng.Copy();
-					Marshal.ReleaseComObject(rng);
+					if (Marshal.IsComObject(rng)) Marshal.ReleaseComObject(rng);
 				}
 			}
 			base.Close();
@@ -327,7 +329,7 @@ namespace Solveto.ClickRecorder.DocWriter {
 				ExpandToItem(rngItemText);
 			} catch {
 				if (rngItemText != null && rngItem != rngItemText) {
-					Marshal.ReleaseComObject(rngItemText);
+					if (Marshal.IsComObject(rngItemText)) Marshal.ReleaseComObject(rngItemText);
 				}
 				rngItemText = rngItem;
 			}

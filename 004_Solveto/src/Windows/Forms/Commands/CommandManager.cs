@@ -102,10 +102,10 @@ namespace Solveto.Windows.Forms.Commands
 
 		/// <summary>テキスト、イメージ、Executeイベントハンドラを指定して、
 		/// コマンドを作成、追加します。</summary>
-		public Command Add(Enum name, int imageIndex, EventHandler onExecute, EventHandler onUpdate, Shortcut shortcut)
+		public Command Add(Enum name, int imageIndex = -1, EventHandler handler = null, EventHandler updateHandler = null, Shortcut shortcut = Shortcut.None)
 		{
 			string text = GetText(name.ToString());
-			Command c = new Command(name, text, imageIndex, onExecute, onUpdate, shortcut);
+			Command c = new Command(name, text, imageIndex, handler, updateHandler, shortcut);
 			Add((CommandGroup)c);
 			return c;
 		}
@@ -149,9 +149,9 @@ namespace Solveto.Windows.Forms.Commands
 		}
 
 		/// <summary>更新ハンドラと実行ハンドラを指定して、コマンド グループを作成、追加します。</summary>
-		public CommandGroup Add(EventHandler onExecute, EventHandler onUpdate)
+		public CommandGroup Add(EventHandler handler = null, EventHandler updateHandler = null)
 		{
-			CommandGroup c = new CommandGroup(onExecute, onUpdate);
+			CommandGroup c = new CommandGroup(handler, updateHandler);
 			Add(c);
 			return c;
 		}

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 using Solveto.Windows.Forms;
 
-namespace ClickRecorder
+namespace Solveto.ClickRecorder
 {
 	public class TipControl : System.Windows.Forms.UserControl
 	{
@@ -67,15 +67,13 @@ namespace ClickRecorder
 			Visible = false;
 		}
 
-		public void AddTip(string name)
+		public void AddTipText(string text)
 		{
-			if (name == null)
+			if (text == null)
 			{
 				Visible = false;
 				return;
 			}
-			string text = Resources.GetString(name);
-			Logging.Assert(text != null, "text");
 			TextBox.Text = text;
 			Visible = (text != null);
 		}

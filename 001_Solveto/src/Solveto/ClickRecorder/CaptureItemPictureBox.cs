@@ -4,9 +4,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Diagnostics;
-using CRecBase;
 
-namespace ClickRecorder
+namespace Solveto.ClickRecorder
 {
 	/// <summary>
 	/// A PictureBox with enhanced mouse processing.
@@ -52,7 +51,7 @@ namespace ClickRecorder
 
 		private CaptureItem _captureItem;		// CaptureItem to be rendered
 		private CaptureItem PrimaryChildItem;	// A primary child of the CaptureItem
-		private CaptureControlItem ControlItem;		// The same as above, but may be NULL
+		private CaptureTargetItem ControlItem;		// The same as above, but may be NULL
 		public CaptureOptions CaptureOptions;	// Rendering options
 		private ImageObjects ImageObjects;
 
@@ -68,7 +67,7 @@ namespace ClickRecorder
 
 				if (value != null)
 				{
-					PrimaryChildItem = value.PrimaryChild;
+					PrimaryChildItem = value.PrimaryChildRecursiveOrSelf;
 					if (PrimaryChildItem == null)
 						PrimaryChildItem = value;
 				}
@@ -77,7 +76,7 @@ namespace ClickRecorder
 					PrimaryChildItem = value;
 				}
 
-				ControlItem = PrimaryChildItem as CaptureControlItem;
+				ControlItem = PrimaryChildItem as CaptureTargetItem;
 
 				RefreshImage();
 			}
@@ -92,7 +91,7 @@ namespace ClickRecorder
 				return;
 
 			ImageObjects objects = ImageObjects;
-			if (objects != null && objects.Image == Image)
+			if (objects != null && objects.GetImage() == Image)
 				return;
 
 			Image.Dispose();
@@ -127,14 +126,14 @@ namespace ClickRecorder
 				float scale = (float)_Scale;
 				m.Scale(scale, scale);
 			}
-			Point pt = objects.ImageRectangle.Location;
+			Point pt = objects.ImageOffset;
 			m.Translate(-pt.X, -pt.Y);
 			return m;
 		}
 
 		private void ShowError(Exception err)
 		{
-			MainForm.ShowError("ImageError", err);
+			MainForm.ShowErrorRes("ImageError", err);
 		}
 
 		private void RefreshImage()
@@ -147,7 +146,8 @@ namespace ClickRecorder
 
 			try
 			{
-				ImageObjects = item.CreateImageObjects(CaptureOptions, false);
+				ImageObjects = new ImageObjects();
+				PrimaryChildItem.RenderImages(ImageObjects, CaptureItem.RenderOptions.Editor);
 				RefreshOverlay();
 			}
 			catch (Exception excp)
@@ -200,7 +200,7 @@ namespace ClickRecorder
 					return;
 				}
 
-				Image img = objects.Image;
+				Image img = objects.GetImage();
 				if (img == null)
 				{
 					DisposeOverlay();
@@ -226,7 +226,7 @@ namespace ClickRecorder
 				{
 					if (fConvert)
 					{
-						g.DrawImageUnscaled(objects.Image, 0, 0);
+						g.DrawImageUnscaled(objects.GetImage(), 0, 0);
 					}
 
 					g.Transform = GetTransformMatrix(false);
@@ -237,22 +237,22 @@ namespace ClickRecorder
 						{
 							// Darken outside
 							Region savedClip = g.Clip;
-							g.ExcludeClip(item.BoundRectangle);
+							g.ExcludeClip(item.Bounds);
 							g.FillRectangle(DarkenBrush, g.ClipBounds);
 							g.Clip = savedClip;
 						}
 						else if (item.IsSnap && ShowControls)
 						{
 							// Snap line
-							g.DrawRectangle(GridPen, item.BoundRectangle);
+							g.DrawRectangle(GridPen, item.Bounds);
 						}
 					}
 				}
 
 				Image = img;
 
-				MainForm.StatusRectangle = (ControlItem != null && ControlItem.HasUserArea)
-					? objects.ToImage(ControlItem.UserArea)
+				MainForm.StatusRectangle = (ControlItem != null && ControlItem.HasClip)
+					? objects.ToImage(ControlItem.ClipBounds)
 					: new Rectangle(Point.Empty, img.Size);
 			}
 			catch (Exception excp)
@@ -522,7 +522,7 @@ namespace ClickRecorder
 			if (target == null || !target.IsMovable)
 			{
 				MouseMode = MouseModeValue.Resize;
-				MainForm.StatusHelpTextName = "StatusHelpResize";
+				MainForm.StatusHelpTextResName = "StatusHelpResize";
 			}
 			else
 			{
@@ -556,7 +556,7 @@ namespace ClickRecorder
 				{
 					g.Transform = GetTransformMatrix(true);
 					target.MoveFromOriginal(g, ptMove.X, ptMove.Y);
-					_RubberBund = target.BoundRectangle;
+					_RubberBund = target.Bounds;
 					_RubberBund.Offset(ptMove);
 
 					Size mouseSize = SystemInformation.CursorSize;
@@ -572,7 +572,7 @@ namespace ClickRecorder
 			case MouseModeValue.Resize:
 				ImageUserAreaObject obj = (MouseDownObject as ImageUserAreaObject);
 				RubberBund = (obj != null) ? obj.MakeRectangle(pt)
-					: ImageObject.MakeRectangle(MouseDownPoint, pt);
+					: DrawingHelper.RectangleFromLTRBAnyOrder(MouseDownPoint.X, MouseDownPoint.Y, pt.X, pt.Y);
 				break;
 
 			default:
@@ -590,22 +590,22 @@ namespace ClickRecorder
 			if (ControlItem == null)
 				return;
 
-			ControlItem.UserArea = rect;
+			ControlItem.ClipBounds = rect;
 			MainForm.OnSelectedItemChanged();
 		}
 
 		private void MoveUserArea(int dx, int dy, int dw, int dh)
 		{
-			CaptureControlItem item = ControlItem;
+			CaptureTargetItem item = ControlItem;
 			if (item == null)
 				return;
 
-			Rectangle rc = item.UserArea;
+			Rectangle rc = item.ClipBounds;
 			rc.X += dx;
 			rc.Y += dy;
 			rc.Width += dw;
 			rc.Height += dh;
-			item.UserArea = rc;
+			item.ClipBounds = rc;
 
 			MainForm.OnSelectedItemChanged();
 		}
@@ -634,7 +634,7 @@ namespace ClickRecorder
 
 			RefreshImage();
 
-			MainForm.StatusHelpTextName = null;
+			MainForm.StatusHelpTextResName = null;
 		}
 
 		private void CancelDrag()
@@ -759,7 +759,7 @@ namespace ClickRecorder
 				if (WasFocusedOnMouseDown && CaptureItem != null)
 				{
 					ImageObject target = MouseDownObject;
-					SetUserArea((target != null) ? target.BoundRectangle : Rectangle.Empty);
+					SetUserArea((target != null) ? target.Bounds : Rectangle.Empty);
 					RefreshImage();
 				}
 				MouseMode = MouseModeValue.None;

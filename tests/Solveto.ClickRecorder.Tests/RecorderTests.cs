@@ -1,0 +1,301 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using Solveto.ClickRecorder;
+using Xunit;
+
+namespace Solveto.ClickRecorder.Tests
+{
+    /// <summary>
+    /// The recording pipeline end to end: Recorder hooks, window chain, accessibility chain, screen images,
+    /// cursor, text, the PrintScreen capture and the delayed (WM_USER) processing. Runs on a real window shown by
+    /// the test; input is sent with SendInput from the window's thread (the thread that owns the hooks).
+    /// </summary>
+    [Collection("UI")]
+    public unsafe class RecorderTests
+    {
+        private const int RPC_E_CANTCALLOUT_ININPUTSYNCCALL = unchecked((int)0x8001010D);
+        private static readonly Color FormColor = Color.FromArgb(0, 255, 0);
+        private static readonly Color ButtonColor = Color.FromArgb(255, 0, 0);
+
+        private class TargetForm : Form
+        {
+            public readonly Button Button;
+            public Recorder Recorder;
+            public int ClickCount;
+
+            public TargetForm()
+            {
+                Text = "Recorder target";
+                BackColor = FormColor;
+                StartPosition = FormStartPosition.Manual;
+                Location = new Point(120, 100);
+                ClientSize = new Size(320, 200);
+                Button = new Button
+                {
+                    Text = "Click me",
+                    BackColor = ButtonColor,
+                    FlatStyle = FlatStyle.Flat,
+                    Location = new Point(60, 60),
+                    Size = new Size(140, 50),
+                };
+                Button.FlatAppearance.BorderSize = 0;
+                Button.Click += (s, e) => ClickCount++;
+                Controls.Add(Button);
+            }
+
+            protected override void WndProc(ref Message m)
+            {
+                var rec = Recorder;
+                if (rec != null)
+                    rec.WndProc(ref m);
+                base.WndProc(ref m);
+            }
+        }
+
+        /// <summary>Runs the body on its own STA thread (the UI and hook thread), rethrowing its failure.</summary>
+        private static void RunOnUiThread(Action body)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try { body(); }
+                catch (Exception ex) { error = ex; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromSeconds(90)), "UI thread timed out");
+            if (error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        private static void Pump(int milliseconds)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (DateTime.UtcNow < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        private static bool PumpUntil(Func<bool> condition, int timeoutMilliseconds = 5000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
+            while (DateTime.UtcNow < end)
+            {
+                Application.DoEvents();
+                if (condition())
+                    return true;
+                Thread.Sleep(10);
+            }
+            return condition();
+        }
+
+        private static void SendMouse(Point ptScreen, params uint[] flags)
+        {
+            var screen = Screen.PrimaryScreen.Bounds;
+            var inputs = new NativeMethods.INPUT[flags.Length];
+            for (int i = 0; i < flags.Length; i++)
+            {
+                inputs[i].type = 0; // INPUT_MOUSE
+                inputs[i].mi.dx = (int)Math.Round(ptScreen.X * 65535.0 / (screen.Width - 1));
+                inputs[i].mi.dy = (int)Math.Round(ptScreen.Y * 65535.0 / (screen.Height - 1));
+                inputs[i].mi.dwFlags = flags[i] | 0x8000 /* MOUSEEVENTF_ABSOLUTE */;
+            }
+            fixed (NativeMethods.INPUT* p = inputs)
+            {
+                uint sent = NativeMethods.SendInput((uint)inputs.Length, p, sizeof(NativeMethods.INPUT));
+                Assert.Equal((uint)inputs.Length, sent);
+            }
+        }
+
+        private static void MoveTo(Point ptScreen)
+        {
+            SendMouse(ptScreen, 0x0001 /* MOUSEEVENTF_MOVE */);
+        }
+
+        private static void Click(Point ptScreen)
+        {
+            SendMouse(ptScreen, 0x0001 /* MOVE */, 0x0002 /* LEFTDOWN */, 0x0004 /* LEFTUP */);
+        }
+
+        private static TargetForm ShowForm(Recorder rec)
+        {
+            var form = new TargetForm();
+            form.Show();
+            form.Activate();
+            Pump(500);
+            form.Recorder = rec;
+            rec.SynchronizeHwnd = form.Handle;
+            return form;
+        }
+
+        private static bool IsColor(Color expected, Color actual)
+        {
+            return Math.Abs(expected.R - actual.R) < 16 && Math.Abs(expected.G - actual.G) < 16 && Math.Abs(expected.B - actual.B) < 16;
+        }
+
+        /// <summary>An image of the item covers pt and shows the expected colour there.</summary>
+        private static void AssertImageShows(CaptureTargetItem item, Point ptScreen, Color expected)
+        {
+            var images = item.ScreenImages.ToList();
+            Assert.NotEmpty(images);
+            var hits = images.Where(si => new Rectangle(si.Location, si.Bitmap.Size).Contains(ptScreen)).ToList();
+            Assert.NotEmpty(hits);
+            foreach (var si in hits)
+            {
+                var c = si.Bitmap.GetPixel(ptScreen.X - si.Location.X, ptScreen.Y - si.Location.Y);
+                Assert.True(IsColor(expected, c), string.Format("pixel at {0} is {1}, expected {2}", ptScreen, c, expected));
+            }
+        }
+
+        private static string TextOf(CaptureItem item)
+        {
+            var sw = new StringWriter();
+            item.WriteTextTo(sw);
+            return sw.ToString();
+        }
+
+        [Fact]
+        public void ClickOnWindowIsRecordedWithImageChainAndText()
+        {
+            RunOnUiThread(() =>
+            {
+                using (var doc = new UICaptureDocument())
+                using (var rec = new Recorder(doc))
+                using (var form = ShowForm(rec))
+                {
+                    bool runningRaised = false;
+                    rec.PropertyChanged += (s, e) => { if (e.PropertyName == "IsRunning") runningRaised = true; };
+                    rec.Start();
+                    Assert.True(rec.IsRunning);
+                    Assert.True(runningRaised);
+
+                    var ptButton = form.Button.PointToScreen(new Point(30, 25));
+                    var ptForm = form.PointToScreen(new Point(15, 15));
+                    Click(ptButton);
+                    Assert.True(PumpUntil(() => doc.OfType<CaptureMouseItem>().Any() && form.ClickCount > 0),
+                        "no item recorded or the click did not reach the button");
+                    // let a delayed accessibility query (if the host asked for one) finish.
+                    Pump(300);
+                    rec.Stop();
+                    Assert.False(rec.IsRunning);
+                    Assert.Null(rec.LastException);
+
+                    var item = doc.OfType<CaptureMouseItem>().Single();
+                    Assert.Equal(CaptureItemType.MouseClick, item.CaptureType);
+                    Assert.Equal(0, item.ButtonId);
+                    Assert.Equal(ptButton, item.MouseLocation);
+
+                    // window chain: button -> form -> screen -> desktop
+                    var hwnds = item.Targets.OfType<HwndTargetInfo>().ToList();
+                    Assert.Contains(hwnds, t => t.Hwnd == form.Button.Handle);
+                    Assert.Contains(hwnds, t => t.Hwnd == form.Handle);
+                    Assert.Contains(item.Targets, t => t is ScreenTargetInfo);
+                    Assert.IsType<DesktopTargetInfo>(item.Targets.Last());
+                    Assert.Contains(item.Targets, t => t.Name == form.Text);
+                    Assert.Contains(item.Targets, t => t.Name == form.Button.Text);
+                    // accessibility chain
+                    Assert.Contains(item.Targets, t => t.AccessibleInfo != null && t.AccessibleInfo.Hwnd == form.Button.Handle);
+                    Assert.All(item.Targets.OfType<MsaaDelayedTargetInfo>(), t => Assert.NotNull(t.AccessibleInfo));
+
+                    // images show the window, cursor was taken
+                    AssertImageShows(item, ptButton, ButtonColor);
+                    AssertImageShows(item, ptForm, FormColor);
+                    Assert.NotNull(item.Cursor);
+                    Assert.Equal(new Point(ptButton.X - item.Cursor.Hotspot.X, ptButton.Y - item.Cursor.Hotspot.Y), item.CursorBounds.Location);
+                    Assert.False(item.CursorBounds.Size.IsEmpty);
+
+                    // text names the control
+                    Assert.Contains(form.Button.Text, TextOf(item));
+                }
+            });
+        }
+
+        [Fact]
+        public void ClickOnIgnoredWindowIsNotRecorded()
+        {
+            RunOnUiThread(() =>
+            {
+                using (var doc = new UICaptureDocument())
+                using (var rec = new Recorder(doc))
+                using (var form = ShowForm(rec))
+                {
+                    rec.AddIgnoreWindow(form.Handle);
+                    rec.Start();
+                    Click(form.Button.PointToScreen(new Point(30, 25)));
+                    Assert.True(PumpUntil(() => form.ClickCount > 0), "the click did not reach the button");
+                    rec.Stop();
+                    Assert.Empty(doc);
+                }
+            });
+        }
+
+        [Fact]
+        public void PrintScreenCapturesTheCurrentState()
+        {
+            RunOnUiThread(() =>
+            {
+                using (var doc = new UICaptureDocument())
+                using (var rec = new Recorder(doc))
+                using (var form = ShowForm(rec))
+                {
+                    var ptButton = form.Button.PointToScreen(new Point(30, 25));
+                    MoveTo(ptButton);
+                    Pump(200);
+                    Assert.False(rec.IsRunning);
+
+                    rec.CaptureKeyEvent();
+                    Pump(200);
+
+                    var item = doc.OfType<CaptureKeyItem>().Single();
+                    Assert.Equal(Keys.Snapshot, item.Key);
+                    Assert.Equal(ptButton, item.MouseLocation);
+                    Assert.Contains(item.Targets, t => t.Hwnd == form.Handle);
+                    Assert.Contains(item.Targets, t => t.Hwnd == form.Button.Handle);
+                    Assert.IsType<DesktopTargetInfo>(item.Targets.Last());
+                    AssertImageShows(item, ptButton, ButtonColor);
+                    Assert.False(string.IsNullOrEmpty(TextOf(item)));
+                }
+            });
+        }
+
+        [Fact]
+        public void DelayedAccessibilityQueryIsFinishedThroughSynchronizeHwnd()
+        {
+            RunOnUiThread(() =>
+            {
+                using (var doc = new UICaptureDocument())
+                using (var rec = new Recorder(doc))
+                using (var form = ShowForm(rec))
+                {
+                    var ptButton = form.Button.PointToScreen(new Point(30, 25));
+                    MoveTo(ptButton);
+                    Pump(200);
+                    rec.CaptureKeyEvent();
+                    var item = doc.OfType<CaptureKeyItem>().Single();
+
+                    // what MsaaTargetInfo.InsertAccessiblesFromPoint leaves when an accessibility call made inside
+                    // an input-synchronous hook answers RPC_E_CANTCALLOUT_ININPUTSYNCCALL:
+                    MsaaTargetInfo.InsertDelayedFromPoint(item.Targets, ptButton);
+                    var delayed = (MsaaDelayedTargetInfoFromPoint)item.Targets.First();
+                    Assert.Null(delayed.AccessibleInfo);
+                    Assert.True(Accessible.IsPostProcessRequired(new RequestPostProcessException("test", RPC_E_CANTCALLOUT_ININPUTSYNCCALL)));
+
+                    rec.AddToDelayedProcess(item, new RequestPostProcessException("test", RPC_E_CANTCALLOUT_ININPUTSYNCCALL));
+                    Assert.True(rec.IsDelayedProcessPending);
+                    // finished from the window procedure of SynchronizeHwnd (WM_USER posted by the recorder)
+                    Assert.True(PumpUntil(() => !rec.IsDelayedProcessPending && delayed.AccessibleInfo != null),
+                        "delayed task was not processed");
+                    Assert.Equal(form.Button.Handle, delayed.AccessibleInfo.Hwnd);
+                    Assert.Equal(form.Button.Text, delayed.AccessibleInfo.Name);
+                }
+            });
+        }
+    }
+}
