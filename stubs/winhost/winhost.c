@@ -3,7 +3,9 @@
  *
  * This is not part of the product.  It is a plain stand-in for the Windows host, used only when the program
  * runs under Mono on Linux: App.config maps user32, gdi32, oleacc and oleaut32 (os="!windows") to
- * libwinhost.so, built from this file by build/winhost.props (gcc ... -lX11 -lXtst -lXfixes).
+ * libwinhost.so, built from this file by build/winhost.props during `dotnet build` on Linux, i.e.
+ *   gcc -shared -fPIC -O2 -Wall -fvisibility=hidden -o libwinhost.so winhost.c -lX11 -lXtst -lXfixes -lpthread
+ * (Debian: libx11-dev, libxtst-dev, libxfixes-dev).
  * It holds exactly the entry points the program's own P/Invokes call, each doing the plain work from the
  * X server:
  *   - HWND is the X window id (Mono's Control.Handle is its X "client" window; Mono puts every control's
@@ -15,10 +17,14 @@
  *   - oleacc: IAccessible objects are window proxies (window / client objects over the X tree).
  *   - oleaut32: BSTR with the 4-byte length prefix Mono itself uses on Linux (malloc/free).
  *   - SetWinEventHook registers and delivers nothing (no accessibility events on this host).
+ *   - a window's process id is what the X server knows of its client (X-Resource extension).
  *   - errors are reported through errno, which Mono reads for SetLastError=true.
+ * Each call uses this library's own X connection (the hotkey listener has a second one), under a lock.
  */
 #define _GNU_SOURCE
-#include <X11/Xlib.h>
+#define BOOL XMD_BOOL /* Xmd.h has its own BOOL */
+#include <X11/Xlibint.h>
+#undef BOOL
 #include <X11/Xutil.h>
 #include <X11/Xatom.h>
 #include <X11/keysym.h>
@@ -85,7 +91,6 @@ static void init_once(void) {
 	pthread_mutexattr_init(&a);
 	pthread_mutexattr_settype(&a, PTHREAD_MUTEX_RECURSIVE);
 	pthread_mutex_init(&xlock, &a);
-	XInitThreads();
 	dpy = XOpenDisplay(NULL);
 	if (!dpy) return;
 	a_post = XInternAtom(dpy, "_SWF_PostMessageAtom", False);
@@ -343,6 +348,8 @@ static int copy_wide(const char *s, WCHAR *buf, int cch) {
 	return n;
 }
 
+static void cursor_pos(int *x, int *y);
+
 /* ------------------------------------------------------------------ user32: windows */
 
 EXPORT HWND WindowFromPoint(POINT pt) {
@@ -595,7 +602,8 @@ EXPORT HWND GetDesktopWindow(void) {
 	return H(w);
 }
 
-/* _NET_ACTIVE_WINDOW when a window manager keeps it, else the top-level window holding the input focus. */
+/* _NET_ACTIVE_WINDOW when a window manager keeps it, else the top-level window holding the input focus (with
+   PointerRoot focus, the one under the pointer). */
 EXPORT HWND GetForegroundWindow(void) {
 	if (!lock()) return NULL;
 	Window w = 0;
@@ -605,7 +613,12 @@ EXPORT HWND GetForegroundWindow(void) {
 	if (!w) {
 		int rev;
 		XGetInputFocus(dpy, &w, &rev);
-		if (w == PointerRoot || w == None) w = 0;
+		if (w == PointerRoot) {      /* keyboard input goes to the top-level window under the pointer */
+			int x, y;
+			cursor_pos(&x, &y);
+			w = point_window(x, y);
+			if (w == ROOT) w = 0;
+		} else if (w == ROOT) w = 0;
 	}
 	if (w && alive(w, NULL)) w = toplevel_of(canon(w));
 	else w = 0;
@@ -613,18 +626,46 @@ EXPORT HWND GetForegroundWindow(void) {
 	return H(w);
 }
 
-/* Process id from _NET_WM_PID of the top-level window (0 when the client does not set it); the "thread id" is
-   the X client that created the window (the resource-id base of its id). */
+/* The process of the X client that created the window, as the X server knows it (X-Resource QueryClientIds,
+   PID mask); 0 when the server cannot tell (e.g. a remote client). */
+static DWORD client_pid(Window w) {
+	int opcode, ev, er;
+	DWORD pid = 0;
+	if (!XQueryExtension(dpy, "X-Resource", &opcode, &ev, &er)) return 0;
+	trap();
+	LockDisplay(dpy);
+	struct { CARD8 reqType, minor; CARD16 length; CARD32 numSpecs, client, mask; } *req = _XGetRequest(dpy, opcode, 16);
+	req->minor = 4;            /* X_XResQueryClientIds */
+	req->numSpecs = 1;
+	req->client = (CARD32)w;
+	req->mask = 2;             /* XRES_CLIENT_ID_PID_MASK */
+	struct { BYTE type, pad; CARD16 seq; CARD32 length, numIds, pad1, pad2, pad3, pad4, pad5; } rep;
+	if (_XReply(dpy, (xReply *)&rep, 0, xFalse)) {
+		size_t n = (size_t)rep.length * 4;
+		CARD32 *d = n ? malloc(n) : NULL;
+		if (d) {
+			_XRead(dpy, (char *)d, n);
+			/* ClientIdValue: client, mask, length (bytes), value... */
+			for (size_t i = 0; rep.numIds-- > 0 && i + 3 <= n / 4; i += 3 + d[i + 2] / 4)
+				if (d[i + 1] == 2 && d[i + 2] >= 4) pid = d[i + 3];
+			free(d);
+		}
+	}
+	UnlockDisplay(dpy);
+	SyncHandle();
+	untrap();
+	return pid;
+}
+
+/* The process id of the window's X client; the "thread id" is the X client that created the window (the
+   resource-id base of its id). */
 EXPORT DWORD GetWindowThreadProcessId(HWND hwnd, DWORD *pid) {
 	if (!lock()) return 0;
 	Window w = W(hwnd);
 	DWORD tid = 0, p = 0;
 	if (alive(w, NULL)) {
-		Window t = frame_of(toplevel_of(w));
-		unsigned long n, *v = card_prop(t, a_net_wm_pid, XA_CARDINAL, &n);
-		if (v && n) p = (DWORD)v[0];
-		if (v) XFree(v);
-		tid = (DWORD)(w & ~(Window)((_XPrivDisplay)dpy)->private4 /* resource_mask */);
+		p = client_pid(w);
+		tid = (DWORD)(w & ~(Window)dpy->resource_mask);
 	} else errno = ERROR_INVALID_WINDOW_HANDLE;
 	if (pid) *pid = p;
 	unlock();

@@ -33,6 +33,7 @@ namespace Solveto.ClickRecorder.Tests
         {
             if (_marshal != null)
                 return;
+            AppDomain.CurrentDomain.UnhandledException += (s, e) => File.AppendAllText("/tmp/export-crash.txt", "UNHANDLED " + e.ExceptionObject + "\n");
             var ready = new ManualResetEvent(false);
             Exception error = null;
             _uiThread = new Thread(() =>
@@ -45,7 +46,8 @@ namespace Solveto.ClickRecorder.Tests
                 }
                 catch (Exception ex) { error = ex; }
                 ready.Set();
-                Application.Run();
+                try { Application.Run(); }
+                catch (Exception ex) { File.WriteAllText("/tmp/export-crash.txt", ex.ToString()); throw; }
             });
             _uiThread.SetApartmentState(ApartmentState.STA);
             _uiThread.IsBackground = true;
@@ -294,6 +296,13 @@ namespace Solveto.ClickRecorder.Tests
                             else
                                 ef.DialogResult = DialogResult.Cancel;
                         }));
+                    }
+                    else if (typeName == "OptionsForm")
+                    {
+                        // opened by the writers when their template cannot be read
+                        _handled.Add(f);
+                        Seen.Add("OptionsForm");
+                        f.BeginInvoke(new Action(() => f.DialogResult = DialogResult.Cancel));
                     }
                     else if (typeName == "AboutForm")
                     {

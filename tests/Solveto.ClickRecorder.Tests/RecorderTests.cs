@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Solveto.ClickRecorder;
@@ -16,7 +17,7 @@ namespace Solveto.ClickRecorder.Tests
     /// the test; input is sent with SendInput from the window's thread (the thread that owns the hooks).
     /// </summary>
     [Collection("UI")]
-    public unsafe class RecorderTests
+    public class RecorderTests
     {
         private const int RPC_E_CANTCALLOUT_ININPUTSYNCCALL = unchecked((int)0x8001010D);
         private static readonly Color FormColor = Color.FromArgb(0, 255, 0);
@@ -107,11 +108,8 @@ namespace Solveto.ClickRecorder.Tests
                 inputs[i].mi.dy = (int)Math.Round(ptScreen.Y * 65535.0 / (screen.Height - 1));
                 inputs[i].mi.dwFlags = flags[i] | 0x8000 /* MOUSEEVENTF_ABSOLUTE */;
             }
-            fixed (NativeMethods.INPUT* p = inputs)
-            {
-                uint sent = NativeMethods.SendInput((uint)inputs.Length, p, sizeof(NativeMethods.INPUT));
-                Assert.Equal((uint)inputs.Length, sent);
-            }
+            uint sent = NativeMethods.SendInput((uint)inputs.Length, inputs, Marshal.SizeOf(typeof(NativeMethods.INPUT)));
+            Assert.Equal((uint)inputs.Length, sent);
         }
 
         private static void MoveTo(Point ptScreen)
@@ -137,7 +135,8 @@ namespace Solveto.ClickRecorder.Tests
 
         private static bool IsColor(Color expected, Color actual)
         {
-            return Math.Abs(expected.R - actual.R) < 16 && Math.Abs(expected.G - actual.G) < 16 && Math.Abs(expected.B - actual.B) < 16;
+            // a button under the mouse is drawn a little darker (hot-tracking)
+            return Math.Abs(expected.R - actual.R) < 48 && Math.Abs(expected.G - actual.G) < 48 && Math.Abs(expected.B - actual.B) < 48;
         }
 
         /// <summary>An image of the item covers pt and shows the expected colour there.</summary>

@@ -15,6 +15,7 @@ namespace Solveto.ClickRecorder
     [KnownType(typeof(MsaaTargetInfo))]
     [KnownType(typeof(HwndTargetInfo))]
     [KnownType(typeof(ScreenTargetInfo))]
+    [KnownType(typeof(MsaaDelayedTargetInfo))]
     [KnownType(typeof(MsaaDelayedTargetInfoFromPoint))]
     [DataContract(IsReference = true)]
     [Serializable]

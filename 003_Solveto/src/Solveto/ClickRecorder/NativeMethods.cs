@@ -120,7 +120,7 @@ namespace Solveto.ClickRecorder {
 
 		/// <summary>Synthesizes input (used by the recorder tests to click through the hooks).</summary>
 		[DllImport("user32.dll", SetLastError = true)]
-		public static extern uint SendInput(uint cInputs, INPUT* pInputs, int cbSize);
+		public static extern uint SendInput(uint cInputs, [In] INPUT[] pInputs, int cbSize);
 
 		// ---- user32: windows
 		[DllImport("user32.dll")]
