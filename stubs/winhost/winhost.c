@@ -2,29 +2,31 @@
  * winhost.c -- STAND-IN FOR WINDOWS (user32, gdi32, oleacc, oleaut32) ON LINUX/X11.
  *
  * This is not part of the product.  It is a plain stand-in for the Windows host, used only when the program
- * runs under Mono on Linux: App.config maps user32, gdi32, oleacc and oleaut32 (os="!windows") to
- * libwinhost.so, built from this file by build/winhost.props during `dotnet build` on Linux, i.e.
+ * runs under Mono on Linux: App.config maps user32, gdi32, oleacc and oleaut32 (os="!windows", with and without
+ * ".dll") to libwinhost.so beside the program; build/winhost.props builds it during `dotnet build` on Linux:
  *   gcc -shared -fPIC -O2 -Wall -fvisibility=hidden -o libwinhost.so winhost.c -lX11 -lXtst -lXfixes -lpthread
- * (Debian: libx11-dev, libxtst-dev, libxfixes-dev).
- * It holds exactly the entry points the program's own P/Invokes call, each doing the plain work from the
- * X server:
- *   - HWND is the X window id (Mono's Control.Handle is its X "client" window; Mono puts every control's
- *     client window inside a "whole" window that carries WM_NAME; this file treats such a pair as one window).
- *   - low-level hooks: SendInput calls the LL hooks installed by the calling thread, then injects with XTEST.
- *     Input from other X clients does not reach the hooks.
- *   - PostMessage and WM_HOTKEY use Mono's X11 client-message convention (_SWF_PostMessageAtom).
- *   - GDI: device contexts / bitmaps in memory, BitBlt from a window or the screen reads XGetImage.
- *   - oleacc: IAccessible objects are window proxies (window / client objects over the X tree).
+ * (Debian: libx11-dev, libxtst-dev, libxfixes-dev).  dwmapi is not mapped: Linux is a host without DWM.
+ *
+ * It exports exactly the entry points the program's own P/Invokes call (NativeMethods, WinUser, Logging), each
+ * doing the plain work from the X server:
+ *   - HWND is the X window id.  Mono's Control.Handle is its X "client" window, which Mono puts inside a "whole"
+ *     window carrying WM_NAME; such a pair is one window here (text and rectangle from the whole window).
+ *   - low-level hooks: SendInput calls the WH_MOUSE_LL / WH_KEYBOARD_LL hooks installed by the calling thread,
+ *     then injects the input with XTEST.  Input from other X clients does not reach the hooks.
+ *   - PostMessage and WM_HOTKEY (RegisterHotKey = a passive key grab) use Mono's own X11 client message
+ *     convention (_SWF_PostMessageAtom: window, message, wParam, lParam).
+ *   - GDI: device contexts, bitmaps (32 bpp, 1 bpp) and regions live in memory; BitBlt from a window DC reads
+ *     what the screen shows there (XGetImage); the cursor comes from XFixes.
+ *   - oleacc: IAccessible objects are window proxies, as oleacc makes for plain windows: the window object
+ *     (role window, one child: the client object) and the client object (role client, children: the window
+ *     objects of the child windows); name = window text, location = window rectangle, hit test = X tree.
  *   - oleaut32: BSTR with the 4-byte length prefix Mono itself uses on Linux (malloc/free).
- *   - SetWinEventHook registers and delivers nothing (no accessibility events on this host).
- *   - a window's process id is what the X server knows of its client (X-Resource extension).
  *   - errors are reported through errno, which Mono reads for SetLastError=true.
- * Each call uses this library's own X connection (the hotkey listener has a second one), under a lock.
+ * Each call uses this library's own X connection under a lock; the hotkey listener thread has a second one.
+ * When the program P/Invokes a new entry point of these DLLs, add it here.
  */
 #define _GNU_SOURCE
-#define BOOL XMD_BOOL /* Xmd.h has its own BOOL */
-#include <X11/Xlibint.h>
-#undef BOOL
+#include <X11/Xlib.h>
 #include <X11/Xutil.h>
 #include <X11/Xatom.h>
 #include <X11/keysym.h>
@@ -83,7 +85,7 @@ typedef struct { uint8_t b[16]; } GUID;
 static Display *dpy;
 static pthread_mutex_t xlock;
 static pthread_once_t once = PTHREAD_ONCE_INIT;
-static Atom a_post, a_wm_name, a_net_wm_name, a_utf8, a_wm_protocols, a_net_wm_pid, a_net_active, a_motif,
+static Atom a_post, a_wm_name, a_net_wm_name, a_utf8, a_wm_protocols, a_net_active, a_motif,
 	a_net_state, a_above, a_wtype, a_utility, a_toolbar, a_opacity, a_wm_state, a_hidden;
 
 static void init_once(void) {
@@ -98,7 +100,6 @@ static void init_once(void) {
 	a_net_wm_name = XInternAtom(dpy, "_NET_WM_NAME", False);
 	a_utf8 = XInternAtom(dpy, "UTF8_STRING", False);
 	a_wm_protocols = XInternAtom(dpy, "WM_PROTOCOLS", False);
-	a_net_wm_pid = XInternAtom(dpy, "_NET_WM_PID", False);
 	a_net_active = XInternAtom(dpy, "_NET_ACTIVE_WINDOW", False);
 	a_motif = XInternAtom(dpy, "_MOTIF_WM_HINTS", False);
 	a_net_state = XInternAtom(dpy, "_NET_WM_STATE", False);
@@ -384,24 +385,14 @@ EXPORT BOOL ScreenToClient(HWND hwnd, POINT *pt) {
 	return ok;
 }
 
+/* The owner of a top-level window: its WM_TRANSIENT_FOR window. */
 static Window owner_of(Window w) {
-	unsigned long n;
 	Window tf = 0;
 	if (parent_of(w)) return 0;
 	trap();
 	XGetTransientForHint(dpy, frame_of(w), &tf);
 	if (untrap()) return 0;
 	return tf && tf != ROOT ? canon(tf) : 0;
-	(void)n;
-}
-
-EXPORT HWND GetParent(HWND hwnd) {
-	if (!lock()) return NULL;
-	Window w = W(hwnd), p = 0;
-	if (!alive(w, NULL)) errno = ERROR_INVALID_WINDOW_HANDLE;
-	else if (w != ROOT) p = parent_of(w) ? parent_of(w) : owner_of(w);
-	unlock();
-	return H(p);
 }
 
 EXPORT HWND GetAncestor(HWND hwnd, UINT flags) {
@@ -588,13 +579,6 @@ EXPORT BOOL IsWindow(HWND hwnd) {
 	return ok;
 }
 
-EXPORT BOOL IsWindowVisible(HWND hwnd) {
-	if (!lock()) return 0;
-	int ok = viewable(W(hwnd));
-	unlock();
-	return ok;
-}
-
 EXPORT HWND GetDesktopWindow(void) {
 	if (!lock()) return NULL;
 	Window w = ROOT;
@@ -626,52 +610,6 @@ EXPORT HWND GetForegroundWindow(void) {
 	return H(w);
 }
 
-/* The process of the X client that created the window, as the X server knows it (X-Resource QueryClientIds,
-   PID mask); 0 when the server cannot tell (e.g. a remote client). */
-static DWORD client_pid(Window w) {
-	int opcode, ev, er;
-	DWORD pid = 0;
-	if (!XQueryExtension(dpy, "X-Resource", &opcode, &ev, &er)) return 0;
-	trap();
-	LockDisplay(dpy);
-	struct { CARD8 reqType, minor; CARD16 length; CARD32 numSpecs, client, mask; } *req = _XGetRequest(dpy, opcode, 16);
-	req->minor = 4;            /* X_XResQueryClientIds */
-	req->numSpecs = 1;
-	req->client = (CARD32)w;
-	req->mask = 2;             /* XRES_CLIENT_ID_PID_MASK */
-	struct { BYTE type, pad; CARD16 seq; CARD32 length, numIds, pad1, pad2, pad3, pad4, pad5; } rep;
-	if (_XReply(dpy, (xReply *)&rep, 0, xFalse)) {
-		size_t n = (size_t)rep.length * 4;
-		CARD32 *d = n ? malloc(n) : NULL;
-		if (d) {
-			_XRead(dpy, (char *)d, n);
-			/* ClientIdValue: client, mask, length (bytes), value... */
-			for (size_t i = 0; rep.numIds-- > 0 && i + 3 <= n / 4; i += 3 + d[i + 2] / 4)
-				if (d[i + 1] == 2 && d[i + 2] >= 4) pid = d[i + 3];
-			free(d);
-		}
-	}
-	UnlockDisplay(dpy);
-	SyncHandle();
-	untrap();
-	return pid;
-}
-
-/* The process id of the window's X client; the "thread id" is the X client that created the window (the
-   resource-id base of its id). */
-EXPORT DWORD GetWindowThreadProcessId(HWND hwnd, DWORD *pid) {
-	if (!lock()) return 0;
-	Window w = W(hwnd);
-	DWORD tid = 0, p = 0;
-	if (alive(w, NULL)) {
-		p = client_pid(w);
-		tid = (DWORD)(w & ~(Window)dpy->resource_mask);
-	} else errno = ERROR_INVALID_WINDOW_HANDLE;
-	if (pid) *pid = p;
-	unlock();
-	return tid;
-}
-
 /* X windows have no dialog control ids. */
 EXPORT HWND GetDlgItem(HWND hdlg, int id) {
 	if (!lock()) return NULL;
@@ -689,14 +627,7 @@ EXPORT BOOL SetWindowPos(HWND hwnd, HWND after, int x, int y, int cx, int cy, UI
 	if (!alive(f, NULL)) { errno = ERROR_INVALID_WINDOW_HANDLE; unlock(); return 0; }
 	XWindowChanges c;
 	unsigned mask = 0;
-	if (!(flags & 0x0002)) { /* SWP_NOMOVE */
-		Window p = parent_of(w), child;
-		int px = 0, py = 0;
-		if (p) { RECT r; client_rect(p, &r); px = r.left; py = r.top; }
-		(void)child;
-		c.x = x; c.y = y; mask |= CWX | CWY;
-		(void)px; (void)py;
-	}
+	if (!(flags & 0x0002)) { c.x = x; c.y = y; mask |= CWX | CWY; } /* SWP_NOMOVE; x, y in the parent's client area */
 	if (!(flags & 0x0001) && cx > 0 && cy > 0) { c.width = cx; c.height = cy; mask |= CWWidth | CWHeight; }
 	if (!(flags & 0x0004)) { /* SWP_NOZORDER */
 		intptr_t a = (intptr_t)after;
@@ -875,6 +806,8 @@ EXPORT BOOL RegisterHotKey(HWND hwnd, int id, int mods, int vk) {
 		h = calloc(1, sizeof *h);
 		h->hwnd = W(hwnd); h->id = id; h->mods = mods; h->vk = vk; h->code = code;
 		h->xmods = (mods & 1 ? Mod1Mask : 0) | (mods & 2 ? ControlMask : 0) | (mods & 4 ? ShiftMask : 0) | (mods & 8 ? Mod4Mask : 0);
+		if (XkbKeycodeToKeysym(hk_dpy, code, 0, 0) != s) /* the key's symbol is on a higher level of its key */
+			h->xmods |= XkbKeycodeToKeysym(hk_dpy, code, 0, 1) == s ? ShiftMask : s == XK_Break ? ControlMask : 0;
 		for (hotkey *o = hotkeys; o; o = o->next) if (o->code == code && o->xmods == h->xmods) { free(h); h = NULL; break; }
 		if (h && grab(h, 1)) { h->next = hotkeys; hotkeys = h; ok = 1; }
 		else { if (h) { grab(h, 0); free(h); } errno = ERROR_HOTKEY_ALREADY_REGISTERED; }
@@ -907,7 +840,6 @@ typedef struct hook { int type; HOOKPROC proc; pthread_t thread; struct hook *ne
 static hook *hooks;            /* newest first */
 static pthread_mutex_t hooks_lock = PTHREAD_MUTEX_INITIALIZER;
 static __thread hook *current_hook;
-static __thread WPARAM current_wp;
 
 EXPORT HANDLE SetWindowsHookExW(int type, HOOKPROC proc, HANDLE hmod, DWORD tid) {
 	(void)hmod; (void)tid;
@@ -952,11 +884,10 @@ EXPORT LRESULT CallNextHookEx(HANDLE hhk, int code, WPARAM wp, LPARAM lp) {
 	if (!cur) return 0;
 	pthread_mutex_lock(&hooks_lock);
 	hook *next = NULL;
-	for (hook *p = hooks; p; p = p->next) if (p == cur) { next = p->next; break; }
-	int type = cur->type;
+	int type = 0;
+	for (hook *p = hooks; p; p = p->next) if (p == cur) { next = p->next; type = p->type; break; }
 	pthread_mutex_unlock(&hooks_lock);
 	if (!next) return 0;
-	(void)current_wp;
 	return call_chain(next, type, code, wp, lp);
 }
 
@@ -1065,31 +996,6 @@ EXPORT UINT SendInput(UINT n, INPUT *inputs, int cb) {
 	return done;
 }
 
-/* WinEvents: registered, never delivered (nothing raises accessibility events on this host). */
-typedef struct winevent { DWORD min, max; void *proc; struct winevent *next; } winevent;
-static winevent *winevents;
-static pthread_mutex_t we_lock = PTHREAD_MUTEX_INITIALIZER;
-
-EXPORT HANDLE SetWinEventHook(DWORD min, DWORD max, HANDLE hmod, void *proc, DWORD pid, DWORD tid, DWORD flags) {
-	(void)hmod; (void)pid; (void)tid; (void)flags;
-	if (!proc || min > max) { errno = ERROR_INVALID_PARAMETER; return NULL; }
-	winevent *w = calloc(1, sizeof *w);
-	w->min = min; w->max = max; w->proc = proc;
-	pthread_mutex_lock(&we_lock);
-	w->next = winevents; winevents = w;
-	pthread_mutex_unlock(&we_lock);
-	return w;
-}
-
-EXPORT BOOL UnhookWinEvent(HANDLE h) {
-	int ok = 0;
-	pthread_mutex_lock(&we_lock);
-	for (winevent **p = &winevents; *p; p = &(*p)->next)
-		if (*p == h) { *p = ((winevent *)h)->next; free(h); ok = 1; break; }
-	pthread_mutex_unlock(&we_lock);
-	return ok;
-}
-
 /* SystemParametersInfo: drop shadows (none without a compositing manager) and font smoothing (Xft.antialias)
    kept per process as this host has no system-wide setting to write. */
 static int spi_init, spi_dropshadow, spi_fontsmoothing;
@@ -1125,27 +1031,51 @@ typedef struct { int kind; int nrects; RECT *rects; } gdiregion;
 typedef struct { int kind; Window win; int whole; gdibitmap *sel; gdibitmap *def; } gdidc;  /* win 0 = memory DC */
 typedef struct { int kind; int w, h, xhot, yhot, shared; uint32_t *argb; } gdiicon;
 
+static void *track(void *p);
+static void untrack(void *p);
 static gdibitmap *new_bitmap(int w, int h, int bpp) {
 	gdibitmap *b = calloc(1, sizeof *b);
 	b->kind = OBJ_BITMAP; b->w = w; b->h = h; b->bpp = bpp;
 	b->stride = bpp == 1 ? ((w + 31) / 32) * 4 : w * 4;
 	b->bits = calloc((size_t)b->stride * (h ? h : 1), 1);
-	return b;
+	return track(b);
 }
-static void *as(void *p, int kind) { return p && *(int *)p == kind ? p : NULL; }
+/* Live GDI handles: a handle is used only when this library made it and it is not yet deleted. */
+static void **live;
+static size_t nlive, caplive;
+static pthread_mutex_t live_lock = PTHREAD_MUTEX_INITIALIZER;
+static void *track(void *p) {
+	pthread_mutex_lock(&live_lock);
+	if (nlive == caplive) { caplive = caplive ? caplive * 2 : 64; live = realloc(live, caplive * sizeof *live); }
+	live[nlive++] = p;
+	pthread_mutex_unlock(&live_lock);
+	return p;
+}
+static void untrack(void *p) {
+	pthread_mutex_lock(&live_lock);
+	for (size_t i = 0; i < nlive; ++i) if (live[i] == p) { live[i] = live[--nlive]; break; }
+	pthread_mutex_unlock(&live_lock);
+}
+static void *as(void *p, int kind) {
+	int found = 0;
+	pthread_mutex_lock(&live_lock);
+	for (size_t i = 0; i < nlive && !found; ++i) found = live[i] == p;
+	pthread_mutex_unlock(&live_lock);
+	return found && *(int *)p == kind ? p : NULL;
+}
 
-EXPORT HANDLE GetDC(HWND hwnd) {
+static HANDLE window_dc(HWND hwnd) {
 	if (!lock()) return NULL;
 	Window w = hwnd ? W(hwnd) : ROOT;
 	gdidc *dc = NULL;
-	if (alive(w, NULL)) { dc = calloc(1, sizeof *dc); dc->kind = OBJ_DC; dc->win = w; }
+	if (alive(w, NULL)) { dc = track(calloc(1, sizeof *dc)); dc->kind = OBJ_DC; dc->win = w; }
 	else errno = ERROR_INVALID_WINDOW_HANDLE;
 	unlock();
 	return dc;
 }
 
 EXPORT HANDLE GetWindowDC(HWND hwnd) {
-	gdidc *dc = GetDC(hwnd);
+	gdidc *dc = window_dc(hwnd);
 	if (dc) dc->whole = 1;
 	return dc;
 }
@@ -1154,6 +1084,7 @@ EXPORT int ReleaseDC(HWND hwnd, HANDLE hdc) {
 	gdidc *dc = as(hdc, OBJ_DC);
 	(void)hwnd;
 	if (!dc || !dc->win) return 0;
+	untrack(dc);
 	dc->kind = 0;
 	free(dc);
 	return 1;
@@ -1161,7 +1092,7 @@ EXPORT int ReleaseDC(HWND hwnd, HANDLE hdc) {
 
 EXPORT HANDLE CreateCompatibleDC(HANDLE hdc) {
 	(void)hdc;
-	gdidc *dc = calloc(1, sizeof *dc);
+	gdidc *dc = track(calloc(1, sizeof *dc));
 	dc->kind = OBJ_DC;
 	dc->def = new_bitmap(1, 1, 1);
 	dc->sel = dc->def;
@@ -1173,7 +1104,8 @@ EXPORT BOOL DeleteDC(HANDLE hdc) {
 	gdidc *dc = as(hdc, OBJ_DC);
 	if (!dc || dc->win) { errno = ERROR_INVALID_HANDLE; return 0; }
 	if (dc->sel) dc->sel->selected = 0;
-	free(dc->def->bits); free(dc->def);
+	untrack(dc->def); free(dc->def->bits); free(dc->def);
+	untrack(dc);
 	dc->kind = 0;
 	free(dc);
 	return 1;
@@ -1200,8 +1132,8 @@ EXPORT HANDLE SelectObject(HANDLE hdc, HANDLE obj) {
 EXPORT BOOL DeleteObject(HANDLE obj) {
 	gdibitmap *b = as(obj, OBJ_BITMAP);
 	gdiregion *r = as(obj, OBJ_REGION);
-	if (b && !b->selected) { b->kind = 0; free(b->bits); free(b); return 1; }
-	if (r) { r->kind = 0; free(r->rects); free(r); return 1; }
+	if (b && !b->selected) { untrack(b); b->kind = 0; free(b->bits); free(b); return 1; }
+	if (r) { untrack(r); r->kind = 0; free(r->rects); free(r); return 1; }
 	return 0;
 }
 
@@ -1329,7 +1261,7 @@ EXPORT int GetDIBits(HANDLE hdc, HANDLE hbm, UINT start, UINT lines, void *bits,
 }
 
 EXPORT HANDLE CreateRectRgn(int x1, int y1, int x2, int y2) {
-	gdiregion *r = calloc(1, sizeof *r);
+	gdiregion *r = track(calloc(1, sizeof *r));
 	r->kind = OBJ_REGION;
 	r->nrects = 1;
 	r->rects = malloc(sizeof(RECT));
@@ -1387,7 +1319,7 @@ EXPORT BOOL GetCursorInfo(CURSORINFO *ci) {
 	int ok = img != NULL;
 	if (ok) {
 		if (!cursor_icon || img->cursor_serial != cursor_serial) {
-			gdiicon *ic = calloc(1, sizeof *ic);
+			gdiicon *ic = track(calloc(1, sizeof *ic));
 			ic->kind = OBJ_ICON; ic->w = img->width; ic->h = img->height; ic->xhot = img->xhot; ic->yhot = img->yhot;
 			ic->shared = 1;
 			ic->argb = malloc(sizeof(uint32_t) * ic->w * ic->h);
@@ -1407,7 +1339,7 @@ EXPORT BOOL GetCursorInfo(CURSORINFO *ci) {
 EXPORT HANDLE CopyIcon(HANDLE h) {
 	gdiicon *s = as(h, OBJ_ICON);
 	if (!s) { errno = ERROR_INVALID_HANDLE; return NULL; }
-	gdiicon *c = malloc(sizeof *c);
+	gdiicon *c = track(malloc(sizeof *c));
 	*c = *s;
 	c->shared = 0;
 	c->argb = malloc(sizeof(uint32_t) * s->w * s->h);
@@ -1418,7 +1350,7 @@ EXPORT HANDLE CopyIcon(HANDLE h) {
 EXPORT BOOL DestroyIcon(HANDLE h) {
 	gdiicon *s = as(h, OBJ_ICON);
 	if (!s) { errno = ERROR_INVALID_HANDLE; return 0; }
-	if (!s->shared) { s->kind = 0; free(s->argb); free(s); }
+	if (!s->shared) { untrack(s); s->kind = 0; free(s->argb); free(s); }
 	return 1;
 }
 
@@ -1438,29 +1370,6 @@ EXPORT BOOL GetIconInfo(HANDLE h, ICONINFO *ii) {
 	ii->fIcon = 0;
 	ii->xHotspot = s->xhot; ii->yHotspot = s->yhot;
 	ii->hbmMask = mask; ii->hbmColor = color;
-	return 1;
-}
-
-/* Draws the icon (alpha blended, scaled to cx x cy when given) into the bitmap of a memory DC. */
-EXPORT BOOL DrawIconEx(HANDLE hdc, int x, int y, HANDLE h, int cx, int cy, UINT step, HANDLE brush, UINT flags) {
-	gdidc *dc = as(hdc, OBJ_DC);
-	gdiicon *s = as(h, OBJ_ICON);
-	(void)step; (void)brush; (void)flags;
-	if (!dc || dc->win || !s || dc->sel->bpp != 32) { errno = ERROR_INVALID_PARAMETER; return 0; }
-	if (cx <= 0) cx = s->w;
-	if (cy <= 0) cy = s->h;
-	gdibitmap *d = dc->sel;
-	for (int j = 0; j < cy; ++j)
-		for (int i = 0; i < cx; ++i) {
-			int tx = x + i, ty = y + j;
-			if (tx < 0 || ty < 0 || tx >= d->w || ty >= d->h) continue;
-			uint32_t v = s->argb[(j * s->h / cy) * s->w + (i * s->w / cx)], a = v >> 24;
-			uint32_t *p = &((uint32_t *)(d->bits + ty * d->stride))[tx];
-			uint32_t r = (((v >> 16) & 255) * a + ((*p >> 16) & 255) * (255 - a)) / 255;
-			uint32_t g = (((v >> 8) & 255) * a + ((*p >> 8) & 255) * (255 - a)) / 255;
-			uint32_t b = ((v & 255) * a + (*p & 255) * (255 - a)) / 255;
-			*p = (*p & 0xFF000000) | (r << 16) | (g << 8) | b;
-		}
 	return 1;
 }
 
@@ -1834,13 +1743,6 @@ static const char *const role_text[] = {
 	"equation", "drop down button", "menu button", "grid drop down button", "white space", "page tab list", "clock",
 	"split button", "IP address", "outline button",
 };
-static const char *const state_text[] = {
-	"unavailable", "selected", "focused", "pressed", "checked", "mixed", "read only", "hot tracked", "default",
-	"expanded", "collapsed", "busy", "floating", "marqueed", "animated", "invisible", "offscreen", "sizeable",
-	"moveable", "self voicing", "focusable", "selectable", "linked", "traversed", "multiple selectable",
-	"extended selectable", "alert low", "alert medium", "alert high", "protected", "has popup",
-};
-
 static UINT text_out(const char *s, WCHAR *buf, UINT cch) {
 	if (!buf) return (UINT)utf8_to_wide(s, NULL, 0);
 	return (UINT)copy_wide(s, buf, (int)cch);
@@ -1849,13 +1751,6 @@ static UINT text_out(const char *s, WCHAR *buf, UINT cch) {
 EXPORT UINT GetRoleTextW(DWORD role, WCHAR *buf, UINT cch) {
 	const char *s = role < sizeof role_text / sizeof role_text[0] && role_text[role] ? role_text[role] : "unknown object";
 	return text_out(s, buf, cch);
-}
-
-EXPORT UINT GetStateTextW(DWORD bit, WCHAR *buf, UINT cch) {
-	if (bit == 0) return text_out("normal", buf, cch);
-	if (bit & (bit - 1)) return 0;
-	int i = __builtin_ctz(bit);
-	return i < (int)(sizeof state_text / sizeof state_text[0]) ? text_out(state_text[i], buf, cch) : 0;
 }
 
 /* The oleacc version this stand-in implements: 7.2 build 0.0 (the oleacc of Windows 10). */

@@ -25,45 +25,13 @@ namespace Solveto.ClickRecorder.Tests
     {
         #region UI thread and main window
 
-        static Thread _uiThread;
-        static Control _marshal;
-        static MainForm _main;
-
-        static void EnsureUi()
-        {
-            if (_marshal != null)
-                return;
-            AppDomain.CurrentDomain.UnhandledException += (s, e) => File.AppendAllText("/tmp/export-crash.txt", "UNHANDLED " + e.ExceptionObject + "\n");
-            var ready = new ManualResetEvent(false);
-            Exception error = null;
-            _uiThread = new Thread(() =>
-            {
-                try
-                {
-                    _marshal = new Control();
-                    _marshal.CreateControl();
-                    var h = _marshal.Handle;
-                }
-                catch (Exception ex) { error = ex; }
-                ready.Set();
-                try { Application.Run(); }
-                catch (Exception ex) { File.WriteAllText("/tmp/export-crash.txt", ex.ToString()); throw; }
-            });
-            _uiThread.SetApartmentState(ApartmentState.STA);
-            _uiThread.IsBackground = true;
-            _uiThread.Start();
-            ready.WaitOne();
-            if (error != null)
-                ExceptionDispatchInfo.Capture(error).Throw();
-        }
-
         /// <summary>Runs body on the UI thread while the dialog driver answers what it opens.</summary>
         static void Ui(Action body, DialogDriver driver = null, int timeoutSeconds = 60)
         {
-            EnsureUi();
+            var main = FormsHost.Main;
             Exception error = null;
             var done = new ManualResetEvent(false);
-            _marshal.BeginInvoke(new Action(() =>
+            main.BeginInvoke(new Action(() =>
             {
                 System.Windows.Forms.Timer timer = null;
                 try
@@ -92,27 +60,16 @@ namespace Solveto.ClickRecorder.Tests
         {
             try
             {
-                return (string)_marshal.Invoke(new Func<string>(() =>
+                return (string)FormsHost.Main.Invoke(new Func<string>(() =>
                     string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " '" + f.Text + "'"))));
             }
             catch (Exception ex) { return ex.Message; }
         }
 
+        /// <summary>The main window the tests share (FormsHost, FormsTests.cs).</summary>
         static MainForm Main
         {
-            get
-            {
-                if (_main == null)
-                {
-                    var driver = new DialogDriver();
-                    Ui(() =>
-                    {
-                        _main = MainForm.Current ?? new MainForm();
-                        _main.Show();
-                    }, driver);
-                }
-                return _main;
-            }
+            get { return FormsHost.Main; }
         }
 
         #endregion
@@ -177,13 +134,20 @@ namespace Solveto.ClickRecorder.Tests
             s.ImageDirectory = ImageDirectoryMethod.Windows;
             s.ImageNumberingRule = ImageNumberingRule.AutoReset;
             s.OpenAfterSave = false;
-            s.HtmlTemplate = "";
-            s.WordTemplate = "";
+            // the templates beside the program (the test host is the process here, so they are named by path,
+            // as the Options dialog's template boxes do)
+            s.HtmlTemplate = Path.Combine(OutputDir, "Templates", "en", "Normal.htm");
+            s.WordTemplate = Path.Combine(OutputDir, "Templates", "en", "Normal.doc");
             s.WordDocTemplate = "";
             s.IsImageResizeByPropertyWord = false;
             s.IsImageResizeByPropertyHtml = false;
             if (change != null)
                 change(s);
+        }
+
+        static string OutputDir
+        {
+            get { return Path.GetDirectoryName(typeof(ExportTests).Assembly.Location); }
         }
 
         static string NewDir()
@@ -486,8 +450,15 @@ namespace Solveto.ClickRecorder.Tests
         public void SetupWordAddinInstallsThenSaysAlreadySetUp()
         {
             string startup = NewDir();
-            string version = Environment.GetEnvironmentVariable("WORD_STANDIN_VERSION");
             Environment.SetEnvironmentVariable("WORD_STANDIN_STARTUP", startup);
+            // the add-in is copied from beside the program: under the test host that is the host's folder
+            string source = Path.Combine(Application.StartupPath, "ClickRecMacros.dot");
+            bool copied = false;
+            if (!File.Exists(source))
+            {
+                File.Copy(Path.Combine(OutputDir, "ClickRecMacros.dot"), source);
+                copied = true;
+            }
             try
             {
                 var main = Main;
@@ -496,7 +467,7 @@ namespace Solveto.ClickRecorder.Tests
                 RunCommand("SetupWordAddin", driver);
                 string installed = Path.Combine(startup, "ClickRecMacros.dot");
                 Assert.True(File.Exists(installed), string.Join(" | ", driver.Seen));
-                Assert.Equal(File.ReadAllBytes(Path.Combine(Application.StartupPath, "ClickRecMacros.dot")), File.ReadAllBytes(installed));
+                Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(installed));
                 Assert.Equal(new[] { string.Format(Resources.WordAddinSetupConfirm, "ClickRecMacros.dot"), Resources.WordAddinSetupDone }, driver.Messages);
 
                 // the second run: already set up (Cancel keeps it)
@@ -509,6 +480,8 @@ namespace Solveto.ClickRecorder.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("WORD_STANDIN_STARTUP", null);
+                if (copied)
+                    File.Delete(source);
             }
         }
 

@@ -38,6 +38,17 @@ namespace Solveto.ClickRecorder.Tests
 			MainForm main = null;
 			Exception error = null;
 			var ready = new ManualResetEvent(false);
+			// MainForm opens its first command-line argument as a document and ends the process when it cannot
+			// (MainForm.InitializeRecorder). In the test host that argument is the host's own ("--port"), so an
+			// empty document is saved under that name while the window is made.
+			string argDocument = null;
+			string[] args = Environment.GetCommandLineArgs();
+			if (args.Length > 1 && !System.IO.File.Exists(args[1]))
+			{
+				argDocument = System.IO.Path.GetFullPath(args[1]);
+				using (var empty = new UICaptureDocument())
+					empty.Save(argDocument, null);
+			}
 			var thread = new Thread(() =>
 			{
 				try
@@ -56,24 +67,52 @@ namespace Solveto.ClickRecorder.Tests
 			thread.IsBackground = true;
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
-			Assert.True(ready.WaitOne(TimeSpan.FromSeconds(120)), "main window did not start");
+			try
+			{
+				Assert.True(ready.WaitOne(TimeSpan.FromSeconds(120)), "main window did not start; open forms: " + OpenForms());
+			}
+			finally
+			{
+				if (argDocument != null)
+					System.IO.File.Delete(argDocument);
+			}
 			if (error != null)
 				throw new Exception("main window failed", error);
 			return main;
 		}
 
-		/// <summary>Runs the action on the main window's thread.</summary>
+		static string OpenForms()
+		{
+			try
+			{
+				return string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " '" + f.Text + "'"));
+			}
+			catch (Exception ex)
+			{
+				return ex.Message;
+			}
+		}
+
+		/// <summary>Runs the action on the main window's thread (at most 2 minutes).</summary>
 		public static void Ui(Action action)
 		{
 			var main = Main;
 			Exception error = null;
-			main.Invoke((MethodInvoker)(() =>
+			if (!main.InvokeRequired)
+			{
+				action();
+				return;
+			}
+			var done = new ManualResetEvent(false);
+			main.BeginInvoke((MethodInvoker)(() =>
 			{
 				try { action(); }
 				catch (Exception ex) { error = ex; }
+				finally { done.Set(); }
 			}));
+			Assert.True(done.WaitOne(TimeSpan.FromSeconds(120)), "UI call timed out; open forms: " + OpenForms());
 			if (error != null)
-				throw new Exception(error.Message, error);
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 		}
 
 		public static T Ui<T>(Func<T> func)
@@ -116,7 +155,7 @@ namespace Solveto.ClickRecorder.Tests
 				finally { timer.Stop(); timer.Dispose(); }
 			});
 			if (error != null)
-				throw new Exception(error.Message, error);
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 			Assert.True(seen, typeof(TForm).Name + " was not shown");
 		}
 

@@ -134,7 +134,7 @@ namespace Solveto.ClickRecorder.Tests
 			Run("Delete");
 			RunClosingAbout("FileSave");
 			Assert.True(SpinWait.SpinUntil(() => FormsHost.Ui(() => main.Enabled), TimeSpan.FromSeconds(60)));
-			FormsHost.Ui(() => { });
+			Run("FileNew");         // closes the file
 			using (var saved = (UICaptureDocument)CaptureDocument.Load(path))
 				Assert.Equal(2, saved.Count());
 		}
@@ -156,7 +156,7 @@ namespace Solveto.ClickRecorder.Tests
 			Assert.Equal(0, FormsHost.Ui(() => Tree.Nodes.Count));
 			Assert.Null(FormsHost.Ui(() => main.SelectedItem));
 			Assert.Null(FormsHost.Ui(() => main.Document.Uri));
-			Assert.Equal(ProductAssembly.Default.Title ?? "Click Recorder", FormsHost.Ui(() => main.Text));
+			Assert.Equal("Click Recorder", FormsHost.Ui(() => main.Text));
 			Update("FileNew");
 			Assert.False(Enabled("FileNew"));
 			Assert.False(Enabled("FileSave"));
@@ -175,6 +175,68 @@ namespace Solveto.ClickRecorder.Tests
 			Assert.Equal(new[] { items[0], items[2] }, FormsHost.Ui(() => Main.Document.ToArray()));
 			Assert.Same(items[2], FormsHost.Ui(() => Main.SelectedItem));
 			Assert.Equal(2, FormsHost.Ui(() => Tree.Nodes.Count));
+		}
+
+		/// <summary>Runs a command and answers the message box it shows with the button of the given text.</summary>
+		static void RunAnswering(string command, string answer)
+		{
+			bool asked = false;
+			FormsHost.Ui(() =>
+			{
+				var timer = new System.Windows.Forms.Timer { Interval = 100 };
+				timer.Tick += (s, e) =>
+				{
+					foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+					{
+						if (!f.Visible || f is MainForm)
+							continue;
+						var button = FindButton(f, answer);
+						if (button != null)
+						{
+							asked = true;
+							button.PerformClick();
+						}
+					}
+				};
+				timer.Start();
+				try { Cm.Execute(command); }
+				finally { timer.Stop(); timer.Dispose(); }
+			});
+			Assert.True(asked, "no question was asked");
+		}
+
+		static Button FindButton(Control parent, string text)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				var b = c as Button;
+				if (b != null && b.Text.Replace("&", "") == text)
+					return b;
+				b = FindButton(c, text);
+				if (b != null)
+					return b;
+			}
+			return null;
+		}
+
+		[Fact]
+		public void DeleteOfAChildItemAsksFirst()
+		{
+			var group = new CaptureGroupItem(CaptureItemType.MouseClickGroup);
+			var child = ModelFactory.Click("Child", Color.Red, CaptureItemType.MouseDown);
+			group.ChildItems.Add(child);
+			var other = ModelFactory.Click("Other", Color.Blue);
+			FormsHost.SetItems(group, other);
+			FormsHost.Ui(() => group.TreeNode.Expand());
+			Select(child);
+			Assert.Same(child, FormsHost.Ui(() => Main.SelectedItem));
+
+			RunAnswering("Delete", "No");
+			Assert.Same(group, FormsHost.Ui(() => child.Parent));
+
+			RunAnswering("Delete", "Yes");
+			Assert.Null(FormsHost.Ui(() => child.Parent));
+			Assert.Empty(FormsHost.Ui(() => group.ChildItems.ToArray()));
 		}
 
 		[Fact]
@@ -360,8 +422,9 @@ namespace Solveto.ClickRecorder.Tests
 			Run("View200");
 			Assert.Equal(2.0, FormsHost.Ui(() => box.ScaleImage));
 			Update("View200");
-			Assert.True(FormsHost.Ui(() => Cm["View200"].RadioChecked));
-			Assert.False(FormsHost.Ui(() => Cm["View100"].RadioChecked));
+			var view = FormsHost.Field<ToolStripMenuItem>(Main, "_ViewMenu");
+			Assert.True(FormsHost.Ui(() => view.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "200%").Checked));
+			Assert.False(FormsHost.Ui(() => view.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "100%").Checked));
 
 			Run("View400");
 			Assert.Equal(4.0, FormsHost.Ui(() => box.ScaleImage));

@@ -737,21 +737,21 @@ namespace Solveto.ClickRecorder
             {
                 try
                 {
-                int n = 0;
-                foreach (CaptureItem item in items)
-                {
-                    writer.Write(item);
-                    n++;
-                    progressForm.ProgressValue = n;
-                }
+                    int n = 0;
+                    foreach (CaptureItem item in items)
+                    {
+                        writer.Write(item);
+                        n++;
+                        progressForm.ProgressValue = n;
+                    }
                 }
                 finally
                 {
-                if (fClose)
-                {
-                    writer.Close();
-                }
-                progressForm.ProgressValue = count + 1;
+                    if (fClose)
+                    {
+                        writer.Close();
+                    }
+                    progressForm.ProgressValue = count + 1;
                 }
             }
         }

@@ -1378,7 +1378,7 @@ namespace Solveto.ClickRecorder
                     if (image == null)
                         return;
 
-                    Clipboard.SetImage(image);
+                    Clipboard.SetImage((Image)image.Clone());    // a clipboard that keeps the object (Mono) gets its own copy
                 }
             }
             catch (Exception E)
