@@ -225,7 +225,7 @@ namespace Solveto.ClickRecorder.Tests
 	/// <summary>A target with a fixed picture, standing for a captured window.</summary>
 	internal class PictureTarget : TargetInfo
 	{
-		readonly ScreenImage _Image;
+		ScreenImage _Image;
 
 		public PictureTarget(Color color, Rectangle bounds)
 		{
@@ -239,11 +239,63 @@ namespace Solveto.ClickRecorder.Tests
 		public override Rectangle Bounds { get; }
 
 		public override ScreenImage ScreenImage => _Image;
+
+		public override bool DisposeScreenImage()
+		{
+			if (_Image == null)
+				return false;
+			_Image.Dispose();
+			_Image = null;
+			return true;
+		}
 	}
 
 	[Collection("MainForm")]
-	public class FormsTests
+	public class FormsTests : IDisposable
 	{
+		// The tests change the user's settings through the dialog; each test puts them back afterwards.
+		readonly Dictionary<string, object> _Settings;
+		readonly Dictionary<string, object> _CaptureSettings;
+		readonly bool _DrawMouseCursor, _HilightControl;
+
+		public FormsTests()
+		{
+			_Settings = Snapshot((System.Configuration.ApplicationSettingsBase)FormsHost.Settings);
+			_CaptureSettings = Snapshot(CaptureSettings.Default);
+			var opt = FormsHost.Main.Recorder.Options;
+			_DrawMouseCursor = FormsHost.Ui(() => opt.fDrawMouseCursor);
+			_HilightControl = FormsHost.Ui(() => opt.fHilightControl);
+		}
+
+		public void Dispose()
+		{
+			var opt = FormsHost.Main.Recorder.Options;
+			FormsHost.Ui(() =>
+			{
+				opt.fDrawMouseCursor = _DrawMouseCursor;
+				opt.fHilightControl = _HilightControl;
+				Restore((System.Configuration.ApplicationSettingsBase)FormsHost.Settings, _Settings);
+				Restore(CaptureSettings.Default, _CaptureSettings);
+			});
+		}
+
+		static Dictionary<string, object> Snapshot(System.Configuration.ApplicationSettingsBase s)
+		{
+			var values = new Dictionary<string, object>();
+			foreach (System.Configuration.SettingsProperty p in s.Properties)
+				if (p.Attributes[typeof(System.Configuration.UserScopedSettingAttribute)] != null)
+					values[p.Name] = s[p.Name];
+			return values;
+		}
+
+		static void Restore(System.Configuration.ApplicationSettingsBase s, Dictionary<string, object> values)
+		{
+			foreach (var pair in values)
+				if (!Equals(s[pair.Key], pair.Value))
+					s[pair.Key] = pair.Value;
+			s.Save();
+		}
+
 		static CaptureMouseItem NewItem(string text, Color color, Rectangle bounds)
 		{
 			var item = new CaptureMouseItem(CaptureItemType.MouseClick, 0, Keys.None);
@@ -374,6 +426,10 @@ namespace Solveto.ClickRecorder.Tests
 					var rtf = FormsHost.Field<RichTextBox>(f, "rtf");
 					text = rtf.Text;
 					Assert.True(rtf.ReadOnly);
+					// With images: the pictures go through the clipboard, which is emptied after each one.
+					FormsHost.Field<CheckBox>(f, "chkShowImage").Checked = true;
+					Assert.False(f.IsDisposed);
+					Assert.Contains("Press the OK button", rtf.Text);
 					f.Close();
 				});
 
@@ -399,6 +455,7 @@ namespace Solveto.ClickRecorder.Tests
 				}
 			});
 			Assert.Equal(new Size(40, 40), before);
+			int iconBefore = FormsHost.Ui(() => second.TreeNode.ImageIndex);
 
 			FormsHost.RunModal<CompositeForm>(
 				() => FormsHost.Call(FormsHost.Main, "CompositeImage", null, EventArgs.Empty),
@@ -409,6 +466,7 @@ namespace Solveto.ClickRecorder.Tests
 				});
 
 			Assert.Equal(1, second.GetCompositionItemsCount(CaptureItemCompositionFlags.Items));
+			Assert.Equal(iconBefore + 1, FormsHost.Ui(() => second.TreeNode.ImageIndex));      // the composition icon
 			FormsHost.Ui(() =>
 			{
 				using (var img = (Bitmap)second.CreateImage(Color.White, CaptureItem.RenderOptions.Default))
@@ -437,6 +495,38 @@ namespace Solveto.ClickRecorder.Tests
 					Assert.Equal(Color.Blue.ToArgb(), img.GetPixel(5, 5).ToArgb());
 				}
 			});
+		}
+
+		[Fact]
+		public void DeleteUnusedImagesKeepsImagesACompositionDraws()
+		{
+			var first = NewItem("first", Color.Red, new Rectangle(0, 0, 40, 40));
+			var second = NewItem("second", Color.Blue, new Rectangle(20, 20, 40, 40));
+			first.Checked = false;
+			FormsHost.SetItems(first, second);
+			Action composite = () => FormsHost.Call(FormsHost.Main, "CompositeImage", null, EventArgs.Empty);
+
+			FormsHost.RunModal<CompositeForm>(composite, f =>
+			{
+				FormsHost.Field<NumericUpDown>(f, "_NumItems").Value = 1;
+				FormsHost.Field<Button>(f, "bOK").PerformClick();
+			});
+			FormsHost.Ui(() => FormsHost.Main.Document.DeleteUnusedImages());
+			Assert.True(first.ScreenImages.Any(), "the image the composition draws was deleted");
+			FormsHost.Ui(() =>
+			{
+				using (var img = (Bitmap)second.CreateImage(Color.White, CaptureItem.RenderOptions.Default))
+					Assert.Equal(Color.Red.ToArgb(), img.GetPixel(5, 5).ToArgb());
+			});
+
+			// Without the composition the unchecked item's image is unused and goes.
+			FormsHost.RunModal<CompositeForm>(composite, f =>
+			{
+				FormsHost.Field<Button>(f, "bClear").PerformClick();
+				FormsHost.Field<Button>(f, "bOK").PerformClick();
+			});
+			FormsHost.Ui(() => FormsHost.Main.Document.DeleteUnusedImages());
+			Assert.False(first.ScreenImages.Any());
 		}
 	}
 }
