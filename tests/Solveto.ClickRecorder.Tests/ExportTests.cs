@@ -76,22 +76,6 @@ namespace Solveto.ClickRecorder.Tests
 
         #region Document of several items
 
-        /// <summary>A target whose screen image is a plain bitmap (what the recorder would have captured).</summary>
-        class PictureTarget : TargetInfo
-        {
-            readonly ScreenImage _image;
-            readonly Rectangle _bounds;
-
-            public PictureTarget(Bitmap bmp, Point location)
-            {
-                _image = new ScreenImage(bmp, location);
-                _bounds = new Rectangle(location, bmp.Size);
-            }
-
-            public override Rectangle Bounds { get { return _bounds; } }
-            public override ScreenImage ScreenImage { get { return _image; } }
-        }
-
         static readonly Color[] ItemColors = { Color.FromArgb(255, 0, 0), Color.FromArgb(0, 160, 0), Color.FromArgb(0, 0, 255) };
         static readonly Keys[] ItemKeys = { Keys.A, Keys.B, Keys.C };
 
@@ -107,11 +91,8 @@ namespace Solveto.ClickRecorder.Tests
                 CommandManager.Default.Execute("FileNew");
                 for (int i = 0; i < ItemColors.Length; i++)
                 {
-                    var bmp = new Bitmap(80, 50);
-                    using (var g = Graphics.FromImage(bmp))
-                        g.Clear(ItemColors[i]);
                     var item = new CaptureKeyItem(ItemKeys[i]);
-                    item.Targets.Add(new PictureTarget(bmp, new Point(100 + 100 * i, 100)));
+                    item.Targets.Add(new ColorImageTarget(new Rectangle(100 + 100 * i, 100, 80, 50), ItemColors[i]));
                     main.CaptureOptions.AddNewCaptureItem(item);
                     item.DrawMouseCursor = false;
                     item.HilightControl = false;
@@ -136,8 +117,8 @@ namespace Solveto.ClickRecorder.Tests
             s.OpenAfterSave = false;
             // the templates beside the program (the test host is the process here, so they are named by path,
             // as the Options dialog's template boxes do)
-            s.HtmlTemplate = Path.Combine(OutputDir, "Templates", "en", "Normal.htm");
-            s.WordTemplate = Path.Combine(OutputDir, "Templates", "en", "Normal.doc");
+            s.HtmlTemplate = Path.Combine(OutputDir, "Templates", "Normal.htm");
+            s.WordTemplate = Path.Combine(OutputDir, "Templates", "Normal.doc");
             s.WordDocTemplate = "";
             s.IsImageResizeByPropertyWord = false;
             s.IsImageResizeByPropertyHtml = false;

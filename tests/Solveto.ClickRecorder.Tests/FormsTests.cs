@@ -222,34 +222,6 @@ namespace Solveto.ClickRecorder.Tests
 		}
 	}
 
-	/// <summary>A target with a fixed picture, standing for a captured window.</summary>
-	internal class PictureTarget : TargetInfo
-	{
-		ScreenImage _Image;
-
-		public PictureTarget(Color color, Rectangle bounds)
-		{
-			var bmp = new Bitmap(bounds.Width, bounds.Height);
-			using (var g = Graphics.FromImage(bmp))
-				g.Clear(color);
-			_Image = new ScreenImage(bmp, bounds.Location);
-			Bounds = bounds;
-		}
-
-		public override Rectangle Bounds { get; }
-
-		public override ScreenImage ScreenImage => _Image;
-
-		public override bool DisposeScreenImage()
-		{
-			if (_Image == null)
-				return false;
-			_Image.Dispose();
-			_Image = null;
-			return true;
-		}
-	}
-
 	[Collection("MainForm")]
 	public class FormsTests : IDisposable
 	{
@@ -303,7 +275,7 @@ namespace Solveto.ClickRecorder.Tests
 			item.Checked = true;
 			item.DrawMouseCursor = false;
 			item.HilightControl = false;
-			item.Targets.Add(new PictureTarget(color, bounds));
+			item.Targets.Add(new ColorImageTarget(bounds, color));
 			return item;
 		}
 
