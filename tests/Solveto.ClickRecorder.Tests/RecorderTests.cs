@@ -296,5 +296,76 @@ namespace Solveto.ClickRecorder.Tests
                 }
             });
         }
+
+        /// <summary>
+        /// Record > Start / Stop through the main window's own recorder and commands: a click sent with SendInput (from
+        /// the main window's thread, which owns the hooks) on another window becomes a new item of the main window's
+        /// document; the Pause hotkey toggles recording and activating the main window stops it.
+        /// </summary>
+        [Fact]
+        public void MainWindowRecordsAClickAndStopsByCommandHotkeyAndActivation()
+        {
+            var main = FormsHost.Main;
+            var cm = Solveto.Windows.Forms.Commands.CommandManager.Default;
+            var settings = Solveto.Properties.Settings.Default;
+            var startAction = settings.CaptureStartAction;
+            var playSound = settings.PlaySoundOnCapture;
+            TargetForm form = null;
+            Func<bool> running = () => FormsHost.Ui(() => main.Recorder.IsRunning);
+            Action hotKey = () => FormsHost.Ui(() => FormsHost.Call(main, "OnHotKey", main,
+                new Solveto.Windows.Forms.HotKeyEventArgs((int)Keys.Pause << 16)));
+            try
+            {
+                settings.CaptureStartAction = CaptureStartAction.None;
+                // Xvfb has no sound card; with the capture sound on, the host then ran at full CPU and the main
+                // window's later background saves (ThreadPool) never ended, so the sound is off here.
+                settings.PlaySoundOnCapture = false;
+                var doc = FormsHost.Ui(() => main.Document);
+                var before = FormsHost.Ui(() => doc.ItemsRecursive().ToList());
+                FormsHost.Ui(() => { form = new TargetForm(); form.Show(); form.Activate(); });
+                Thread.Sleep(500);
+
+                FormsHost.Ui(() => cm.Execute("RecordStart"));
+                Assert.True(running(), "RecordStart did not start recording");
+                FormsHost.Ui(() => cm["RecordStop"].OnUpdate(EventArgs.Empty));
+                Assert.True(FormsHost.Ui(() => cm["RecordStop"].Enabled), "RecordStop is not enabled while recording");
+                var ptButton = FormsHost.Ui(() => form.Button.PointToScreen(new Point(30, 25)));
+                FormsHost.Ui(() => Click(ptButton));
+                var end = DateTime.UtcNow.AddSeconds(5);
+                while (DateTime.UtcNow < end && FormsHost.Ui(() => form.ClickCount == 0 || doc.ItemsRecursive().Count() == before.Count))
+                    Thread.Sleep(20);
+                Thread.Sleep(300);
+                FormsHost.Ui(() => cm.Execute("RecordStop"));
+                Assert.False(running(), "RecordStop did not stop recording");
+                Assert.Null(main.Recorder.LastException);
+                var item = Assert.IsType<CaptureMouseItem>(Assert.Single(FormsHost.Ui(() => doc.ItemsRecursive().Except(before).ToList())));
+                Assert.Equal(ptButton, item.MouseLocation);
+                Assert.Contains(form.Button.Text, FormsHost.Ui(() => TextOf(item)));
+
+                // the Pause / Cancel hotkey toggles
+                hotKey();
+                Assert.True(running(), "the hotkey did not start recording");
+                hotKey();
+                Assert.False(running(), "the hotkey did not stop recording");
+
+                // activating the main window stops recording. Xvfb runs no window manager, so Form.Activate never
+                // makes a window active under Mono (Form.ActiveForm stays null): raise Activated as WM_ACTIVATE does.
+                FormsHost.Ui(() => cm.Execute("RecordStart"));
+                Assert.True(running(), "RecordStart did not start recording again");
+                FormsHost.Ui(() => FormsHost.Call(main, "OnActivated", EventArgs.Empty));
+                Assert.False(running(), "activating the main window did not stop recording");
+            }
+            finally
+            {
+                FormsHost.Ui(() =>
+                {
+                    main.Recorder.Stop();
+                    if (form != null)
+                        form.Dispose();
+                });
+                settings.CaptureStartAction = startAction;
+                settings.PlaySoundOnCapture = playSound;
+            }
+        }
     }
 }
