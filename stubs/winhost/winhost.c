@@ -1,8 +1,8 @@
 /*
- * winhost.c -- STAND-IN FOR WINDOWS (user32, gdi32, oleacc, oleaut32, ole32) ON LINUX/X11.
+ * winhost.c -- STAND-IN FOR WINDOWS (user32, gdi32, oleacc, oleaut32) ON LINUX/X11.
  *
  * This is not part of the product.  It is a plain stand-in for the Windows host, used only when the program
- * runs under Mono on Linux: App.config maps user32, gdi32, oleacc, oleaut32 and ole32 (os="!windows", with and without
+ * runs under Mono on Linux: App.config maps user32, gdi32, oleacc and oleaut32 (os="!windows", with and without
  * ".dll") to libwinhost.so beside the program; build/winhost.props builds it during `dotnet build` on Linux:
  *   gcc -shared -fPIC -O2 -Wall -fvisibility=hidden -o libwinhost.so winhost.c -lX11 -lXtst -lXfixes -lpthread
  * (Debian: libx11-dev, libxtst-dev, libxfixes-dev).  dwmapi is not mapped: Linux is a host without DWM.
@@ -1421,19 +1421,6 @@ EXPORT HRESULT VariantClear(VARIANT *v) {
 	else if ((v->vt == VT_DISPATCH || v->vt == VT_UNKNOWN) && v->u.punkVal) v->u.punkVal->v->Release(v->u.punkVal);
 	v->vt = VT_EMPTY;
 	v->u.llVal = 0;
-	return S_OK;
-}
-
-/* ------------------------------------------------------------------ ole32: clipboard */
-
-/* OleSetClipboard(NULL) empties the clipboard: the CLIPBOARD selection loses its owner, and the owner (Mono's
-   X driver) drops what it held when told so.  Putting a data object on the clipboard is not called here. */
-EXPORT HRESULT OleSetClipboard(void *data) {
-	if (data) return E_NOTIMPL;
-	if (!lock()) return E_FAIL;
-	XSetSelectionOwner(dpy, XInternAtom(dpy, "CLIPBOARD", False), None, CurrentTime);
-	XFlush(dpy);
-	unlock();
 	return S_OK;
 }
 

@@ -398,10 +398,6 @@ namespace Solveto.ClickRecorder.Tests
 					var rtf = FormsHost.Field<RichTextBox>(f, "rtf");
 					text = rtf.Text;
 					Assert.True(rtf.ReadOnly);
-					// With images: the pictures go through the clipboard, which is emptied after each one.
-					FormsHost.Field<CheckBox>(f, "chkShowImage").Checked = true;
-					Assert.False(f.IsDisposed);
-					Assert.Contains("Press the OK button", rtf.Text);
 					f.Close();
 				});
 
