@@ -11,8 +11,11 @@
  * doing the plain work from the X server:
  *   - HWND is the X window id.  Mono's Control.Handle is its X "client" window, which Mono puts inside a "whole"
  *     window carrying WM_NAME; such a pair is one window here (text and rectangle from the whole window).
- *   - low-level hooks: SendInput calls the WH_MOUSE_LL / WH_KEYBOARD_LL hooks installed by the calling thread,
- *     then injects the input with XTEST.  Input from other X clients does not reach the hooks.
+ *   - low-level hooks: a listener thread watches the input of all X clients (RECORD extension) and runs the
+ *     WH_MOUSE_LL / WH_KEYBOARD_LL hooks with it on the thread that installed them, while that thread pumps
+ *     messages.  It only watches: a hook cannot take an event back from its target, so the picture of a click is
+ *     taken just after the target got it.  SendInput injects with XTEST (without RECORD it calls the calling
+ *     thread's hooks first).  A hot key's WM_HOTKEY comes after the keyboard hooks passed its key press on.
  *   - PostMessage and WM_HOTKEY (RegisterHotKey = a passive key grab) use Mono's own X11 client message
  *     convention (_SWF_PostMessageAtom: window, message, wParam, lParam).
  *   - GDI: device contexts, bitmaps (32 bpp, 1 bpp) and regions live in memory; BitBlt from a window DC reads
@@ -22,7 +25,8 @@
  *     objects of the child windows); name = window text, location = window rectangle, hit test = X tree.
  *   - oleaut32: BSTR with the 4-byte length prefix Mono itself uses on Linux (malloc/free).
  *   - errors are reported through errno, which Mono reads for SetLastError=true.
- * Each call uses this library's own X connection under a lock; the hotkey listener thread has a second one.
+ * Each call uses this library's own X connection under a lock; the hotkey listener thread has a second one, the
+ * input listener two more.
  * When the program P/Invokes a new entry point of these DLLs, add it here.
  */
 #define _GNU_SOURCE
@@ -33,6 +37,8 @@
 #include <X11/XKBlib.h>
 #include <X11/extensions/XTest.h>
 #include <X11/extensions/Xfixes.h>
+#include <X11/extensions/record.h>
+#include <dlfcn.h>
 #include <pthread.h>
 #include <poll.h>
 #include <errno.h>
@@ -41,6 +47,7 @@
 #include <stdio.h>
 #include <string.h>
 #include <time.h>
+#include <unistd.h>
 
 #define EXPORT __attribute__((visibility("default")))
 
@@ -756,24 +763,31 @@ static hotkey *hotkeys;
 static pthread_mutex_t hk_lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_t hk_thread;
 
+static volatile int rec_on;      /* 1 while the input listener records (it then posts the hot keys), -1 if it cannot */
+
+/* Posts WM_HOTKEY for the hot keys of a key press (X keycode, modifier state before the press). */
+static void post_hotkeys(unsigned code, unsigned state) {
+	unsigned m = state & (ShiftMask | ControlMask | Mod1Mask | Mod4Mask);
+	pthread_mutex_lock(&hk_lock);
+	for (hotkey *h = hotkeys; h; h = h->next)
+		if (h->code == code && h->xmods == m && lock()) {
+			post(h->hwnd, 0x0312, (WPARAM)h->id, (LPARAM)((h->vk << 16) | (h->mods & 0xF)));
+			unlock();
+		}
+	pthread_mutex_unlock(&hk_lock);
+}
+
 static void *hk_listen(void *arg) {
 	(void)arg;
 	struct pollfd p = { ConnectionNumber(hk_dpy), POLLIN, 0 };
 	for (;;) {
+		XEvent e;
+		int got = 0;
 		pthread_mutex_lock(&hk_lock);
-		while (XPending(hk_dpy)) {
-			XEvent e;
-			XNextEvent(hk_dpy, &e);
-			if (e.type != KeyPress) continue;
-			unsigned m = e.xkey.state & (ShiftMask | ControlMask | Mod1Mask | Mod4Mask);
-			for (hotkey *h = hotkeys; h; h = h->next)
-				if (h->code == e.xkey.keycode && h->xmods == m && lock()) {
-					post(h->hwnd, 0x0312, (WPARAM)h->id, (LPARAM)((h->vk << 16) | (h->mods & 0xF)));
-					unlock();
-				}
-		}
+		if (XPending(hk_dpy)) { XNextEvent(hk_dpy, &e); got = 1; }
 		pthread_mutex_unlock(&hk_lock);
-		poll(&p, 1, 50);
+		if (!got) poll(&p, 1, 50);
+		else if (e.type == KeyPress && rec_on <= 0) post_hotkeys(e.xkey.keycode, e.xkey.state);
 	}
 	return NULL;
 }
@@ -836,10 +850,13 @@ EXPORT BOOL UnregisterHotKey(HWND hwnd, int id) {
 /* ------------------------------------------------------------------ user32: hooks and input */
 
 typedef LRESULT (*HOOKPROC)(int, WPARAM, LPARAM);
-typedef struct hook { int type; HOOKPROC proc; pthread_t thread; struct hook *next; } hook;
+typedef struct hook { int type; HOOKPROC proc; pthread_t thread; void *domain; uint32_t control, action; struct hook *next; } hook;
 static hook *hooks;            /* newest first */
 static pthread_mutex_t hooks_lock = PTHREAD_MUTEX_INITIALIZER;
 static __thread hook *current_hook;
+static void take_invoker(hook *h);
+static void free_invoker(hook *h);
+static void start_listener(void);
 
 EXPORT HANDLE SetWindowsHookExW(int type, HOOKPROC proc, HANDLE hmod, DWORD tid) {
 	(void)hmod; (void)tid;
@@ -847,6 +864,8 @@ EXPORT HANDLE SetWindowsHookExW(int type, HOOKPROC proc, HANDLE hmod, DWORD tid)
 	if (!proc) { errno = 1427 /* ERROR_INVALID_FILTER_PROC */; return NULL; }
 	hook *h = calloc(1, sizeof *h);
 	h->type = type; h->proc = proc; h->thread = pthread_self();
+	take_invoker(h);
+	start_listener();
 	pthread_mutex_lock(&hooks_lock);
 	h->next = hooks; hooks = h;
 	pthread_mutex_unlock(&hooks_lock);
@@ -857,9 +876,10 @@ EXPORT BOOL UnhookWindowsHookEx(HANDLE hhk) {
 	int ok = 0;
 	pthread_mutex_lock(&hooks_lock);
 	for (hook **p = &hooks; *p; p = &(*p)->next)
-		if (*p == hhk) { *p = ((hook *)hhk)->next; free(hhk); ok = 1; break; }
+		if (*p == hhk) { *p = ((hook *)hhk)->next; ok = 1; break; }
 	pthread_mutex_unlock(&hooks_lock);
-	if (!ok) errno = ERROR_INVALID_HOOK_HANDLE;
+	if (ok) { free_invoker(hhk); free(hhk); }
+	else errno = ERROR_INVALID_HOOK_HANDLE;
 	return ok;
 }
 
@@ -908,7 +928,9 @@ static void cursor_pos(int *x, int *y) {
 	XQueryPointer(dpy, ROOT, &rw, &cw, x, y, &wx, &wy, &m);
 }
 
+/* While the listener records, SendInput's input reaches the hooks through it alone (not twice). */
 static int mouse_hook(int msg, int x, int y, DWORD data, const MOUSEINPUT *mi) {
+	if (rec_on > 0) return 0;
 	MSLLHOOKSTRUCT s = { { x, y }, data, 1 /* LLMHF_INJECTED */, mi->time ? mi->time : tick(), mi->dwExtraInfo };
 	return call_chain(NULL, 14, 0 /* HC_ACTION */, (WPARAM)msg, (LPARAM)&s) != 0;
 }
@@ -974,7 +996,7 @@ static void send_key(const KEYBDINPUT *ki) {
 		(up ? 0x80 : 0) | 0x10 /* LLKHF_INJECTED */ | (ki->dwFlags & 1) | (alt ? 0x20 : 0),
 		ki->time ? ki->time : tick(), ki->dwExtraInfo };
 	int msg = (alt || vk == 0x12 || vk == 0xA4 || vk == 0xA5) ? (up ? 0x0105 : 0x0104) : (up ? 0x0101 : 0x0100);
-	if (call_chain(NULL, 13, 0, (WPARAM)msg, (LPARAM)&k) || !code) return;
+	if ((rec_on <= 0 && call_chain(NULL, 13, 0, (WPARAM)msg, (LPARAM)&k)) || !code) return;
 	lock();
 	XTestFakeKeyEvent(dpy, code, !up, CurrentTime);
 	XSync(dpy, False);
@@ -994,6 +1016,192 @@ EXPORT UINT SendInput(UINT n, INPUT *inputs, int cb) {
 		else { errno = ERROR_INVALID_PARAMETER; break; }
 	}
 	return done;
+}
+
+/* ------------------------------------------------------------------ user32: input of all X clients to the hooks */
+
+/* Windows calls low-level hooks on the thread that installed them, for the input of the whole desktop.  Here a
+   listener thread with its own X connections watches all device input with the RECORD extension, queues each
+   event for the threads whose hooks take it, and has each such thread run them: Control.BeginInvoke on a control
+   that SetWindowsHookExW made on that thread (Mono's WindowsFormsSynchronizationContext posts to the first UI thread
+   of the process, not to its own), through the embedding API of the Mono runtime that loaded this library.  The
+   listener never attaches to Mono (a thread attached to Mono that waits in Xlib stalls its garbage collector and
+   its exit); a short-lived thread attaches for each BeginInvoke.  RECORD only watches: a hook's nonzero result
+   cannot take the event back from its target, which has it already. */
+static struct {
+	void *(*domain)(void);
+	void *(*attach)(void *, void **);
+	void (*detach)(void *, void **);
+	void *(*corlib)(void);
+	void *(*image)(const char *);
+	void *(*parent)(void *);
+	void *(*class_from_name)(void *, const char *, const char *);
+	void *(*method)(void *, const char *, int);
+	void *(*invoke)(void *, void *, void **, void **);
+	void *(*object_new)(void *, void *);
+	void *(*class_type)(void *);
+	void *(*type_object)(void *, void *);
+	uint32_t (*gc_new)(void *, int);
+	void *(*gc_target)(uint32_t);
+	void (*gc_free)(uint32_t);
+} mono;
+static pthread_once_t mono_once = PTHREAD_ONCE_INIT;
+static void *begin_invoke, *dispose;   /* Control.BeginInvoke(Delegate), Component.Dispose() */
+
+typedef struct llevent { pthread_t thread; int type, hot; WPARAM msg; MSLLHOOKSTRUCT m; KBDLLHOOKSTRUCT k;
+	unsigned code, state; struct llevent *next; } llevent;
+static llevent *events;          /* oldest first, under hooks_lock */
+
+/* Runs the queued events of this thread through its hooks; posts the hot key of a key press no hook took. */
+static void drain(void) {
+	for (;;) {
+		pthread_mutex_lock(&hooks_lock);
+		llevent **p = &events, *e;
+		while (*p && !pthread_equal((*p)->thread, pthread_self())) p = &(*p)->next;
+		if ((e = *p) != NULL) *p = e->next;
+		pthread_mutex_unlock(&hooks_lock);
+		if (!e) return;
+		LRESULT r = call_chain(NULL, e->type, 0, e->msg, e->type == 14 ? (LPARAM)&e->m : (LPARAM)&e->k);
+		if (e->hot && !r) post_hotkeys(e->code, e->state);
+		free(e);
+	}
+}
+
+static void mono_load(void) {
+	static const char *const names[] = { "mono_domain_get", "mono_threads_attach_coop", "mono_threads_detach_coop",
+		"mono_get_corlib", "mono_image_loaded", "mono_class_get_parent", "mono_class_from_name",
+		"mono_class_get_method_from_name", "mono_runtime_invoke", "mono_object_new", "mono_class_get_type",
+		"mono_type_get_object", "mono_gchandle_new", "mono_gchandle_get_target", "mono_gchandle_free" };
+	void **fn = (void **)&mono;
+	for (unsigned i = 0; i < sizeof names / sizeof names[0]; ++i)
+		if (!(fn[i] = dlsym(RTLD_DEFAULT, names[i]))) { memset(&mono, 0, sizeof mono); return; }
+}
+
+/* In the thread's application domain: GC handles of a Control with a handle of this thread and of an Action that
+   runs drain(); none when Windows Forms is not loaded or this is not Mono. */
+static void take_invoker(hook *h) {
+	pthread_once(&mono_once, mono_load);
+	void *forms = mono.gc_free ? mono.image("System.Windows.Forms") : NULL;
+	if (!forms) return;
+	void *dummy, *dom = mono.domain(), *cookie = mono.attach(dom, &dummy), *exc = NULL, *fp = (void *)drain;
+	void *corlib = mono.corlib(), *cc = mono.class_from_name(forms, "System.Windows.Forms", "Control");
+	void *marshal = mono.class_from_name(corlib, "System.Runtime.InteropServices", "Marshal");
+	void *args[] = { &fp, mono.type_object(dom, mono.class_type(mono.class_from_name(corlib, "System", "Action"))) };
+	void *action = mono.invoke(mono.method(marshal, "GetDelegateForFunctionPointer", 2), NULL, args, &exc);
+	void *control = mono.object_new(dom, cc);
+	if (!exc) mono.invoke(mono.method(cc, ".ctor", 0), control, NULL, &exc);
+	if (!exc) mono.invoke(mono.method(cc, "get_Handle", 0), control, NULL, &exc);
+	begin_invoke = mono.method(cc, "BeginInvoke", 1);
+	dispose = mono.method(mono.parent(cc), "Dispose", 0);
+	if (!exc) { h->domain = dom; h->control = mono.gc_new(control, 0); h->action = mono.gc_new(action, 0); }
+	mono.detach(cookie, &dummy);
+}
+
+/* Disposes of the control (on the thread that unhooks: the hook's own, as the program does). */
+static void free_invoker(hook *h) {
+	if (!h->control) return;
+	void *dummy, *cookie = mono.attach(h->domain, &dummy), *exc = NULL;
+	mono.invoke(dispose, mono.gc_target(h->control), NULL, &exc);
+	mono.gc_free(h->control);
+	mono.gc_free(h->action);
+	mono.detach(cookie, &dummy);
+}
+
+/* control.BeginInvoke(drain) in the hook's domain, on a thread of its own attached to Mono for this alone. */
+static void *begin_drain(void *arg) {
+	hook *h = arg;
+	void *dummy, *cookie = mono.attach(h->domain, &dummy), *exc = NULL;
+	void *args[] = { mono.gc_target(h->action) };
+	mono.invoke(begin_invoke, mono.gc_target(h->control), args, &exc);
+	mono.detach(cookie, &dummy);
+	return NULL;
+}
+
+/* Queues the event for the first hook of its type of each thread that has a control, and has that thread drain its
+   queue (the thread that asks it is joined under hooks_lock, so no unhook frees the control meanwhile). */
+static void deliver(const llevent *e) {
+	int sent = 0;
+	pthread_mutex_lock(&hooks_lock);
+	for (hook *h = hooks; h; h = h->next) {
+		hook *f = hooks;
+		while (f->type != h->type || !pthread_equal(f->thread, h->thread)) f = f->next;
+		if (f != h || h->type != e->type || !h->control) continue;
+		llevent *c = malloc(sizeof *c), **p = &events;
+		*c = *e;
+		c->thread = h->thread; c->hot = e->hot && !sent; c->next = NULL;
+		while (*p) p = &(*p)->next;
+		*p = c;
+		pthread_t t;
+		if (!pthread_create(&t, NULL, begin_drain, h)) pthread_join(t, NULL);
+		sent = 1;
+	}
+	pthread_mutex_unlock(&hooks_lock);
+	if (e->hot && !sent) post_hotkeys(e->code, e->state);
+}
+
+/* A RECORD device event (X wire format) as the message and struct of a low-level hook. */
+static void on_record(XPointer arg, XRecordInterceptData *d) {
+	(void)arg;
+	if (d->category == XRecordStartOfData) rec_on = 1;
+	if (d->category == XRecordFromServer && d->data_len * 4 >= 32) {
+		const uint8_t *x = d->data;
+		int type = x[0] & 0x7F, detail = x[1], press = type == KeyPress || type == ButtonPress;
+		uint32_t time; int16_t rx, ry; uint16_t state;
+		memcpy(&time, x + 4, 4); memcpy(&rx, x + 20, 2); memcpy(&ry, x + 22, 2); memcpy(&state, x + 28, 2);
+		llevent e = { .code = detail, .state = state };
+		if (type == KeyPress || type == KeyRelease) {
+			KeySym s = NoSymbol;
+			int vk = 0xFE;
+			if (lock()) { s = XkbKeycodeToKeysym(dpy, detail, 0, 0); unlock(); }
+			while (vk > 0 && (s == NoSymbol || vk_keysym(vk) != s)) --vk;
+			int alt = (state & Mod1Mask) || vk == 0xA4 || vk == 0xA5;
+			e.type = 13; e.hot = press;
+			e.msg = alt ? (press ? 0x0104 : 0x0105) : (press ? 0x0100 : 0x0101);
+			e.k = (KBDLLHOOKSTRUCT){ (DWORD)vk, detail > 8 ? detail - 8 : 0, (press ? 0 : 0x80) | (alt ? 0x20 : 0), time, 0 };
+		} else {
+			static const int down[] = { 0, 0x0201, 0x0207, 0x0204 }, up[] = { 0, 0x0202, 0x0208, 0x0205 };
+			DWORD data = 0;
+			if (detail >= 1 && detail <= 3) e.msg = press ? down[detail] : up[detail];
+			else if ((detail == 4 || detail == 5) && press) { e.msg = 0x020A; data = (DWORD)(detail == 4 ? 120 : -120) << 16; }
+			else if (detail == 8 || detail == 9) { e.msg = press ? 0x020B : 0x020C; data = (DWORD)(detail - 7) << 16; }
+			e.type = e.msg ? 14 : 0;
+			e.m = (MSLLHOOKSTRUCT){ { rx, ry }, data, 0, time, 0 };
+		}
+		if (e.type) deliver(&e);
+	}
+	XRecordFreeData(d);
+}
+
+static void *rec_listen(void *arg) {
+	Display *ctl = arg, *data = XOpenDisplay(NULL);
+	XRecordClientSpec all = XRecordAllClients;
+	XRecordRange *r = XRecordAllocRange();
+	XRecordContext ctx = 0;
+	if (data && r) {
+		r->device_events.first = KeyPress;
+		r->device_events.last = ButtonRelease;
+		ctx = XRecordCreateContext(ctl, 0, &all, 1, &r, 1);
+		XSync(ctl, False);
+	}
+	if (r) XFree(r);
+	if (!ctx || !XRecordEnableContext(data, ctx, on_record, NULL)) rec_on = -1;  /* blocks while it records */
+	return NULL;
+}
+
+/* Starts the listener once, and waits until it records (or cannot). */
+static void start_listener(void) {
+	static pthread_mutex_t m = PTHREAD_MUTEX_INITIALIZER;
+	static pthread_t t;
+	static int started;
+	int major, minor;
+	pthread_mutex_lock(&m);
+	if (!started) {
+		Display *ctl = XOpenDisplay(NULL);
+		started = 1;
+		if (!ctl || !XRecordQueryVersion(ctl, &major, &minor) || pthread_create(&t, NULL, rec_listen, ctl)) rec_on = -1;
+	}
+	for (int i = 0; i < 400 && !rec_on; ++i) usleep(5000);
+	pthread_mutex_unlock(&m);
 }
 
 /* SystemParametersInfo: drop shadows (none without a compositing manager) and font smoothing (Xft.antialias)

@@ -14,7 +14,8 @@ namespace Solveto.ClickRecorder.Tests
     /// <summary>
     /// The recording pipeline end to end: Recorder hooks, window chain, accessibility chain, screen images,
     /// cursor, text, the PrintScreen capture and the delayed (WM_USER) processing. Runs on a real window shown by
-    /// the test; input is sent with SendInput from the window's thread (the thread that owns the hooks).
+    /// the test; input is sent with SendInput (XTEST) and reaches the hooks through the stand-in's input listener,
+    /// which runs them on the thread that installed them while it pumps messages.
     /// </summary>
     [Collection("UI")]
     public class RecorderTests
@@ -120,6 +121,29 @@ namespace Solveto.ClickRecorder.Tests
         private static void Click(Point ptScreen)
         {
             SendMouse(ptScreen, 0x0001 /* MOVE */, 0x0002 /* LEFTDOWN */, 0x0004 /* LEFTUP */);
+        }
+
+        /// <summary>Presses and releases a key with SendInput: KEYBDINPUT's wVk and dwFlags lie where the program's
+        /// INPUT (declared with the mouse member only) holds dx and dy.</summary>
+        private static void Key(Keys key)
+        {
+            var inputs = new NativeMethods.INPUT[2];
+            for (int i = 0; i < 2; i++)
+            {
+                inputs[i].type = 1; // INPUT_KEYBOARD
+                inputs[i].mi.dx = (int)key;
+                inputs[i].mi.dy = i * 2; // KEYEVENTF_KEYUP for the second
+            }
+            Assert.Equal(2u, NativeMethods.SendInput(2, inputs, Marshal.SizeOf(typeof(NativeMethods.INPUT))));
+        }
+
+        /// <summary>Waits off the UI thread until the condition holds (at most 5 seconds).</summary>
+        private static bool WaitUntil(Func<bool> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(5);
+            while (DateTime.UtcNow < end && !condition())
+                Thread.Sleep(20);
+            return condition();
         }
 
         private static TargetForm ShowForm(Recorder rec)
@@ -229,6 +253,7 @@ namespace Solveto.ClickRecorder.Tests
                     rec.Start();
                     Click(form.Button.PointToScreen(new Point(30, 25)));
                     Assert.True(PumpUntil(() => form.ClickCount > 0), "the click did not reach the button");
+                    Pump(300); // the hooks see the click while the thread pumps
                     rec.Stop();
                     Assert.Empty(doc);
                 }
@@ -354,6 +379,62 @@ namespace Solveto.ClickRecorder.Tests
                 Assert.True(running(), "RecordStart did not start recording again");
                 FormsHost.Ui(() => FormsHost.Call(main, "OnActivated", EventArgs.Empty));
                 Assert.False(running(), "activating the main window did not stop recording");
+            }
+            finally
+            {
+                FormsHost.Ui(() =>
+                {
+                    main.Recorder.Stop();
+                    if (form != null)
+                        form.Dispose();
+                });
+                settings.CaptureStartAction = startAction;
+                settings.PlaySoundOnCapture = playSound;
+            }
+        }
+    
+        /// <summary>
+        /// Input that the X server gets from another client than the main window's thread (XTEST sent from the test's
+        /// thread): recording through the main window takes a click and Enter; Pause stops it and is not handed on as
+        /// the hot key that would start it again; while stopped a click is not recorded and PrintScreen still captures
+        /// through its hot key.
+        /// </summary>
+        [Fact]
+        public void InputOfAnotherClientIsRecordedUntilPause()
+        {
+            var main = FormsHost.Main;
+            var settings = Solveto.Properties.Settings.Default;
+            var startAction = settings.CaptureStartAction;
+            var playSound = settings.PlaySoundOnCapture;
+            TargetForm form = null;
+            try
+            {
+                settings.CaptureStartAction = CaptureStartAction.None;
+                settings.PlaySoundOnCapture = false;
+                var doc = FormsHost.Ui(() => main.Document);
+                var before = FormsHost.Ui(() => doc.ItemsRecursive().ToList());
+                Func<CaptureItem[]> added = () => FormsHost.Ui(() => doc.ItemsRecursive().Except(before).ToArray());
+                FormsHost.Ui(() => { form = new TargetForm(); form.Show(); form.Activate(); });
+                Thread.Sleep(500);
+                var ptButton = FormsHost.Ui(() => form.Button.PointToScreen(new Point(30, 25)));
+                FormsHost.Ui(() => Solveto.Windows.Forms.Commands.CommandManager.Default.Execute("RecordStart"));
+
+                Click(ptButton);
+                Key(Keys.Enter);
+                Assert.True(WaitUntil(() => added().Length == 2), "the click and Enter were not recorded");
+                Key(Keys.Pause);
+                Assert.True(WaitUntil(() => !FormsHost.Ui(() => main.Recorder.IsRunning)), "Pause did not stop recording");
+                Click(ptButton);
+                Key(Keys.PrintScreen);
+                Assert.True(WaitUntil(() => added().Length == 3), "PrintScreen did not capture");
+                Thread.Sleep(500);
+                Assert.False(FormsHost.Ui(() => main.Recorder.IsRunning), "the Pause hot key started recording again");
+
+                var items = added();
+                Assert.Equal(3, items.Length);
+                Assert.Equal(ptButton, Assert.IsType<CaptureMouseItem>(items[0]).MouseLocation);
+                Assert.Equal(Keys.Enter, Assert.IsType<CaptureKeyItem>(items[1]).Key);
+                Assert.Equal(Keys.Snapshot, Assert.IsType<CaptureKeyItem>(items[2]).Key);
             }
             finally
             {
