@@ -177,6 +177,23 @@ namespace Solveto.ClickRecorder.Tests
 			Assert.Equal(2, FormsHost.Ui(() => Tree.Nodes.Count));
 		}
 
+		[Fact]
+		public void DelKeyRunsDeleteThroughTheEditMenuShortcut()
+		{
+			var items = NewItems(2);
+			FormsHost.SetItems(items);
+			Select(items[0]);
+			Update("Delete");
+			var edit = FormsHost.Field<ToolStripMenuItem>(Main, "_EditMenu");
+			Assert.Equal(Keys.Delete, FormsHost.Ui(() => edit.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Delete").ShortcutKeys));
+
+			// the key as the message loop hands it to the focused tree (WM_KEYDOWN)
+			var msg = Message.Create(FormsHost.Ui(() => Tree.Handle), 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
+			Assert.True(FormsHost.Ui(() => Tree.PreProcessMessage(ref msg)));
+
+			Assert.Equal(new[] { items[1] }, FormsHost.Ui(() => Main.Document.ToArray()));
+		}
+
 		/// <summary>Runs a command and answers the message box it shows with the button of the given text.</summary>
 		static void RunAnswering(string command, string answer)
 		{

@@ -155,8 +155,9 @@ namespace Solveto.Windows.Forms.Commands {
                     newItem = new ToolStripSeparator();
                 } else {
                     // The click handler is null here because Assign attaches OnExecute when Add
-                    // runs.
+                    // runs. Mono drops the constructor's shortcut keys, so the property sets them.
                     newItem = new ToolStripMenuItem(Text, null, (EventHandler)null, ShortcutKeys);
+                    ((ToolStripMenuItem)newItem).ShortcutKeys = ShortcutKeys;
                 }
                 submenu.DropDownItems.Add(newItem);
                 Add(newItem);
