@@ -265,8 +265,8 @@ namespace Solveto.ClickRecorder.Tests
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
-        /// <summary>Picks the writer by Id, the items scope "checked", and presses Save (or Copy).</summary>
-        static Action<ExportForm> Choose(string writerId, bool copy = false)
+        /// <summary>Picks the writer by Id, the items scope ("checked" unless named), and presses Save (or Copy).</summary>
+        static Action<ExportForm> Choose(string writerId, bool copy = false, string items = "chkCheckedItems")
         {
             return ef =>
             {
@@ -275,7 +275,7 @@ namespace Solveto.ClickRecorder.Tests
                 int index = Array.FindIndex(writers, w => w.Id == writerId);
                 Assert.True(index >= 0, writerId);
                 list.SelectedIndex = index;
-                Field<RadioButton>(ef, "chkCheckedItems").Checked = true;
+                Field<RadioButton>(ef, items).Checked = true;
                 Field<CheckBox>(ef, "chkOpenAfterSave").Checked = false;
                 var button = Field<Button>(ef, copy ? "bCopy" : "bOK");
                 Assert.True(button.Enabled, (copy ? "Copy" : "Save") + " enabled for " + writerId);
@@ -324,6 +324,20 @@ namespace Solveto.ClickRecorder.Tests
             Assert.NotNull(clip);
             var lines = clip.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(texts.Select((t, i) => (i + 1) + ". " + t).ToArray(), lines);
+        }
+
+        [Fact]
+        public void CopyImageOfTheSelectedItemLeavesAWholeImageOnTheClipboard()
+        {
+            NewDocument();
+            SetSettings(null);
+            Ui(() => Main.SelectedItem = Main.Items.First());
+            var driver = new DialogDriver { OnExportForm = Choose("ImageOnly", copy: true, items: "chkSelectedItem") };
+            RunCommand("FileExport", driver);
+
+            // Asked for the image, Mono's clipboard serializes the object it keeps, as for another program: a disposed
+            // image throws there (and ends the running program). Mono gives the program itself no image back.
+            Ui(() => { Assert.True(Clipboard.ContainsImage(), string.Join(" | ", driver.Seen)); Clipboard.GetImage(); });
         }
 
         [Fact]

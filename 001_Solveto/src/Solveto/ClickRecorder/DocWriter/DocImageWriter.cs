@@ -121,7 +121,7 @@ namespace Solveto.ClickRecorder.DocWriter
 				}
 				else
 				{
-					Clipboard.SetImage(img);
+					Clipboard.SetImage((Image)img.Clone());    // a clipboard that keeps the object (Mono) gets its own copy
 				}
 			}
 		}
