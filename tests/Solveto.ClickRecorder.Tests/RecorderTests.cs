@@ -323,6 +323,40 @@ namespace Solveto.ClickRecorder.Tests
         }
 
         /// <summary>
+        /// Runs the body with the main window, its document and a target window shown on the main window's thread, with
+        /// no capture start action and no capture sound; stops recording and restores the settings after.
+        /// </summary>
+        private static void WithMainWindowAndTarget(Action<MainForm, UICaptureDocument, TargetForm> body)
+        {
+            var main = FormsHost.Main;
+            var settings = Solveto.Properties.Settings.Default;
+            var startAction = settings.CaptureStartAction;
+            var playSound = settings.PlaySoundOnCapture;
+            TargetForm form = null;
+            try
+            {
+                settings.CaptureStartAction = CaptureStartAction.None;
+                // Xvfb has no sound card; with the capture sound on, the host then ran at full CPU and the main
+                // window's later background saves (ThreadPool) never ended, so the sound is off here.
+                settings.PlaySoundOnCapture = false;
+                FormsHost.Ui(() => { form = new TargetForm(); form.Show(); form.Activate(); });
+                Thread.Sleep(500);
+                body(main, FormsHost.Ui(() => main.Document), form);
+            }
+            finally
+            {
+                FormsHost.Ui(() =>
+                {
+                    main.Recorder.Stop();
+                    if (form != null)
+                        form.Dispose();
+                });
+                settings.CaptureStartAction = startAction;
+                settings.PlaySoundOnCapture = playSound;
+            }
+        }
+
+        /// <summary>
         /// Record > Start / Stop through the main window's own recorder and commands: a click sent with SendInput (from
         /// the main window's thread, which owns the hooks) on another window becomes a new item of the main window's
         /// document; the Pause hotkey toggles recording and activating the main window stops it.
@@ -330,25 +364,13 @@ namespace Solveto.ClickRecorder.Tests
         [Fact]
         public void MainWindowRecordsAClickAndStopsByCommandHotkeyAndActivation()
         {
-            var main = FormsHost.Main;
             var cm = Solveto.Windows.Forms.Commands.CommandManager.Default;
-            var settings = Solveto.Properties.Settings.Default;
-            var startAction = settings.CaptureStartAction;
-            var playSound = settings.PlaySoundOnCapture;
-            TargetForm form = null;
-            Func<bool> running = () => FormsHost.Ui(() => main.Recorder.IsRunning);
-            Action hotKey = () => FormsHost.Ui(() => FormsHost.Call(main, "OnHotKey", main,
-                new Solveto.Windows.Forms.HotKeyEventArgs((int)Keys.Pause << 16)));
-            try
+            WithMainWindowAndTarget((main, doc, form) =>
             {
-                settings.CaptureStartAction = CaptureStartAction.None;
-                // Xvfb has no sound card; with the capture sound on, the host then ran at full CPU and the main
-                // window's later background saves (ThreadPool) never ended, so the sound is off here.
-                settings.PlaySoundOnCapture = false;
-                var doc = FormsHost.Ui(() => main.Document);
+                Func<bool> running = () => FormsHost.Ui(() => main.Recorder.IsRunning);
+                Action hotKey = () => FormsHost.Ui(() => FormsHost.Call(main, "OnHotKey", main,
+                    new Solveto.Windows.Forms.HotKeyEventArgs((int)Keys.Pause << 16)));
                 var before = FormsHost.Ui(() => doc.ItemsRecursive().ToList());
-                FormsHost.Ui(() => { form = new TargetForm(); form.Show(); form.Activate(); });
-                Thread.Sleep(500);
 
                 FormsHost.Ui(() => cm.Execute("RecordStart"));
                 Assert.True(running(), "RecordStart did not start recording");
@@ -379,20 +401,9 @@ namespace Solveto.ClickRecorder.Tests
                 Assert.True(running(), "RecordStart did not start recording again");
                 FormsHost.Ui(() => FormsHost.Call(main, "OnActivated", EventArgs.Empty));
                 Assert.False(running(), "activating the main window did not stop recording");
-            }
-            finally
-            {
-                FormsHost.Ui(() =>
-                {
-                    main.Recorder.Stop();
-                    if (form != null)
-                        form.Dispose();
-                });
-                settings.CaptureStartAction = startAction;
-                settings.PlaySoundOnCapture = playSound;
-            }
+            });
         }
-    
+
         /// <summary>
         /// Input that the X server gets from another client than the main window's thread (XTEST sent from the test's
         /// thread): recording through the main window takes a click and Enter; Pause stops it and is not handed on as
@@ -402,20 +413,10 @@ namespace Solveto.ClickRecorder.Tests
         [Fact]
         public void InputOfAnotherClientIsRecordedUntilPause()
         {
-            var main = FormsHost.Main;
-            var settings = Solveto.Properties.Settings.Default;
-            var startAction = settings.CaptureStartAction;
-            var playSound = settings.PlaySoundOnCapture;
-            TargetForm form = null;
-            try
+            WithMainWindowAndTarget((main, doc, form) =>
             {
-                settings.CaptureStartAction = CaptureStartAction.None;
-                settings.PlaySoundOnCapture = false;
-                var doc = FormsHost.Ui(() => main.Document);
                 var before = FormsHost.Ui(() => doc.ItemsRecursive().ToList());
                 Func<CaptureItem[]> added = () => FormsHost.Ui(() => doc.ItemsRecursive().Except(before).ToArray());
-                FormsHost.Ui(() => { form = new TargetForm(); form.Show(); form.Activate(); });
-                Thread.Sleep(500);
                 var ptButton = FormsHost.Ui(() => form.Button.PointToScreen(new Point(30, 25)));
                 FormsHost.Ui(() => Solveto.Windows.Forms.Commands.CommandManager.Default.Execute("RecordStart"));
 
@@ -435,18 +436,7 @@ namespace Solveto.ClickRecorder.Tests
                 Assert.Equal(ptButton, Assert.IsType<CaptureMouseItem>(items[0]).MouseLocation);
                 Assert.Equal(Keys.Enter, Assert.IsType<CaptureKeyItem>(items[1]).Key);
                 Assert.Equal(Keys.Snapshot, Assert.IsType<CaptureKeyItem>(items[2]).Key);
-            }
-            finally
-            {
-                FormsHost.Ui(() =>
-                {
-                    main.Recorder.Stop();
-                    if (form != null)
-                        form.Dispose();
-                });
-                settings.CaptureStartAction = startAction;
-                settings.PlaySoundOnCapture = playSound;
-            }
+            });
         }
     }
 }
