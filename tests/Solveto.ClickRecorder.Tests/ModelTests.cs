@@ -373,6 +373,20 @@ namespace Solveto.ClickRecorder.Tests
             item.Targets.First().AccessibleInfo.RoleText = "check box";
             Assert.Equal("In [Font] group: Click [Bold] check box.", item.Text);
         }
+
+        [Fact]
+        public void GroupOfANamelessClickTakesNoChangeOfAnEarlierStep()
+        {
+            using (var doc = new UICaptureDocument())
+            {
+                var group = new CaptureGroupItem(CaptureItemType.MouseClickGroup);
+                var click = ModelFactory.Click(null, Color.Empty, CaptureItemType.MouseDown);
+                group.ChildItems.Add(click);
+                doc.Add(ModelFactory.Click(null, Color.Empty, CaptureItemType.ValueChange));
+                doc.Add(group);
+                Assert.Same(click, group.PrimaryChild);
+            }
+        }
     }
 
     /// <summary>Image editing on a target item: user clip area, highlight and extend/shrink of the target.</summary>

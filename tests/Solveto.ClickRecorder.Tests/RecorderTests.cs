@@ -301,6 +301,12 @@ namespace Solveto.ClickRecorder.Tests
                     var ptButton = form.Button.PointToScreen(new Point(30, 25));
                     MoveTo(ptButton);
                     Pump(200);
+                    // the object asked for its parents up to the desktop stays the caller's
+                    using (var acc = Accessible.FromPoint(ptButton))
+                    {
+                        unsafe { Assert.NotEmpty(acc.GetAccessibleInfoUntilHwndLim(NativeMethods.GetDesktopWindow())); }
+                        Assert.False(acc.IsDisposed);
+                    }
                     rec.CaptureKeyEvent();
                     var item = doc.OfType<CaptureKeyItem>().Single();
 

@@ -327,11 +327,11 @@ namespace ClickRecorder
          {
             if(od is CaptureControlItem == false) continue;
             
+            if (od == item) 
+               break;   // !!!
             CaptureItemType ciType = od.CaptureType;
             if(ciType != CaptureItemType.StateChange && ciType != CaptureItemType.ValueChange) 
                continue;
-            if (od == item) 
-               break;   // !!!
 
             string nameChange = ((CaptureControlItem)od).TargetName;
             if (nameChange == null)

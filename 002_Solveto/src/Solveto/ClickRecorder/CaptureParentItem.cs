@@ -164,11 +164,11 @@ namespace Solveto.ClickRecorder
                 var change = od as CaptureTargetItem;
                 if (change == null)
                     continue;
+                if (ReferenceEquals(od, item))
+                    break;
                 var type = od.CaptureType;
                 if (type != CaptureItemType.StateChange && type != CaptureItemType.ValueChange)
                     continue;
-                if (ReferenceEquals(od, item))
-                    break;
                 string nameChange = TargetName(change);
                 if (nameChange == null)
                     ci = change;

@@ -110,7 +110,7 @@ namespace Solveto.ClickRecorder {
 					rgaci.Add(aci);
 					var acc2 = acc.GetParent();
 					if (acc2 == null) break;
-					if (acc != null) acc.Dispose();
+					if (!object.ReferenceEquals(this, acc)) acc.Dispose();
 					acc = acc2;
 				}
 				return rgaci;
