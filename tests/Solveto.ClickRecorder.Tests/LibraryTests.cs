@@ -266,5 +266,23 @@ namespace Solveto.ClickRecorder.Tests
 		}
 
 		#endregion
+
+		#region EventManager, ResourceLoader, TransactionalFileStream, LateBindObject
+
+		[Fact]
+		public void NewEventKeysDoNotReuseTheBuiltInKeys()
+		{
+			Assert.DoesNotContain(Solveto.ComponentModel.EventManager.NewKey(), new[] { Solveto.ComponentModel.EventManager.PropertyChangedKey,
+				Solveto.ComponentModel.EventManager.ProgressChangedKey, Solveto.ComponentModel.EventManager.ErrorKey,
+				Solveto.ComponentModel.EventManager.CompletedKey, Solveto.ComponentModel.EventManager.CollectionChangedKey });
+		}
+
+		[Fact]
+		public void PercentProgressOfLargeByteCounts()
+		{
+			Assert.Equal(50, Solveto.ComponentModel.EventManager.GetPercentProgress(30000000, 60000000));
+		}
+
+		#endregion
 	}
 }

@@ -13,13 +13,13 @@ namespace Solveto.ComponentModel
     /// </summary>
     public class EventManager : IDisposable
     {
+        private static int _NextKey = 0;
         public static readonly int PropertyChangedKey = NewKey();
         public static readonly int ProgressChangedKey = NewKey();
         public static readonly int ErrorKey = NewKey();
         public static readonly int CompletedKey = NewKey();
         public static readonly int CollectionChangedKey = NewKey();
         private IDictionary<int, Delegate> _Handlers;
-        private static int _NextKey = 0;
         public EventManager(){}
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace Solveto.ComponentModel
             }
             Logging.Assert(value >= 0 && value <= max, "Value {0} is greater than max {1}", value, max);
 
-            int p = (value * 100) / max;
+            int p = (int)((value * 100L) / max);
             if (p > 100)
             {
                 // this could happen if given value 101 with max 100
