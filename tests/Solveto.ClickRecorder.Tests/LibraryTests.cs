@@ -283,6 +283,26 @@ namespace Solveto.ClickRecorder.Tests
 			Assert.Equal(50, Solveto.ComponentModel.EventManager.GetPercentProgress(30000000, 60000000));
 		}
 
+		[Fact]
+		public void ATmpFileWrittenTransactionallyIsReplacedOnlyOnCommit()
+		{
+			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".tmp");
+			File.WriteAllText(path, "old");
+			try
+			{
+				using (var stream = new TransactionalFileStream(new FileInfo(path)))
+					stream.WriteByte((byte)'x');
+				Assert.Equal("old", File.ReadAllText(path));
+				using (var stream = new TransactionalFileStream(new FileInfo(path), true))
+					stream.WriteByte((byte)'x');
+				Assert.Equal("x", File.ReadAllText(path));
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
 		#endregion
 	}
 }

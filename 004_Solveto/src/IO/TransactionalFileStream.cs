@@ -42,8 +42,8 @@ namespace Solveto.IO {
             this._FileInfo = file;
             this._AutoCommit = autoCommit;
 
-            // Path.ChangeExtension replaces the last extension, so C:\Data\app.xml gives
-            // C:\Data\app.tmp, and a name without an extension gets .tmp appended.
+            // .tmp is appended to the whole name, so C:\Data\app.xml gives C:\Data\app.xml.tmp,
+            // and a target that itself ends in .tmp is never its own temp file.
             string tmpPath = TemporaryFilePath;
             Logging.Verbose("TransactionalFileStream.ctor({0}) tmp={1}", file.FullName, tmpPath);
 
@@ -121,7 +121,7 @@ namespace Solveto.IO {
 
         private string TemporaryFilePath {
             get {
-                return Path.ChangeExtension(this._FileInfo.FullName, ".tmp");
+                return this._FileInfo.FullName + ".tmp";
             }
         }
 
