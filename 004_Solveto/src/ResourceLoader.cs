@@ -77,7 +77,7 @@ namespace Solveto
                     return buffer;
                 }
             }
-            catch (Exception err)
+            catch (Exception err) when (!(err is FileNotFoundException && throwOnNotFound))
             {
                 Logging.Fail(err);
                 return null;

@@ -284,6 +284,12 @@ namespace Solveto.ClickRecorder.Tests
 		}
 
 		[Fact]
+		public void AMissingResourceThrowsWhenAskedTo()
+		{
+			Assert.Throws<FileNotFoundException>(() => Solveto.Drawing.ImageHelper.LoadResourceAsBitmap(typeof(LibraryTests), "Icons/NoSuch.bmp"));
+		}
+
+		[Fact]
 		public void ATmpFileWrittenTransactionallyIsReplacedOnlyOnCommit()
 		{
 			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".tmp");
