@@ -309,6 +309,20 @@ namespace Solveto.ClickRecorder.Tests
 			}
 		}
 
+		public class RefTarget
+		{
+			public void Double(ref int value) { value *= 2; }
+		}
+
+		[Fact]
+		public void InvokeMethodGivesBackTheRefArgument()
+		{
+			object value = 21;
+			using (var target = new Solveto.Runtime.InteropServices.LateBindObject(new RefTarget()))
+				target.InvokeMethod("Double", ref value);
+			Assert.Equal(42, value);
+		}
+
 		#endregion
 	}
 }

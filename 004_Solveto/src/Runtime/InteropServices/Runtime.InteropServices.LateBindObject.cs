@@ -189,7 +189,13 @@ namespace Solveto.Runtime.InteropServices
 
 		public object InvokeMethod(string name, ref object arg)
 		{
-			return InvokeMember(name, BindingFlags.InvokeMethod, arg);
+			// the argument goes by reference (to COM too, through the modifier) and its new value comes back from the array
+			var args = new object[] { arg };
+			var byRef = new ParameterModifier(1);
+			byRef[0] = true;
+			object rv = _type.InvokeMember(name, BindingFlags.InvokeMethod, null, WrappedObjectNotNull, args, new ParameterModifier[] { byRef }, null, null);
+			arg = args[0];
+			return rv;
 		}
 
 		/// <summary>
