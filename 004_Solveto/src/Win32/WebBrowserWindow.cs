@@ -176,10 +176,12 @@ namespace Solveto.Win32
         [ComImport, Guid("85CB6900-4D95-11CF-960C-0080C7F4EE85"), TypeLibType(0x1040)]
         interface IShellWindows : IEnumerable
         {
-            [DispId(-4)]
-            new IEnumerator GetEnumerator();
+            [DispId(0x60020000)]
+            int Count { get; }
             [DispId(0)]
             object Item(object index);
+            [DispId(-4)]
+            new IEnumerator GetEnumerator();
             [TypeLibFunc((short)0x0040)]
             [DispId(0x60020003)]
             void Register(object pid, int HWND, int swClass, out int plCookie);
@@ -204,8 +206,6 @@ namespace Solveto.Win32
             [TypeLibFunc((short)0x0040)]
             [DispId(0x6002000A)]
             void ProcessAttachDetach(bool fAttach);
-            [DispId(0x60020000)]
-            int Count { get; }
         }
 
         internal enum WebBrowserReadyState
