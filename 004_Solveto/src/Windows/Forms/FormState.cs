@@ -165,6 +165,7 @@ namespace Solveto.Windows.Forms
 		{
 			Logging.Assert(Form == (Form) sender, @"sender={0}", sender);
 			Save();
+			Dispose();
 		}
 
 		private void OnClientRectangleChanged(object sender, EventArgs e)
