@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using Debug = System.Logging;
 
 namespace Solveto.ComponentModel {
@@ -88,7 +89,7 @@ namespace Solveto.ComponentModel {
 				}
 			} catch (Exception err) {
 				if (throwOnFailure) throw;
-				Debug.Fail(err, "Cannot set {0}={1} ({2})", name, value, value.GetType());
+				Debug.Fail(err, "Cannot set {0}={1} ({2})", name, value, value == null ? null : value.GetType());
 				return false;
 			}
 		}
@@ -174,25 +175,39 @@ namespace Solveto.ComponentModel {
 		}
 
 		public static void WriteCommandLineTo(object target, TextWriter writer, bool isBatchFile) {
-			if (isBatchFile) writer.Write("START /W ");
+			// START takes a first quoted argument for the window title, so an empty title comes before the program
+			if (isBatchFile) writer.Write("START \"\" /W ");
 			var assembly = Assembly.GetEntryAssembly();
-			writer.Write(assembly.Location);
+			WriteArgumentTo(assembly.Location, writer, isBatchFile);
 			WriteArgumentsTo(target, writer, isBatchFile);
 			if (isBatchFile) writer.Write(" %*");
 		}
 
 		static void WriteArgumentsTo(object target, TextWriter writer, bool isBatchFile) {
 			foreach (PropertyDescriptor pd in GetSerializeProperties(target)) {
-				writer.Write(" \"");
-				writer.Write(pd.Name);
-				writer.Write("=");
+				writer.Write(" ");
 				string value = GetStringValue(target, pd);
-				if (!string.IsNullOrEmpty(value)) {
-					if (isBatchFile) value = value.Replace("%", "%%");
-					writer.Write(value);
-				}
-				writer.Write("\"");
+				WriteArgumentTo(pd.Name + "=" + value, writer, isBatchFile);
 			}
+		}
+
+		// Writes one argument quoted so that the program's command line parser gives it back unchanged: a quote
+		// is escaped with a backslash, and the backslashes before a quote are doubled. In a batch file % is doubled
+		// and cmd's special characters (the quotes too) are escaped with ^, so cmd passes the argument on as it is.
+		static void WriteArgumentTo(string argument, TextWriter writer, bool isBatchFile) {
+			var quoted = new StringBuilder("\"");
+			int backslashes = 0;
+			foreach (char c in argument) {
+				if (c == '\\') { ++backslashes; continue; }
+				quoted.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes).Append(c);
+				backslashes = 0;
+			}
+			quoted.Append('\\', backslashes * 2).Append('"');
+			if (isBatchFile) {
+				quoted.Replace("%", "%%");
+				foreach (char c in "^\"&|<>()") quoted.Replace(c.ToString(), "^" + c);
+			}
+			writer.Write(quoted.ToString());
 		}
 	}
 }
