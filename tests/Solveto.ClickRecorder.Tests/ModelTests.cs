@@ -205,6 +205,16 @@ namespace Solveto.ClickRecorder.Tests
                 Assert.Contains("<AccessibleInfo", xml);
             }
         }
+
+        [Fact]
+        public void OpeningRefusesADocumentPartHoldingOtherTypes()
+        {
+            var path = ModelFactory.TempPath("other.crd");
+            using (var pkg = Package.Open(path, FileMode.Create))
+            using (var stm = pkg.CreatePart(new Uri("/document.bin", UriKind.Relative), "application/octet-stream").GetStream())
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stm, new System.Collections.ArrayList { "text" });
+            Assert.Throws<SerializationException>(() => CaptureDocument.Load(path));
+        }
     }
 
     /// <summary>Edit commands: delete, delete image, delete unused items/images, check, revert text, and the tree.</summary>

@@ -153,8 +153,14 @@ namespace Solveto.ClickRecorder
                 pkg.Close();
                 throw;
             }
+            try
             {
                 doc.FixupImagesAfterLoad();
+            }
+            catch
+            {
+                doc.Dispose();
+                throw;
             }
             return doc;
         }
@@ -332,6 +338,7 @@ namespace Solveto.ClickRecorder
         static CaptureDocument LoadBinary(Stream stm)
         {
             var formatter = new BinaryFormatter();
+            formatter.Binder = new DocumentBinder();
             object doc = formatter.Deserialize(stm);
             return (CaptureDocument)doc;
         }
@@ -340,8 +347,35 @@ namespace Solveto.ClickRecorder
         static CaptureDocument LoadSoap(Stream stm)
         {
             var formatter = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
+            formatter.Binder = new DocumentBinder();
             object doc = formatter.Deserialize(stm);
             return (CaptureDocument)doc;
+        }
+
+
+        /// <summary>
+        /// Reads only the types a saved document holds: the classes of this program (and classes derived from them)
+        /// and the framework types of their fields; any other type in the file is refused.
+        /// </summary>
+        sealed class DocumentBinder : SerializationBinder
+        {
+            static readonly Type[] FrameworkTypes =
+            {
+                typeof(IntPtr), typeof(System.Drawing.Point), typeof(System.Drawing.Rectangle), typeof(System.Drawing.Bitmap),
+                typeof(System.Windows.Forms.AccessibleRole), typeof(System.Windows.Forms.AccessibleStates), typeof(System.Windows.Forms.Keys),
+                typeof(List<AccessibleInfoError>),
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                for (Type t = type; t != null; t = t.BaseType)
+                {
+                    if (t.Assembly == typeof(CaptureDocument).Assembly) return type;
+                }
+                if (type != null && Array.IndexOf(FrameworkTypes, type) >= 0) return type;
+                throw new SerializationException("The document holds an unexpected type: " + typeName);
+            }
         }
 
 
