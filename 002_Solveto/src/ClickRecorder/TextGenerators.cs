@@ -70,6 +70,8 @@ namespace ClickRecorder
                         return gen;
                 }
 
+                if (culture.Equals(culture.Parent))
+                    break;  // the invariant culture is its own parent
                 culture = culture.Parent;
             }
             while (culture != null);
