@@ -358,6 +358,24 @@ namespace Solveto.ClickRecorder.Tests
             Assert.Null(a.List);
             Assert.Empty(a.Targets);
         }
+
+        [Fact]
+        public void ChildItemsOfALastChildStayInsideIt()
+        {
+            var outer = new CaptureGroupItem(CaptureItemType.MouseClickGroup);
+            var inner = new CaptureGroupItem(CaptureItemType.MouseDragGroup);
+            var up = ModelFactory.Click("Up", Color.Empty, CaptureItemType.MouseUp);
+            var later = ModelFactory.Click("Later", Color.Empty, CaptureItemType.MouseDown);
+            inner.ChildItems.Add(up);
+            outer.ChildItems.Add(inner);
+            using (var doc = new UICaptureDocument { outer, later })
+            {
+                Assert.Equal(new CaptureItem[] { up }, inner.ChildItemsRecursive.ToArray());
+                Assert.Equal(new CaptureItem[] { up }, up.SelfAndChildItemsRecursive.ToArray());
+                Assert.Empty(up.ChildItemsRecursive);
+                Assert.Null(inner.FindFirstChildItemRecursive(CaptureItemType.MouseDown));
+            }
+        }
     }
 
     /// <summary>The item texts generated from the captured targets (TextSettings with its resources).</summary>

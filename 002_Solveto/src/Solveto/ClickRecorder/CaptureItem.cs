@@ -472,11 +472,26 @@ namespace Solveto.ClickRecorder
         /// <returns></returns>
         public IEnumerable<CaptureItem> ChildItemsRecursive
         {
-            get { return NextItemsRecursiveMinLim(NextItemRecursive, this.Next); }
+            get { return NextItemsRecursiveMinLim(NextItemRecursive, NextItemAfterChildren); }
         }
         public IEnumerable<CaptureItem> SelfAndChildItemsRecursive
         {
-            get { return NextItemsRecursiveMinLim(this, this.Next); }
+            get { return NextItemsRecursiveMinLim(this, NextItemAfterChildren); }
+        }
+        /// <summary>
+        /// Gets the item that follows this item and all its children: the next item of this or of the nearest parent that has one.
+        /// </summary>
+        CaptureItem NextItemAfterChildren
+        {
+            get
+            {
+                for (CaptureItem item = this; item != null; item = item.Parent)
+                {
+                    if (item.Next != null)
+                        return item.Next;
+                }
+                return null;
+            }
         }
         public IEnumerable<CaptureItem> SelfAndNextItemsRecursive
         {
