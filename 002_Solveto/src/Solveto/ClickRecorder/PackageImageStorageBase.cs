@@ -79,7 +79,10 @@ namespace Solveto.ClickRecorder
             }
             using (Stream stm = part.GetStream(FileMode.Open, FileAccess.Read))
             {
-                var bmp = new System.Drawing.Bitmap(stm);
+                // the bitmap keeps reading its stream, so it gets a copy that stays open after the part's stream is closed
+                var mem = new MemoryStream();
+                stm.CopyTo(mem);
+                var bmp = new System.Drawing.Bitmap(mem);
                 return bmp;
             }
         }
