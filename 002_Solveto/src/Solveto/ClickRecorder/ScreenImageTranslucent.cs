@@ -185,7 +185,7 @@ namespace Solveto.ClickRecorder
                         if (alpha <= 0)
                         {
                             Logging.Assert(alpha == 0, "alpha={0}", alpha);
-                            *pix0 = 0xFFFFFF; // alpha = 0
+                            *pix0 = 0; // alpha = 0, and so the premultiplied colour is 0
                             continue;
                         }
                         else if (alpha > 0xFF)
