@@ -415,6 +415,14 @@ namespace Solveto.ClickRecorder.Tests
                 Assert.Same(click, group.PrimaryChild);
             }
         }
+
+        [Fact]
+        public void DragToAnItemWithoutTargetNamesAnUnknownTarget()
+        {
+            var drag = new CaptureGroupItem(CaptureItemType.MouseDragGroup);
+            drag.ChildItems.Add(new CaptureMouseItem(CaptureItemType.MouseUp, 0, Keys.None));
+            Assert.Equal("Drag to [" + TextSettings.UnknownTargetName + "].", drag.Text);
+        }
     }
 
     /// <summary>Image editing on a target item: user clip area, highlight and extend/shrink of the target.</summary>

@@ -152,6 +152,7 @@ namespace Solveto.ClickRecorder
 
         static string GetRoleText(TargetInfo target)
         {
+            if (target == null) return null;
             var text = target.RoleText;
             if (!string.IsNullOrEmpty(text))
                 return text;
