@@ -462,5 +462,17 @@ namespace Solveto.ClickRecorder.Tests
                 Assert.Equal(Color.Red.ToArgb(), img.GetPixel(110 - 100, 60 - 50).ToArgb());
             item.Dispose();
         }
+
+        [Fact]
+        public void GrabHandlesOnTheRightAndBottomEdgesOfTheClipArea()
+        {
+            var clip = new Rectangle(100, 100, 50, 40);
+            // inside the bounds shrunk by GrabHandle.InflateExclude (x 103..146, y 103..136) there is no handle
+            Assert.Equal(Solveto.Drawing.GrabHandle.Right, Solveto.Drawing.GrabHandle.GetGrabHandle(clip, new Point(147, 120)));
+            Assert.Equal(Solveto.Drawing.GrabHandle.Left, Solveto.Drawing.GrabHandle.GetGrabHandle(clip, new Point(102, 120)));
+            Assert.Equal(Solveto.Drawing.GrabHandle.Bottom, Solveto.Drawing.GrabHandle.GetGrabHandle(clip, new Point(120, 137)));
+            Assert.Equal(Solveto.Drawing.GrabHandle.Top, Solveto.Drawing.GrabHandle.GetGrabHandle(clip, new Point(120, 102)));
+            Assert.Equal(Solveto.Drawing.GrabHandle.RightBottom, Solveto.Drawing.GrabHandle.GetGrabHandle(clip, new Point(147, 137)));
+        }
     }
 }

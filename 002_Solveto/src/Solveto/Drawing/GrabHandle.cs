@@ -93,12 +93,12 @@ namespace Solveto.Drawing
                 return None;
             }
 
-            if (pt.X >= bounds.Left && pt.X <= bounds.Right)
+            if (pt.X >= bounds.Left && pt.X < bounds.Right)
             {
                 if (pt.Y >= bounds.Bottom) return Bottom;
                 return Top;
             }
-            else if (pt.Y >= bounds.Top && pt.Y <= bounds.Bottom)
+            else if (pt.Y >= bounds.Top && pt.Y < bounds.Bottom)
             {
                 if (pt.X >= bounds.Right) return Right;
                 return Left;
