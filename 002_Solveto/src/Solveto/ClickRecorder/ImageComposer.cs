@@ -224,6 +224,7 @@ namespace Solveto.ClickRecorder
             {
                 Rectangle bounds = Bounds;
                 SetBoundsCore(bounds); // reset DC
+                bm = this._Bitmap;
             }
             result = Graphics.FromImage(bm);
             try

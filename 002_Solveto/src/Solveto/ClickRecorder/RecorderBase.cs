@@ -131,7 +131,10 @@ namespace Solveto.ClickRecorder
         public void ClearDelayedProcess()
         {
             var rgList = _DelayedTasks;
-            rgList.Clear();
+            lock (rgList)
+            {
+                rgList.Clear();
+            }
         }
 
 
