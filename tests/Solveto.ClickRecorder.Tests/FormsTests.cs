@@ -496,5 +496,48 @@ namespace Solveto.ClickRecorder.Tests
 			FormsHost.Ui(() => FormsHost.Main.Document.DeleteUnusedImages());
 			Assert.False(first.ScreenImages.Any());
 		}
+
+		/// <summary>A clicked item whose text cannot be made while Fail is set, so an export of it throws.</summary>
+		class FailingTextItem : CaptureMouseItem
+		{
+			public static bool Fail;
+			public FailingTextItem() : base(CaptureItemType.MouseClick, 0, Keys.None) { }
+			public override void WriteTextTo(System.IO.TextWriter output)
+			{
+				if (Fail) throw new InvalidOperationException("no text");
+				base.WriteTextTo(output);
+			}
+		}
+
+		[Fact]
+		public void PreviewWhoseFirstTextFailsShowsTheErrorAndCloses()
+		{
+			// The first preview text is made in the form's constructor, before the form has a window.
+			var item = new FailingTextItem { Checked = true };
+			item.Targets.Add(new ColorImageTarget(new Rectangle(0, 0, 40, 30), Color.Red));
+			FormsHost.SetItems(item);
+			var messages = new List<string>();
+			FormsHost.Ui(() =>
+			{
+				var timer = new System.Windows.Forms.Timer { Interval = 100 };
+				timer.Tick += (s, e) =>
+				{
+					foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+					{
+						if (!f.Visible || f is MainForm) continue;
+						if (f.GetType().Name == "MessageBoxForm")
+							messages.Add(FormsHost.Field<string>(f, "msgbox_text"));
+						f.Close();
+					}
+				};
+				timer.Start();
+				FailingTextItem.Fail = true;
+				try { FormsHost.Call(FormsHost.Main, "FilePreview", null, EventArgs.Empty); }
+				finally { FailingTextItem.Fail = false; timer.Stop(); timer.Dispose(); }
+			});
+			Assert.Single(messages);
+			Assert.StartsWith(Resources.PreviewError, messages[0]);
+			Assert.DoesNotContain(FormsHost.Ui(() => Application.OpenForms.Cast<Form>().ToArray()), f => f is PreviewForm);
+		}
 	}
 }

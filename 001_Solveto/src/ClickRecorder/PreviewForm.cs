@@ -214,9 +214,11 @@ namespace ClickRecorder
 		/// </summary>
 		public static void ShowPreviewForm(MainForm owner)
 		{
+			// A first preview that failed in the constructor has closed, and so disposed, the form.
 			using (PreviewForm p = new PreviewForm(owner))
 			{
-				p.ShowDialog(owner);
+				if (!p.IsDisposed)
+					p.ShowDialog(owner);
 			}
 		}
 
@@ -239,6 +241,7 @@ namespace ClickRecorder
 			{
 				Close();
 				MainForm.ShowError("PreviewError", ex);
+				return;
 			}
 			// The caret is moved to the top before the box is locked again.
 			rtf.Select(0, 0);

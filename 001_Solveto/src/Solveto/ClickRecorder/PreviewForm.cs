@@ -181,8 +181,9 @@ namespace Solveto.ClickRecorder {
 		}
 
 		public static void ShowPreviewForm(MainForm owner) {
-			// The using block disposes the form once the dialog closes.
-			using (PreviewForm f = new PreviewForm(owner)) f.ShowDialog(owner);
+			// The using block disposes the form once the dialog closes. A first preview that failed in
+			// the constructor has closed, and so disposed, the form already: it is not shown then.
+			using (PreviewForm f = new PreviewForm(owner)) if (!f.IsDisposed) f.ShowDialog(owner);
 		}
 		
 		void bClose_Click(object sender, System.EventArgs e) {
@@ -190,7 +191,8 @@ namespace Solveto.ClickRecorder {
 		}
 
 		void RefreshPreview(object sender, System.EventArgs e) {
-			// The box is unlocked while CreateText fills it, then locked again.
+			// The box is unlocked while CreateText fills it, then locked again; a failure closes the
+			// form instead.
 			rtf.ReadOnly = false;
 			rtf.Clear();
 			System.Logging.Assert(MainForm != null, "MainForm");
@@ -199,6 +201,7 @@ namespace Solveto.ClickRecorder {
 			} catch (System.Exception x) {
 				Close();
 				MainForm.ShowErrorText(Resources.PreviewError, x);
+				return;
 			}
 			rtf.Select(0, 0);
 			rtf.ReadOnly = true;
