@@ -189,8 +189,8 @@ namespace ClickRecorder.DocWriter
 			Logging.Assert(worddoc == null, "worddoc");
 
 			// A blank or whitespace-only template path counts as none. When a path is set, that
-			// document is opened and at once saved under FileName, so the output starts as a copy
-			// of it.
+			// document is opened and, for a file export, at once saved under FileName, so the output
+			// starts as a copy of it.
 			string path = Settings.WordDocTemplate;
 			if (path != null)
 			{
@@ -201,10 +201,11 @@ namespace ClickRecorder.DocWriter
 			if (path != null)
 			{
 				worddoc = WordUtil.OpenDocument(path);
-				SaveWordDocument();
+				if (FileName != null)
+					SaveWordDocument();
 			}
 			else
-				worddoc = WordUtil.CreateDocument(Settings.WordDocTemplate);
+				worddoc = WordUtil.CreateDocument(path);
 
 			object missing = Missing.Value;
 			// The caret starts as the whole document and is collapsed to its end, so the first

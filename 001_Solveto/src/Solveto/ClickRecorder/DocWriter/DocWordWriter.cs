@@ -160,7 +160,7 @@ namespace Solveto.ClickRecorder.DocWriter {
 			if (path != null) {
 				worddoc = WordUtil.OpenDocument(path);
 			} else {
-				worddoc = WordUtil.CreateDocument(Settings.WordDocTemplate);
+				worddoc = WordUtil.CreateDocument(path);
 			}
 			object missing = Missing.Value;
 			caret = ((Word._Document)worddoc).Range(ref missing, ref missing);
