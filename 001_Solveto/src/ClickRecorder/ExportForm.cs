@@ -866,6 +866,7 @@ namespace ClickRecorder
 				}
 				catch (IOException ex)
 				{
+					writer.Close();
 					MainForm.ShowError("CannotCreateImageFolder", ex);
 					return false;
 				}

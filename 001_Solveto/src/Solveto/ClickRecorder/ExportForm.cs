@@ -708,6 +708,7 @@ namespace Solveto.ClickRecorder
                 }
                 catch (IOException ioe)
                 {
+                    writer.Close();
                     MainForm.ShowErrorText(Resources.CannotCreateImageFolder, ioe);
                     return false;
                 }
