@@ -721,6 +721,10 @@ namespace ClickRecorder
 				OnBeforeCapture();
 				rec.Start();
 			} catch(Exception e) {
+				if(WindowState==FormWindowState.Minimized)
+					WindowState=FormWindowState.Normal;
+				if(!Visible)
+					Visible=true;
 				ShowError("StartRecordFailed", e);
 			}
 		}

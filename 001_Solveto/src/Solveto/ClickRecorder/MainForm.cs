@@ -1306,6 +1306,10 @@ namespace Solveto.ClickRecorder
             }
             catch (Exception E)
             {
+                if (this.WindowState == FormWindowState.Minimized)
+                    this.WindowState = FormWindowState.Normal;
+                if (!this.Visible)
+                    this.Visible = true;
                 this.ShowErrorText(Resources.StartRecordFailed, E);
             }
         }
