@@ -229,7 +229,8 @@ namespace Solveto.ClickRecorder
 						g.DrawImageUnscaled(objects.GetImage(), 0, 0);
 					}
 
-					g.Transform = GetTransformMatrix(false);
+					using (Matrix m = GetTransformMatrix(false))
+						g.Transform = m;
 
 					foreach (ImageObject item in ImageObjects)
 					{
@@ -240,6 +241,7 @@ namespace Solveto.ClickRecorder
 							g.ExcludeClip(item.Bounds);
 							g.FillRectangle(DarkenBrush, g.ClipBounds);
 							g.Clip = savedClip;
+							savedClip.Dispose();
 						}
 						else if (item.IsSnap && ShowControls)
 						{
@@ -336,10 +338,10 @@ namespace Solveto.ClickRecorder
 				Logging.Assert(image != null, "Image");
 
 				using (Graphics g = CreateGraphics())
+				using (Matrix matrixMouse = GetTransformMatrix(true))
 				{
 					g.PixelOffsetMode = PixelOffsetMode.None;
 
-					Matrix matrixMouse = GetTransformMatrix(true);
 					g.Transform = matrixMouse;
 
 					if (!_RubberBund.IsEmpty)
@@ -554,7 +556,8 @@ namespace Solveto.ClickRecorder
 				Graphics g = CreateGraphics();
 				try
 				{
-					g.Transform = GetTransformMatrix(true);
+					using (Matrix m = GetTransformMatrix(true))
+						g.Transform = m;
 					target.MoveFromOriginal(g, ptMove.X, ptMove.Y);
 					_RubberBund = target.Bounds;
 					_RubberBund.Offset(ptMove);
