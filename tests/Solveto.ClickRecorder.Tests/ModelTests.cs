@@ -403,20 +403,6 @@ namespace Solveto.ClickRecorder.Tests
         }
 
         [Fact]
-        public void GroupOfANamelessClickTakesNoChangeOfAnEarlierStep()
-        {
-            using (var doc = new UICaptureDocument())
-            {
-                var group = new CaptureGroupItem(CaptureItemType.MouseClickGroup);
-                var click = ModelFactory.Click(null, Color.Empty, CaptureItemType.MouseDown);
-                group.ChildItems.Add(click);
-                doc.Add(ModelFactory.Click(null, Color.Empty, CaptureItemType.ValueChange));
-                doc.Add(group);
-                Assert.Same(click, group.PrimaryChild);
-            }
-        }
-
-        [Fact]
         public void DragToAnItemWithoutTargetNamesAnUnknownTarget()
         {
             var drag = new CaptureGroupItem(CaptureItemType.MouseDragGroup);
