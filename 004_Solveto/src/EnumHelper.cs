@@ -94,6 +94,8 @@ namespace Solveto
 
             System.Logging.Assert( items != null, "Items" );
 
+            bool found = false;
+
             for ( int i = 0; i < items.Count; i++ )
             {
                 object item = items[ i ];
@@ -118,12 +120,13 @@ namespace Solveto
                 if ( actualValue.Equals( selectedValue ) )
                 {
                     control.SelectedIndex = i;
+                    found = true;
                 }
             }
 
             // compatibility fallback - item not in list
 
-            if ( control.SelectedIndex < 0 )
+            if ( !found )
             {
                 System.Logging.Fail( "SelectedValue {0} does not exist in the list", selectedValue );
 
