@@ -3,9 +3,8 @@
  * items, sends their clicks to the inherited execute handler, and keeps their enabled, visible and
  * checked state in step. Each AddTo overload builds a control of the right kind, inserts it into
  * the target, and passes it to Add. Add calls Assign for each control, which registers it with
- * CommandManager and hooks its click, and then stores it in Controls. A state property setter
- * writes its field and then walks Controls. Add does not push the current state, so a new control
- * keeps its defaults until a property is next set.
+ * CommandManager and hooks its click, then stores it in Controls and gives it the current state. A
+ * state property setter writes its field and then walks Controls.
  */
 using System;
 using System.Collections;
@@ -108,6 +107,8 @@ namespace Solveto.Windows.Forms.Commands {
             foreach (object control in controls)
                 Assign(control);
             Controls.AddRange(controls);
+            foreach (object control in controls)
+                UpdateState(control);
         }
 
         public void AddTo(Menu menu) {
@@ -269,7 +270,9 @@ namespace Solveto.Windows.Forms.Commands {
             ToolBarButton button = control as ToolBarButton;
             if (button != null) {
                 // The handler is attached to the whole toolbar, so it runs for clicks on any of
-                // its buttons. OnToolbarButtonClick filters those clicks.
+                // its buttons. OnToolbarButtonClick filters those clicks. It is attached once per
+                // toolbar, so a second button of this command on it does not run it twice.
+                button.Parent.ButtonClick -= OnToolbarButtonClick;
                 button.Parent.ButtonClick += OnToolbarButtonClick;
                 return;
             }
