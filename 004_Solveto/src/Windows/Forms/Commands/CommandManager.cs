@@ -272,7 +272,7 @@ namespace Solveto.Windows.Forms.Commands
 				// ERROR
 				string err = string.Format("Command[{0}] not found", name);
 				Fail(err);
-				throw new ArgumentNullException(err);
+				throw new ArgumentException(err);
 			}
 
 			return command;
