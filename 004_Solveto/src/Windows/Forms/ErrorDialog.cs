@@ -42,7 +42,7 @@ namespace Solveto.Windows.Forms
 				if (err != null)
 				{
 					UseWaitCursor = true;
-					_DialogContainer.OKButton.Enabled = true;
+					_DialogContainer.OKButton.Enabled = false;
 					_DialogContainer.OKButton.Update();
 
 					// サーバURL
