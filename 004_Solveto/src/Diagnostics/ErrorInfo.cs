@@ -306,11 +306,13 @@ namespace Solveto.Diagnostics
             {
                 try
                 {
-                    Process currentProcess = Process.GetCurrentProcess();
-                    int currentId = currentProcess != null ? currentProcess.Id : 0;
+                    int currentId;
+                    using (Process currentProcess = Process.GetCurrentProcess())
+                        currentId = currentProcess != null ? currentProcess.Id : 0;
                     foreach (Process p in Process.GetProcesses())
                     {
-                        WriteProcessInfoTo(writer, p, p.Id == currentId);
+                        using (p)
+                            WriteProcessInfoTo(writer, p, p.Id == currentId);
                     }
                 }
                 catch (Exception exc)
