@@ -71,6 +71,7 @@ namespace Solveto.Windows.Forms
             catch (Exception err)
             {
                 ShowUnexpectedError(err);
+                return;
             }
             throw new ArgumentException();
         }
