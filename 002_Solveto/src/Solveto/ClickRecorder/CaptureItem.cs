@@ -479,19 +479,11 @@ namespace Solveto.ClickRecorder
             get { return NextItemsRecursiveMinLim(this, NextItemAfterChildren); }
         }
         /// <summary>
-        /// Gets the item that follows this item and all its children: the next item of this or of the nearest parent that has one.
+        /// Gets the item that follows this item and all its children: the next item after its last descendant.
         /// </summary>
         CaptureItem NextItemAfterChildren
         {
-            get
-            {
-                for (CaptureItem item = this; item != null; item = item.Parent)
-                {
-                    if (item.Next != null)
-                        return item.Next;
-                }
-                return null;
-            }
+            get { return (LastChildRecursive ?? this).NextItemRecursive; }
         }
         public IEnumerable<CaptureItem> SelfAndNextItemsRecursive
         {
