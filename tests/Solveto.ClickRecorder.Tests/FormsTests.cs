@@ -1,4 +1,4 @@
-// Tests of the Options dialog (issue 9), Preview and Composite image (issue 10), run through the main window.
+// Tests of the Options dialog, Preview and Composite image, run through the main window.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

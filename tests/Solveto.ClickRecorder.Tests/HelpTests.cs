@@ -1,4 +1,4 @@
-// Tests of the Help menu, the About form with the registration state, the trial check and the error dialog (issue 11),
+// Tests of the Help menu, the About form with the registration state, the trial check and the error dialog,
 // run from the main window through the program's own classes (ProductAssembly, AboutForm, ErrorDialog, ApplicationHelper).
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,4 @@
-// Tests of the library rules the program rests on (issue 2): the text writers that build an item's sentence
+// Tests of the library rules the program rests on: the text writers that build an item's sentence
 // (SmartTextWriter, HtmlEncodeTextWriter with the bold UI names of CaptureSettings), the format-string parsing of
 // StringHelper, and the command manager that enables, checks and runs the main window's commands.
 using System;

@@ -1,4 +1,4 @@
-// Tests of the main window (issue 6): it starts with its menus, toolbar, tree, image view and tip, and its File, Edit
+// Tests of the main window: it starts with its menus, toolbar, tree, image view and tip, and its File, Edit
 // and View commands work, each run through MainForm's own command handlers (CommandManager.Default).
 using System;
 using System.Drawing;
