@@ -597,21 +597,21 @@ namespace Solveto.ClickRecorder
         #region 画像方法オプションボタン
         private void bImgFileOptions_Click(object sender, EventArgs e)
         {
-            OptionsForm.ShowOptionsForm(this, MainForm, 2);
+            OptionsForm.ShowOptionsForm(this, MainForm, OptionsForm.TabImageName);
         }
         #endregion
 
         #region 画像保存フォルダボタン
         private void bImgFolderOptions_Click(object sender, EventArgs e)
         {
-            OptionsForm.ShowOptionsForm(this, MainForm, 3);
+            OptionsForm.ShowOptionsForm(this, MainForm, OptionsForm.TabImageFolder);
         }
         #endregion
 
         #region 画像サイズオプションボタン
         private void bImgSizeOptions_Click(object sender, EventArgs e)
         {
-            OptionsForm.ShowOptionsForm(this, MainForm, 1);
+            OptionsForm.ShowOptionsForm(this, MainForm, OptionsForm.TabImageResize);
         }
         #endregion
         #endregion

@@ -18,7 +18,7 @@ namespace Solveto.ClickRecorder.DocWriter
 		public override bool CanChooseImageFormat { get { return true; } }
 		public override bool IsImageSeparateFile { get { return true; } }
 		public override bool CanCopyToClipboard { get { return false; } }
-		public override int OptionsTab { get { return 5; } }
+		public override int OptionsTab { get { return OptionsForm.TabHtml; } }
 		
 		public override bool Open(IWin32Window owner, bool fClipboard)
         {

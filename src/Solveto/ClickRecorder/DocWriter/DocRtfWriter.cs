@@ -31,7 +31,7 @@ namespace Solveto.ClickRecorder.DocWriter {
 		}
 
 		public override int OptionsTab {
-			get { return 4; }
+			get { return OptionsForm.TabText; }
 		}
 
 		public override bool Open(IWin32Window owner, bool fClipboard) {

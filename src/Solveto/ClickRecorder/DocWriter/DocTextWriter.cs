@@ -45,7 +45,7 @@ namespace Solveto.ClickRecorder.DocWriter
 
         public override int OptionsTab
         {
-            get { return 4; }
+            get { return OptionsForm.TabText; }
         }
 
         #endregion Properties

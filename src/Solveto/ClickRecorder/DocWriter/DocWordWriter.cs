@@ -71,7 +71,7 @@ namespace Solveto.ClickRecorder.DocWriter {
 		}
 
 		public override int OptionsTab {
-			get { return 6; }
+			get { return OptionsForm.TabWord; }
 		}
 
 		public override void Dispose() {
