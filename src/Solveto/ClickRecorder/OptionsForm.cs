@@ -39,7 +39,7 @@ namespace Solveto.ClickRecorder
 
             _MainForm = owner;
 
-            numImageNumber.Maximum = 99999999;
+            numImageNumber.Maximum = Settings.ImageNumberMax;
             txtHtmlTemplate.InitialDirectory = txtWordTemplate.InitialDirectory = DocWriter.DocWriter.TemplateDirectory;
         }
         public OptionsForm() : this(null) { }
