@@ -124,7 +124,7 @@ namespace Solveto.ClickRecorder
 
 		public static Word.Document CreateDocument(string template)
 		{
-			Word.Documents docs = (Word.Documents)WordApplication.Documents;
+			Word.Documents docs = WordApplication.Documents;
 			try
 			{
 				object missing = System.Reflection.Missing.Value;
@@ -142,7 +142,7 @@ namespace Solveto.ClickRecorder
 		{
 			System.Logging.Assert(path != null, "path");
 
-			Word.Documents docs = (Word.Documents)WordApplication.Documents;
+			Word.Documents docs = WordApplication.Documents;
 			try
 			{
 				//http://msdn2.microsoft.com/en-us/library/microsoft.office.interop.word.documents.open.aspx
@@ -229,11 +229,11 @@ namespace Solveto.ClickRecorder
 
 						param[10] = System.Reflection.Missing.Value;
 
-						find["Forward"] = (object)true;
+						find["Forward"] = true;
 						find["Wrap"] = Word.WdFindWrap.wdFindStop;
 						foreach (string var in new string[] { "Format", "MatchCase", "MatchWholeWord", "MatchByte", "MatchAllWordForms", "MatchSoundsLike", "MatchWildcards", "MatchFuzzy" })
 						{
-							find[var] = (object)(bool)false;
+							find[var] = false;
 						}
 
 						bool rtn = (bool)find.InvokeMethod("Execute", param);
