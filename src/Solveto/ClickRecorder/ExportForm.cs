@@ -564,12 +564,9 @@ namespace Solveto.ClickRecorder
 
 		private CaptureItem[] GetItems()
 		{
-            CaptureItem item;
             if (chkSelectedItem.Checked)
             {
-                item = MainForm.SelectedItem;
-
-                return new CaptureItem[] { item };
+                return new CaptureItem[] { MainForm.SelectedItem };
             }
             else
             {
