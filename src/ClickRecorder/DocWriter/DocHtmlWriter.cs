@@ -45,7 +45,7 @@ namespace ClickRecorder.DocWriter
 
 		public override int OptionsTab
 		{
-			get { return 5; }
+			get { return OptionsForm.TabHtml; }
 		}
 
 		public override bool Open(IWin32Window owner, bool fClipboard)

@@ -24,7 +24,7 @@ namespace ClickRecorder.DocWriter
         public override bool CanChooseImageFormat { get { return false; } }
         public override bool IsImageSeparateFile { get { return false; } }
         public override bool CanCopyToClipboard { get { return true; } }
-        public override int OptionsTab { get { return 1; } }
+        public override int OptionsTab { get { return OptionsForm.TabText; } }
 
         public override bool Open(IWin32Window owner, bool fClipboard)
         {

@@ -44,7 +44,7 @@ namespace ClickRecorder.DocWriter
 		/// </summary>
 		public override int OptionsTab
 		{
-			get { return 1; }
+			get { return OptionsForm.TabText; }
 		}
 
 		public override bool Open(IWin32Window owner, bool fClipboard)

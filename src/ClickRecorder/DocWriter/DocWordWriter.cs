@@ -93,7 +93,7 @@ namespace ClickRecorder.DocWriter
 		/// </summary>
 		public override int OptionsTab
 		{
-			get { return 6; }
+			get { return OptionsForm.TabWord; }
 		}
 		public DocWordWriter(PictureMode mode)
 		{
