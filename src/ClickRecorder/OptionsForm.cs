@@ -109,7 +109,7 @@ namespace ClickRecorder
             InitializeComponent();
 
             this._MainForm = owner;
-            this.numImageNumber.Maximum = new decimal(99999999);
+            this.numImageNumber.Maximum = new decimal(Properties.Settings.ImageNumberMax);
             this.txtHtmlTemplate.InitialDirectory = this.txtWordTemplate.InitialDirectory = ClickRecorder.DocWriter.DocWriter.TemplateDirectory;
             return;
         }
