@@ -558,7 +558,7 @@ namespace ClickRecorder
 			AddHotKey(1, Keys.Cancel);		// break, CTRL+Pause
 
 			AddHotKey(2, Keys.Snapshot);
-			AddHotKey(3, Keys.MButton|Keys.Back|Keys.Space|Keys.Alt);
+			AddHotKey(3, Keys.Snapshot|Keys.Alt);
 		}
 
 		private void AddHotKey(int id, Keys key) {
