@@ -62,7 +62,7 @@ namespace ClickRecorder
 		/// </summary>
 		public bool IsDefaultClipboard
 		{
-			set { AcceptButton = value ? (IButtonControl) bCopy : bOK; }
+			set { AcceptButton = value ? bCopy : bOK; }
 		}
 
 		public DialogResult ShowDialog(bool fClipboard)

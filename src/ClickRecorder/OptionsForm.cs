@@ -114,7 +114,7 @@ namespace ClickRecorder
             return;
         }
 
-        public OptionsForm() : this((MainForm)null)
+        public OptionsForm() : this(null)
         {
         }
 
@@ -884,7 +884,7 @@ namespace ClickRecorder
             // 画像ファイル名
             this.txtImagePrefix.Text = settings.ImagePrefix;
             this.numImageDigits.Value = settings.ImageNumberDigits;
-            switch ((ImageNumberingRule)settings.ImageNumberingRule)
+            switch (settings.ImageNumberingRule)
             {
             case ImageNumberingRule.AutoReset: this.rdoImageNumAutoReset.Checked = true; break;
             case ImageNumberingRule.Increment: this.rdoImageNumIncrement.Checked = true; break;
