@@ -71,8 +71,8 @@ namespace ClickRecorder
                 return;
             try
             {
-                object o = Word.WdSaveOptions.wdDoNotSaveChanges; object missing = Type.Missing;
-                wordapp.Quit(ref o, ref missing, ref missing);
+                object saveChanges = Word.WdSaveOptions.wdDoNotSaveChanges; object missing = Type.Missing;
+                wordapp.Quit(ref saveChanges, ref missing, ref missing);
             }
             catch (Exception err) { System.Logging.Fail(err, "WordUtil.Quit"); }
             finally { Marshal.ReleaseComObject(wordapp); }
@@ -93,9 +93,9 @@ namespace ClickRecorder
                 // ReadOnly = true
                 // AddToRecentFiles = false
                 // Visible = true
-                object visible = true, miss = Type.Missing, o = path, t = true, f = false;
+                object visible = true, miss = Type.Missing, fileName = path, readOnly = true, addToRecentFiles = false;
                 return worddocs.Open(
-                    ref o, ref miss, ref t, ref f, ref miss, ref miss, ref miss,
+                    ref fileName, ref miss, ref readOnly, ref addToRecentFiles, ref miss, ref miss, ref miss,
                     ref miss, ref miss, ref miss, ref miss, ref visible
                 );
             }
@@ -105,9 +105,9 @@ namespace ClickRecorder
         public static void Close(Word.Document worddoc, bool fSaveChanges)
         {
             worddoc.Activate();
-            object o = fSaveChanges ? Word.WdSaveOptions.wdSaveChanges : Word.WdSaveOptions.wdDoNotSaveChanges;
+            object saveChanges = fSaveChanges ? Word.WdSaveOptions.wdSaveChanges : Word.WdSaveOptions.wdDoNotSaveChanges;
             object miss = Type.Missing;
-            worddoc.Close(ref o, ref miss, ref miss);
+            worddoc.Close(ref saveChanges, ref miss, ref miss);
             Marshal.ReleaseComObject(worddoc);
         }
 
