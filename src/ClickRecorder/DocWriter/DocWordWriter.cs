@@ -341,12 +341,12 @@ namespace ClickRecorder.DocWriter
 			Logging.Assert(FileName != null, "FileName");
 			{
 				object path = FileName;
-				object nul = Missing.Value;
+				object missing = Missing.Value;
 				try
 				{
 					// A COM failure in SaveAs is shown to the user and returned as false instead
 					// of being thrown.
-					worddoc.SaveAs(ref path, ref nul,ref nul, ref nul, ref nul, ref nul, ref nul, ref nul, ref nul, ref nul, ref nul);
+					worddoc.SaveAs(ref path, ref missing,ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
 				}
 				catch (System.Runtime.InteropServices.COMException ex)
 				{
@@ -442,8 +442,8 @@ namespace ClickRecorder.DocWriter
 				Logging.Fail("Caret");
 				return;
 			}
-			object name = Word.WdCollapseDirection.wdCollapseEnd;
-			rng.Collapse(ref name);
+			object direction = Word.WdCollapseDirection.wdCollapseEnd;
+			rng.Collapse(ref direction);
 		}
 
 		private void ExpandToItem(Word.Range rng)
