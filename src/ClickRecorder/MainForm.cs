@@ -517,8 +517,7 @@ namespace ClickRecorder
 		#region SelectedItemProperties
 
 		public void OnSelectedItemChanged() {
-			CaptureItem item=SelectedItem;
-			ItemImage.CaptureItem=item;
+			ItemImage.CaptureItem=SelectedItem;
 			Tip.AddTip(null);
 			OnUpdateEditCommands(this, EventArgs.Empty);
 		}

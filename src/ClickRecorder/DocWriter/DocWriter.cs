@@ -311,9 +311,7 @@ public abstract class DocWriter : IDisposable
 	{
 		get
 		{
-			var tpg = TextGenerator.Current;
-			var culture = tpg.CultureInfo;
-			return GetTemplateDirectory(culture);
+			return GetTemplateDirectory(TextGenerator.Current.CultureInfo);
 		}
 	}
 
