@@ -941,17 +941,17 @@ namespace ClickRecorder
                 settings.ResizeImage = 0;
             } // else
             settings.ResizeImageMinWidth = this.chkImgResizeIf.Checked ? (int)this.numImgResizeIf.Value : 0;
-            System.Collections.Specialized.StringCollection scoll = new System.Collections.Specialized.StringCollection();
+            System.Collections.Specialized.StringCollection formats = new System.Collections.Specialized.StringCollection();
 
             if (this.cklScaleByProperty.GetItemChecked(0))
             {
-                scoll.Add("Html");
+                formats.Add("Html");
             } // if
             if (this.cklScaleByProperty.GetItemChecked(1))
             {
-                scoll.Add("Word");
+                formats.Add("Word");
             } // if
-            settings.ResizeByPropertyFormats = scoll;
+            settings.ResizeByPropertyFormats = formats;
             settings.ForcePhotoshopCompatible = this.chkForcePhotoshopCompatible.Checked;
 
             // 画像ファイル名
