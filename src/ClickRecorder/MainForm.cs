@@ -517,8 +517,7 @@ namespace ClickRecorder
 		#region SelectedItemProperties
 
 		public void OnSelectedItemChanged() {
-			CaptureItem item=SelectedItem;
-			ItemImage.CaptureItem=item;
+			ItemImage.CaptureItem=SelectedItem;
 			Tip.AddTip(null);
 			OnUpdateEditCommands(this, EventArgs.Empty);
 		}
@@ -558,7 +557,7 @@ namespace ClickRecorder
 			AddHotKey(1, Keys.Cancel);		// break, CTRL+Pause
 
 			AddHotKey(2, Keys.Snapshot);
-			AddHotKey(3, Keys.MButton|Keys.Back|Keys.Space|Keys.Alt);
+			AddHotKey(3, Keys.Snapshot|Keys.Alt);
 		}
 
 		private void AddHotKey(int id, Keys key) {

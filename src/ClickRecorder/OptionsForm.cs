@@ -109,12 +109,12 @@ namespace ClickRecorder
             InitializeComponent();
 
             this._MainForm = owner;
-            this.numImageNumber.Maximum = new decimal(99999999);
+            this.numImageNumber.Maximum = new decimal(Properties.Settings.ImageNumberMax);
             this.txtHtmlTemplate.InitialDirectory = this.txtWordTemplate.InitialDirectory = ClickRecorder.DocWriter.DocWriter.TemplateDirectory;
             return;
         }
 
-        public OptionsForm() : this((MainForm)null)
+        public OptionsForm() : this(null)
         {
         }
 
@@ -884,7 +884,7 @@ namespace ClickRecorder
             // 画像ファイル名
             this.txtImagePrefix.Text = settings.ImagePrefix;
             this.numImageDigits.Value = settings.ImageNumberDigits;
-            switch ((ImageNumberingRule)settings.ImageNumberingRule)
+            switch (settings.ImageNumberingRule)
             {
             case ImageNumberingRule.AutoReset: this.rdoImageNumAutoReset.Checked = true; break;
             case ImageNumberingRule.Increment: this.rdoImageNumIncrement.Checked = true; break;
@@ -941,17 +941,17 @@ namespace ClickRecorder
                 settings.ResizeImage = 0;
             } // else
             settings.ResizeImageMinWidth = this.chkImgResizeIf.Checked ? (int)this.numImgResizeIf.Value : 0;
-            System.Collections.Specialized.StringCollection scoll = new System.Collections.Specialized.StringCollection();
+            System.Collections.Specialized.StringCollection formats = new System.Collections.Specialized.StringCollection();
 
             if (this.cklScaleByProperty.GetItemChecked(0))
             {
-                scoll.Add("Html");
+                formats.Add("Html");
             } // if
             if (this.cklScaleByProperty.GetItemChecked(1))
             {
-                scoll.Add("Word");
+                formats.Add("Word");
             } // if
-            settings.ResizeByPropertyFormats = scoll;
+            settings.ResizeByPropertyFormats = formats;
             settings.ForcePhotoshopCompatible = this.chkForcePhotoshopCompatible.Checked;
 
             // 画像ファイル名
