@@ -60,7 +60,7 @@ namespace Solveto.ClickRecorder {
       if (NativeMethods.GetWindowRect(hWnd, &rc) == 0) {
         int err = Marshal.GetLastWin32Error();
         if (err == 0 || NativeMethods.IsWindow(hWnd) == 0)
-          err = 1400; // ERROR_INVALID_WINDOW_HANDLE
+          err = Win32ErrorCode.ERROR_INVALID_WINDOW_HANDLE;
         throw new Win32Exception(err);
       }
       this._hWnd = hWnd;
@@ -142,7 +142,7 @@ namespace Solveto.ClickRecorder {
         try {
           current = current.FindHwndOrInsertAfterSelf(h, type);
         } catch (Exception ex) {
-          if (!Win32Error.IsWin32(ex, 1400 /*ERROR_INVALID_WINDOW_HANDLE*/))
+          if (!Win32Error.IsWin32(ex, Win32ErrorCode.ERROR_INVALID_WINDOW_HANDLE))
             throw;
           break;
         }
@@ -168,7 +168,7 @@ namespace Solveto.ClickRecorder {
         try {
           current = current.FindHwndOrInsertBeforeSelf(child, HwndTargetInfoType.Child);
         } catch (Exception ex) {
-          if (!Win32Error.IsWin32(ex, 1400 /*ERROR_INVALID_WINDOW_HANDLE*/))
+          if (!Win32Error.IsWin32(ex, Win32ErrorCode.ERROR_INVALID_WINDOW_HANDLE))
             throw;
           break;
         }

@@ -153,7 +153,7 @@ namespace Solveto.ClickRecorder {
 
     public override bool IsVisible {
       get {
-        return (this._Style & 0x10000000) != 0
+        return (this._Style & (uint)WinUser.WindowStyles.Visible) != 0
           && base.IsVisible;
       }
     }
@@ -493,7 +493,7 @@ namespace Solveto.ClickRecorder {
             this._Image = ScreenImageTranslucent.CaptureScreenImageTranslucent(h, r);
             return;
           } catch(Exception ex) {
-            if(!Win32Error.IsWin32(ex, 1400 /*ERROR_INVALID_WINDOW_HANDLE*/))
+            if(!Win32Error.IsWin32(ex, Win32ErrorCode.ERROR_INVALID_WINDOW_HANDLE))
               throw;
             this.IsHwndInvalid = true;
           }
