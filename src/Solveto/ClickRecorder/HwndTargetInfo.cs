@@ -198,7 +198,7 @@ namespace Solveto.ClickRecorder {
     }
 
     public bool IsParentWindowNull {
-      get { return (IntPtr) this.HwndParentInternal == (IntPtr) 0; }
+      get { return this.HwndParentInternal == null; }
     }
 
     public bool IsClipChildren {
@@ -423,7 +423,7 @@ namespace Solveto.ClickRecorder {
       TargetInfo current = base.Next;
       while (current != null) {
         HwndTargetInfo hi = current as HwndTargetInfo;
-        if (hi != null && (IntPtr) hi.HwndInternal == (IntPtr) hWnd)
+        if (hi != null && hi.HwndInternal == hWnd)
           return hi;
         current = current.Next;
       } // end while
@@ -440,7 +440,7 @@ namespace Solveto.ClickRecorder {
       TargetInfo previous = base.Previous;
       while (previous != null) {
         HwndTargetInfo hi = previous as HwndTargetInfo;
-        if (hi != null && (IntPtr) hi.HwndInternal == (IntPtr) hWnd)
+        if (hi != null && hi.HwndInternal == hWnd)
           return hi;
         previous = previous.Previous;
       } // end while
@@ -536,7 +536,7 @@ namespace Solveto.ClickRecorder {
       // equivalent of no region.
       HRGN__* hRgn = NativeMethods.CreateRectRgn(0, 0, 0, 0);
       int hRgnStyle = NativeMethods.GetWindowRgn(this.HwndInternal, hRgn);
-      NativeMethods.DeleteObject((void*) hRgn);
+      NativeMethods.DeleteObject(hRgn);
       return hRgnStyle == 3 /* COMPLEXREGION */;
     }
 
