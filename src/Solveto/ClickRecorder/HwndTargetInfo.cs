@@ -390,15 +390,13 @@ namespace Solveto.ClickRecorder {
         if (this.IsMaximized) {
           ScreenTargetInfo screen = this.NextOfType<ScreenTargetInfo>();
           if (screen != null) {
-            Rectangle inbounds = screen.Bounds;
-            bounds.Intersect(inbounds);
+            bounds.Intersect(screen.Bounds);
           }
         }
       } else {
         HwndTargetInfo parentInfo = base.NextHwnd<HwndTargetInfo>(new IntPtr(parent));
         if (parentInfo != null && parentInfo.IsClipChildren) {
-          Rectangle parentBounds = parentInfo.ExtendedFrameBounds;
-          bounds.Intersect(parentBounds);
+          bounds.Intersect(parentInfo.ExtendedFrameBounds);
           parentInfo.VisibleBoundsOverride(ref bounds);
         }
       }
@@ -481,16 +479,11 @@ namespace Solveto.ClickRecorder {
     }
 
     private void CaptureScreenImage() {
-      Rectangle r = new Rectangle();
-      Rectangle s = this.BoundsClippedByParents;
-      r = s;
-      if (!DrawingHelper.IsEmptySize(s)) {
-        bool translucent = IsTranslucent(ref r);
-        if (translucent) {
-          IntPtr h;
+      Rectangle r = this.BoundsClippedByParents;
+      if (!DrawingHelper.IsEmptySize(r)) {
+        if (IsTranslucent(ref r)) {
           try {
-            h = this.Hwnd;
-            this._Image = ScreenImageTranslucent.CaptureScreenImageTranslucent(h, r);
+            this._Image = ScreenImageTranslucent.CaptureScreenImageTranslucent(this.Hwnd, r);
             return;
           } catch(Exception ex) {
             if(!Win32Error.IsWin32(ex, Win32ErrorCode.ERROR_INVALID_WINDOW_HANDLE))
@@ -518,8 +511,7 @@ namespace Solveto.ClickRecorder {
           bounds.Inflate(16, 16);
 
           // calculate screen rectangle
-          Rectangle virt = SystemInformation.VirtualScreen;
-          bounds.Intersect(virt);
+          bounds.Intersect(SystemInformation.VirtualScreen);
           Rectangle window = Screen.GetBounds(original);
           if (window.Contains(original) && !window.Contains(bounds))
             bounds.Intersect(window);
