@@ -257,8 +257,8 @@ namespace Solveto.ClickRecorder {
     public bool IsStartMenu {
       get {
         if (String.Equals(ClassName, "BaseBar", StringComparison.Ordinal)) {
-          HwndTargetInfo pt = PreviousOfType<HwndTargetInfo>();
-          if (pt != null && String.Equals(pt.ClassName, "MenuSite", StringComparison.Ordinal))
+          HwndTargetInfo previous = PreviousOfType<HwndTargetInfo>();
+          if (previous != null && String.Equals(previous.ClassName, "MenuSite", StringComparison.Ordinal))
             return true;
         }
         return false;
@@ -527,9 +527,9 @@ namespace Solveto.ClickRecorder {
       // known to fail in that a window region that covers the whole window is the
       // equivalent of no region.
       HRGN__* hRgn = NativeMethods.CreateRectRgn(0, 0, 0, 0);
-      int hRgnStyle = NativeMethods.GetWindowRgn(this.HwndInternal, hRgn);
+      int regionType = NativeMethods.GetWindowRgn(this.HwndInternal, hRgn);
       NativeMethods.DeleteObject(hRgn);
-      return hRgnStyle == 3 /* COMPLEXREGION */;
+      return regionType == 3 /* COMPLEXREGION */;
     }
 
     public override bool DisposeScreenImage() {
