@@ -42,16 +42,13 @@ namespace Solveto.ClickRecorder {
 			TargetInfo prevItem = null;
 			HwndTargetInfo hwndInfo = null;
 
-			var ptrHWnd = aci.Hwnd;
-			var hWnd = (HWND__*)ptrHWnd.ToPointer();
+			var hWnd = (HWND__*)aci.Hwnd.ToPointer();
 			bool fInvalidHwnd = false;
 			if (hWnd != null) {
 				if (after != null) {
-					var ptr = new IntPtr(hWnd);
-					topItem = after.OfHwndFirstOrDefault(ptr);
+					topItem = after.OfHwndFirstOrDefault(new IntPtr(hWnd));
 				} else {
-					var ptr = new IntPtr(hWnd);
-					topItem = rgtgt.OfHwndFirstOrDefault(ptr);
+					topItem = rgtgt.OfHwndFirstOrDefault(new IntPtr(hWnd));
 				}
 
 				if (topItem != null) {
@@ -66,8 +63,7 @@ namespace Solveto.ClickRecorder {
 
 							var hwndInfo1 = ti as HwndTargetInfo;
 							if (hwndInfo1 != null) {
-								var sz5 = hwndInfo1.WindowBounds;
-								if (sz.Equals(sz5)) {
+								if (sz.Equals(hwndInfo1.WindowBounds)) {
 									hwndInfo1.MoveAccessibleBeforeSelf();
 									hwndInfo1.CaptureAccessible(aci);
 									return hwndInfo1;
@@ -77,8 +73,7 @@ namespace Solveto.ClickRecorder {
 						prevItem = ti;
 						ti = ti.Next;
 						if (ti == null) break;
-						var cHwnd = ti.Hwnd;
-						if (cHwnd.ToPointer() != hWnd) break;
+						if (ti.Hwnd.ToPointer() != hWnd) break;
 					}
 				}
 				if (hwndInfo == null) {
@@ -95,9 +90,8 @@ namespace Solveto.ClickRecorder {
 							prevItem.InsertAfterSelf(hwndInfo);
 							prevItem = hwndInfo;
 						} else {
-							var ptParentHwnd = hwndInfo.HwndParent;
 							var parentItem = rgtgt
-								.OfHwndFirstOrDefault(ptParentHwnd);
+								.OfHwndFirstOrDefault(hwndInfo.HwndParent);
 							if (parentItem != null) {
 								parentItem.InsertBeforeSelf(hwndInfo);
 							} else {
@@ -122,12 +116,9 @@ namespace Solveto.ClickRecorder {
 							topItem = hwndInfo;
 						}
 
-						var sz3 = aci.Bounds;
-						var pt = sz3.Location;
-						hwndInfo.AddParentHwnds(pt);
+						hwndInfo.AddParentHwnds(aci.Bounds.Location);
 
-						var sz2 = hwndInfo.WindowBounds;
-						if (sz.Equals(sz2)) {
+						if (sz.Equals(hwndInfo.WindowBounds)) {
 							hwndInfo.CaptureAccessible(aci);
 							return hwndInfo;
 						}
@@ -154,8 +145,7 @@ namespace Solveto.ClickRecorder {
 				return mti;
 			}
 			for (var ti2 = topItem; ti2 != null; ti2 = ti2.Next) {
-				var sz3 = ti2.Bounds;
-				if (sz3.Contains(sz)) {
+				if (ti2.Bounds.Contains(sz)) {
 					if (object.ReferenceEquals(after, ti2))
 						after.InsertAfterSelf(mti);
 					else
@@ -179,9 +169,7 @@ namespace Solveto.ClickRecorder {
 			}
 		}
 		public static void InsertDelayedFromPoint(TargetInfoCollection rgtgt, Point pt) {
-			MsaaDelayedTargetInfoFromPoint delayInfo = new MsaaDelayedTargetInfoFromPoint(pt);
-			rgtgt.Insert(delayInfo);
-			return;
+			rgtgt.Insert(new MsaaDelayedTargetInfoFromPoint(pt));
 		}
 		public static void InsertAccessiblesFromPoint(
 			TargetInfoCollection rgtgt,
@@ -307,8 +295,7 @@ namespace Solveto.ClickRecorder {
 					for (; ; ) {
 						var aci = acc.GetAccessibleInfo();
 						if (aci != null) {
-							var ptr = aci.Hwnd;
-							if (ptr.ToPointer() == hWnd) {
+							if (aci.Hwnd.ToPointer() == hWnd) {
 								this.CaptureAccessible(aci);
 								break;
 							}
