@@ -37,7 +37,7 @@ namespace Solveto.ClickRecorder {
 		private static unsafe MsaaTargetInfo InsertAccessible(
 			TargetInfoCollection rgtgt, TargetInfo after,
 			AccessibleInfo aci) {
-			var sz = aci.Bounds;
+			var bounds = aci.Bounds;
 			TargetInfo topItem = null;
 			TargetInfo prevItem = null;
 			HwndTargetInfo hwndInfo = null;
@@ -53,17 +53,17 @@ namespace Solveto.ClickRecorder {
 
 				if (topItem != null) {
 					for (var ti = topItem; ; ) {
-						var accInfInfo = ti as MsaaTargetInfo;
-						if (accInfInfo != null) {
+						var msaaInfo = ti as MsaaTargetInfo;
+						if (msaaInfo != null) {
 							var aci2 = ti.AccessibleInfo;
 							if (aci2 != null
 								&& aci.EqualsObject(aci2)) {
-								return accInfInfo;
+								return msaaInfo;
 							}
 
 							var hwndInfo1 = ti as HwndTargetInfo;
 							if (hwndInfo1 != null) {
-								if (sz.Equals(hwndInfo1.WindowBounds)) {
+								if (bounds.Equals(hwndInfo1.WindowBounds)) {
 									hwndInfo1.MoveAccessibleBeforeSelf();
 									hwndInfo1.CaptureAccessible(aci);
 									return hwndInfo1;
@@ -118,7 +118,7 @@ namespace Solveto.ClickRecorder {
 
 						hwndInfo.AddParentHwnds(aci.Bounds.Location);
 
-						if (sz.Equals(hwndInfo.WindowBounds)) {
+						if (bounds.Equals(hwndInfo.WindowBounds)) {
 							hwndInfo.CaptureAccessible(aci);
 							return hwndInfo;
 						}
@@ -137,7 +137,7 @@ namespace Solveto.ClickRecorder {
 					rgtgt.Insert(mti);
 				return mti;
 			}
-			if (sz.IsEmpty) {
+			if (bounds.IsEmpty) {
 				if (object.ReferenceEquals(after, topItem))
 					after.InsertAfterSelf(mti);
 				else
@@ -145,7 +145,7 @@ namespace Solveto.ClickRecorder {
 				return mti;
 			}
 			for (var ti2 = topItem; ti2 != null; ti2 = ti2.Next) {
-				if (ti2.Bounds.Contains(sz)) {
+				if (ti2.Bounds.Contains(bounds)) {
 					if (object.ReferenceEquals(after, ti2))
 						after.InsertAfterSelf(mti);
 					else
@@ -218,13 +218,13 @@ namespace Solveto.ClickRecorder {
 		protected unsafe void AddParentAccessibles(Accessible acc) {
 			IEnumerable<AccessibleInfo> rgaci = null;
 			var rgtgt = this.List;
-			var acc2 = acc.GetParent();
-			if (acc2 != null) {
+			var parent = acc.GetParent();
+			if (parent != null) {
 				try {
 					var lim = FuncHelper.GetDesktopWindow();
-					rgaci = acc2.GetAccessibleInfoUntilHwndLim(lim);
+					rgaci = parent.GetAccessibleInfoUntilHwndLim(lim);
 				} finally {
-					if (acc2 != null) acc2.Dispose();
+					if (parent != null) parent.Dispose();
 				}
 				InsertAccessibles(rgtgt, this, rgaci);
 				CaptureAccessiblesWhereNull(rgtgt);
@@ -300,10 +300,10 @@ namespace Solveto.ClickRecorder {
 								break;
 							}
 						}
-						var prevAcc = acc.GetParent();
-						if (prevAcc == null) break;
+						var parent = acc.GetParent();
+						if (parent == null) break;
 						if (acc != null) acc.Dispose();
-						acc = prevAcc;
+						acc = parent;
 					}
 				} finally {
 					if (acc != null) acc.Dispose();
