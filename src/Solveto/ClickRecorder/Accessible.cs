@@ -170,10 +170,7 @@ namespace Solveto.ClickRecorder {
 		}
 
 		public override unsafe int GetHashCode() {
-			var p = new IntPtr(pIAccessible);
-			var c = _ChildId;
-
-			return c.GetHashCode() ^ p.GetHashCode();
+			return _ChildId.GetHashCode() ^ new IntPtr(pIAccessible).GetHashCode();
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

@@ -15,16 +15,13 @@ namespace Solveto.ClickRecorder {
 		private Rectangle _WorkingArea;
 		public ScreenTargetInfo() : base() { }
 		public static ScreenTargetInfo AddScreen(TargetInfo t) {
-			var tn = t.Next;
 			var hWnd = t.Hwnd;
 			if (hWnd == IntPtr.Zero)
 				throw new ArgumentException();
 			var scr = System.Windows.Forms.Screen.FromHandle(hWnd);
 			var sti = new ScreenTargetInfo();
-			var sz = scr.Bounds;
-			sti._ScreenBounds = sz;
-			sz = scr.WorkingArea;
-			sti._WorkingArea = sz;
+			sti._ScreenBounds = scr.Bounds;
+			sti._WorkingArea = scr.WorkingArea;
 			t.InsertAfterSelf(sti);
 			return sti;
 		}
