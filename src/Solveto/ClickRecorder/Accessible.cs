@@ -108,10 +108,10 @@ namespace Solveto.ClickRecorder {
 					var aci = acc.GetAccessibleInfo();
 					if (aci.Hwnd.ToPointer() == hWndLim) break;
 					rgaci.Add(aci);
-					var acc2 = acc.GetParent();
-					if (acc2 == null) break;
+					var parent = acc.GetParent();
+					if (parent == null) break;
 					if (!object.ReferenceEquals(this, acc)) acc.Dispose();
-					acc = acc2;
+					acc = parent;
 				}
 				return rgaci;
 			}
