@@ -10,7 +10,7 @@ namespace ClickRecorder
       public CaptureGroupItem(CaptureItemType type, CaptureItem itemFrom, CaptureItem itemTo) :
          base(type)
       {
-         bool v2 = false;
+         bool fSuccess = false;
 
          try
          {
@@ -23,11 +23,11 @@ namespace ClickRecorder
             CaptureItem.SetCheckedRange(itemFrom, itemTo, false);
             this.MoveToChildren(itemFrom, itemTo);
 
-            v2 = true;
+            fSuccess = true;
          }
          finally
          {
-            if (!v2) base.Dispose(true);
+            if (!fSuccess) base.Dispose(true);
          }
 
       }
