@@ -195,7 +195,7 @@ namespace ClickRecorder
                {
                   int uButton = 0;
                   if(bRawMouse)
-                     uButton = (int)(uint)((CaptureMouseItem)ci).ButtonId;
+                     uButton = ((CaptureMouseItem)ci).ButtonId;
                   
                   name = tg.Click(ci != null ? ci.TargetName : null, ci != null ? ci.TargetParentName : null, uButton);
                   
