@@ -276,8 +276,6 @@ namespace ClickRecorder
       // (void)UnionArea(Rectangle)
       public void UnionArea(Rectangle rect)
       {
-         Rectangle r;
-
          if (!rect.IsEmpty)
          {
 
@@ -290,9 +288,7 @@ namespace ClickRecorder
             }
             else
             {
-               r = System.Drawing.Rectangle.Union(_rect, rect);
-
-               _AreaRectangle = r;
+               _AreaRectangle = System.Drawing.Rectangle.Union(_rect, rect);
             }
          }
       }
