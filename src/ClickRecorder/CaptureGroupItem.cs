@@ -10,7 +10,7 @@ namespace ClickRecorder
       public CaptureGroupItem(CaptureItemType type, CaptureItem itemFrom, CaptureItem itemTo) :
          base(type)
       {
-         bool v2 = false;
+         bool fSuccess = false;
 
          try
          {
@@ -23,11 +23,11 @@ namespace ClickRecorder
             CaptureItem.SetCheckedRange(itemFrom, itemTo, false);
             this.MoveToChildren(itemFrom, itemTo);
 
-            v2 = true;
+            fSuccess = true;
          }
          finally
          {
-            if (!v2) base.Dispose(true);
+            if (!fSuccess) base.Dispose(true);
          }
 
       }
@@ -195,7 +195,7 @@ namespace ClickRecorder
                {
                   int uButton = 0;
                   if(bRawMouse)
-                     uButton = (int)(uint)((CaptureMouseItem)ci).ButtonId;
+                     uButton = ((CaptureMouseItem)ci).ButtonId;
                   
                   name = tg.Click(ci != null ? ci.TargetName : null, ci != null ? ci.TargetParentName : null, uButton);
                   

@@ -153,7 +153,7 @@ namespace Solveto.ClickRecorder {
 
     public override bool IsVisible {
       get {
-        return (this._Style & 0x10000000) != 0
+        return (this._Style & (uint)WinUser.WindowStyles.Visible) != 0
           && base.IsVisible;
       }
     }
@@ -198,7 +198,7 @@ namespace Solveto.ClickRecorder {
     }
 
     public bool IsParentWindowNull {
-      get { return (IntPtr) this.HwndParentInternal == (IntPtr) 0; }
+      get { return this.HwndParentInternal == null; }
     }
 
     public bool IsClipChildren {
@@ -257,8 +257,8 @@ namespace Solveto.ClickRecorder {
     public bool IsStartMenu {
       get {
         if (String.Equals(ClassName, "BaseBar", StringComparison.Ordinal)) {
-          HwndTargetInfo pt = PreviousOfType<HwndTargetInfo>();
-          if (pt != null && String.Equals(pt.ClassName, "MenuSite", StringComparison.Ordinal))
+          HwndTargetInfo previous = PreviousOfType<HwndTargetInfo>();
+          if (previous != null && String.Equals(previous.ClassName, "MenuSite", StringComparison.Ordinal))
             return true;
         }
         return false;
@@ -390,15 +390,13 @@ namespace Solveto.ClickRecorder {
         if (this.IsMaximized) {
           ScreenTargetInfo screen = this.NextOfType<ScreenTargetInfo>();
           if (screen != null) {
-            Rectangle inbounds = screen.Bounds;
-            bounds.Intersect(inbounds);
+            bounds.Intersect(screen.Bounds);
           }
         }
       } else {
         HwndTargetInfo parentInfo = base.NextHwnd<HwndTargetInfo>(new IntPtr(parent));
         if (parentInfo != null && parentInfo.IsClipChildren) {
-          Rectangle parentBounds = parentInfo.ExtendedFrameBounds;
-          bounds.Intersect(parentBounds);
+          bounds.Intersect(parentInfo.ExtendedFrameBounds);
           parentInfo.VisibleBoundsOverride(ref bounds);
         }
       }
@@ -423,7 +421,7 @@ namespace Solveto.ClickRecorder {
       TargetInfo current = base.Next;
       while (current != null) {
         HwndTargetInfo hi = current as HwndTargetInfo;
-        if (hi != null && (IntPtr) hi.HwndInternal == (IntPtr) hWnd)
+        if (hi != null && hi.HwndInternal == hWnd)
           return hi;
         current = current.Next;
       } // end while
@@ -440,7 +438,7 @@ namespace Solveto.ClickRecorder {
       TargetInfo previous = base.Previous;
       while (previous != null) {
         HwndTargetInfo hi = previous as HwndTargetInfo;
-        if (hi != null && (IntPtr) hi.HwndInternal == (IntPtr) hWnd)
+        if (hi != null && hi.HwndInternal == hWnd)
           return hi;
         previous = previous.Previous;
       } // end while
@@ -481,19 +479,14 @@ namespace Solveto.ClickRecorder {
     }
 
     private void CaptureScreenImage() {
-      Rectangle r = new Rectangle();
-      Rectangle s = this.BoundsClippedByParents;
-      r = s;
-      if (!DrawingHelper.IsEmptySize(s)) {
-        bool translucent = IsTranslucent(ref r);
-        if (translucent) {
-          IntPtr h;
+      Rectangle r = this.BoundsClippedByParents;
+      if (!DrawingHelper.IsEmptySize(r)) {
+        if (IsTranslucent(ref r)) {
           try {
-            h = this.Hwnd;
-            this._Image = ScreenImageTranslucent.CaptureScreenImageTranslucent(h, r);
+            this._Image = ScreenImageTranslucent.CaptureScreenImageTranslucent(this.Hwnd, r);
             return;
           } catch(Exception ex) {
-            if(!Win32Error.IsWin32(ex, 1400 /*ERROR_INVALID_WINDOW_HANDLE*/))
+            if(!Win32Error.IsWin32(ex, Win32ErrorCode.ERROR_INVALID_WINDOW_HANDLE))
               throw;
             this.IsHwndInvalid = true;
           }
@@ -518,8 +511,7 @@ namespace Solveto.ClickRecorder {
           bounds.Inflate(16, 16);
 
           // calculate screen rectangle
-          Rectangle virt = SystemInformation.VirtualScreen;
-          bounds.Intersect(virt);
+          bounds.Intersect(SystemInformation.VirtualScreen);
           Rectangle window = Screen.GetBounds(original);
           if (window.Contains(original) && !window.Contains(bounds))
             bounds.Intersect(window);
@@ -535,9 +527,9 @@ namespace Solveto.ClickRecorder {
       // known to fail in that a window region that covers the whole window is the
       // equivalent of no region.
       HRGN__* hRgn = NativeMethods.CreateRectRgn(0, 0, 0, 0);
-      int hRgnStyle = NativeMethods.GetWindowRgn(this.HwndInternal, hRgn);
-      NativeMethods.DeleteObject((void*) hRgn);
-      return hRgnStyle == 3 /* COMPLEXREGION */;
+      int regionType = NativeMethods.GetWindowRgn(this.HwndInternal, hRgn);
+      NativeMethods.DeleteObject(hRgn);
+      return regionType == 3 /* COMPLEXREGION */;
     }
 
     public override bool DisposeScreenImage() {

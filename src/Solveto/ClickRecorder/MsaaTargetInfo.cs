@@ -37,37 +37,33 @@ namespace Solveto.ClickRecorder {
 		private static unsafe MsaaTargetInfo InsertAccessible(
 			TargetInfoCollection rgtgt, TargetInfo after,
 			AccessibleInfo aci) {
-			var sz = aci.Bounds;
+			var bounds = aci.Bounds;
 			TargetInfo topItem = null;
 			TargetInfo prevItem = null;
 			HwndTargetInfo hwndInfo = null;
 
-			var ptrHWnd = aci.Hwnd;
-			var hWnd = (HWND__*)ptrHWnd.ToPointer();
+			var hWnd = (HWND__*)aci.Hwnd.ToPointer();
 			bool fInvalidHwnd = false;
 			if (hWnd != null) {
 				if (after != null) {
-					var ptr = new IntPtr(hWnd);
-					topItem = after.OfHwndFirstOrDefault(ptr);
+					topItem = after.OfHwndFirstOrDefault(new IntPtr(hWnd));
 				} else {
-					var ptr = new IntPtr(hWnd);
-					topItem = rgtgt.OfHwndFirstOrDefault(ptr);
+					topItem = rgtgt.OfHwndFirstOrDefault(new IntPtr(hWnd));
 				}
 
 				if (topItem != null) {
 					for (var ti = topItem; ; ) {
-						var accInfInfo = ti as MsaaTargetInfo;
-						if (accInfInfo != null) {
+						var msaaInfo = ti as MsaaTargetInfo;
+						if (msaaInfo != null) {
 							var aci2 = ti.AccessibleInfo;
 							if (aci2 != null
 								&& aci.EqualsObject(aci2)) {
-								return accInfInfo;
+								return msaaInfo;
 							}
 
 							var hwndInfo1 = ti as HwndTargetInfo;
 							if (hwndInfo1 != null) {
-								var sz5 = hwndInfo1.WindowBounds;
-								if (sz.Equals(sz5)) {
+								if (bounds.Equals(hwndInfo1.WindowBounds)) {
 									hwndInfo1.MoveAccessibleBeforeSelf();
 									hwndInfo1.CaptureAccessible(aci);
 									return hwndInfo1;
@@ -77,8 +73,7 @@ namespace Solveto.ClickRecorder {
 						prevItem = ti;
 						ti = ti.Next;
 						if (ti == null) break;
-						var cHwnd = ti.Hwnd;
-						if (cHwnd.ToPointer() != hWnd) break;
+						if (ti.Hwnd.ToPointer() != hWnd) break;
 					}
 				}
 				if (hwndInfo == null) {
@@ -95,9 +90,8 @@ namespace Solveto.ClickRecorder {
 							prevItem.InsertAfterSelf(hwndInfo);
 							prevItem = hwndInfo;
 						} else {
-							var ptParentHwnd = hwndInfo.HwndParent;
 							var parentItem = rgtgt
-								.OfHwndFirstOrDefault(ptParentHwnd);
+								.OfHwndFirstOrDefault(hwndInfo.HwndParent);
 							if (parentItem != null) {
 								parentItem.InsertBeforeSelf(hwndInfo);
 							} else {
@@ -122,12 +116,9 @@ namespace Solveto.ClickRecorder {
 							topItem = hwndInfo;
 						}
 
-						var sz3 = aci.Bounds;
-						var pt = sz3.Location;
-						hwndInfo.AddParentHwnds(pt);
+						hwndInfo.AddParentHwnds(aci.Bounds.Location);
 
-						var sz2 = hwndInfo.WindowBounds;
-						if (sz.Equals(sz2)) {
+						if (bounds.Equals(hwndInfo.WindowBounds)) {
 							hwndInfo.CaptureAccessible(aci);
 							return hwndInfo;
 						}
@@ -146,7 +137,7 @@ namespace Solveto.ClickRecorder {
 					rgtgt.Insert(mti);
 				return mti;
 			}
-			if (sz.IsEmpty) {
+			if (bounds.IsEmpty) {
 				if (object.ReferenceEquals(after, topItem))
 					after.InsertAfterSelf(mti);
 				else
@@ -154,8 +145,7 @@ namespace Solveto.ClickRecorder {
 				return mti;
 			}
 			for (var ti2 = topItem; ti2 != null; ti2 = ti2.Next) {
-				var sz3 = ti2.Bounds;
-				if (sz3.Contains(sz)) {
+				if (ti2.Bounds.Contains(bounds)) {
 					if (object.ReferenceEquals(after, ti2))
 						after.InsertAfterSelf(mti);
 					else
@@ -179,9 +169,7 @@ namespace Solveto.ClickRecorder {
 			}
 		}
 		public static void InsertDelayedFromPoint(TargetInfoCollection rgtgt, Point pt) {
-			MsaaDelayedTargetInfoFromPoint delayInfo = new MsaaDelayedTargetInfoFromPoint(pt);
-			rgtgt.Insert(delayInfo);
-			return;
+			rgtgt.Insert(new MsaaDelayedTargetInfoFromPoint(pt));
 		}
 		public static void InsertAccessiblesFromPoint(
 			TargetInfoCollection rgtgt,
@@ -230,13 +218,13 @@ namespace Solveto.ClickRecorder {
 		protected unsafe void AddParentAccessibles(Accessible acc) {
 			IEnumerable<AccessibleInfo> rgaci = null;
 			var rgtgt = this.List;
-			var acc2 = acc.GetParent();
-			if (acc2 != null) {
+			var parent = acc.GetParent();
+			if (parent != null) {
 				try {
 					var lim = FuncHelper.GetDesktopWindow();
-					rgaci = acc2.GetAccessibleInfoUntilHwndLim(lim);
+					rgaci = parent.GetAccessibleInfoUntilHwndLim(lim);
 				} finally {
-					if (acc2 != null) acc2.Dispose();
+					if (parent != null) parent.Dispose();
 				}
 				InsertAccessibles(rgtgt, this, rgaci);
 				CaptureAccessiblesWhereNull(rgtgt);
@@ -307,16 +295,15 @@ namespace Solveto.ClickRecorder {
 					for (; ; ) {
 						var aci = acc.GetAccessibleInfo();
 						if (aci != null) {
-							var ptr = aci.Hwnd;
-							if (ptr.ToPointer() == hWnd) {
+							if (aci.Hwnd.ToPointer() == hWnd) {
 								this.CaptureAccessible(aci);
 								break;
 							}
 						}
-						var prevAcc = acc.GetParent();
-						if (prevAcc == null) break;
+						var parent = acc.GetParent();
+						if (parent == null) break;
 						if (acc != null) acc.Dispose();
-						acc = prevAcc;
+						acc = parent;
 					}
 				} finally {
 					if (acc != null) acc.Dispose();
