@@ -87,7 +87,7 @@ namespace Solveto.ClickRecorder
 
         public void WndProc(ref Message m)
         {
-            if (m.Msg == 1024)
+            if (m.Msg == (int)WinUser.WindowMessage.WM_USER)
             {
                 ProcessDelayedProcess();
             }
