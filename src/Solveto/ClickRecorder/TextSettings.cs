@@ -473,10 +473,10 @@ namespace Solveto.ClickRecorder
         {
             var hotTrackTarget = Parents(output, item);
 
-            if ((int)modifierKeys != 0)
+            if (modifierKeys != 0)
             {
                 Logging.Assert((modifierKeys & Keys.KeyCode) == 0, "{0}", modifierKeys);
-                var modifiers = (object)GetKeyDisplayName(modifierKeys);
+                var modifiers = GetKeyDisplayName(modifierKeys);
                 AppendFormatWords(output, MouseModifierKeyFormat, modifiers);
             }
 
@@ -516,17 +516,17 @@ namespace Solveto.ClickRecorder
                 if (to != null && from.IsTargetSame(to))
                 {
                     Logging.Assert(to.CaptureType == CaptureItemType.MouseUp, "to={0}", to);
-                    AppendFormatWords(output, MouseDragTargetFormat, (object)to);
+                    AppendFormatWords(output, MouseDragTargetFormat, to);
                 }
                 else
                 {
-                    AppendFormatWords(output, MouseDragFromToFormat, (object)from, (object)to);
+                    AppendFormatWords(output, MouseDragFromToFormat, from, to);
                 }
             }
             else if (to != null)
             {
                 Logging.Assert(to.CaptureType == CaptureItemType.MouseUp, "to={0}", to);
-                AppendFormatWords(output, MouseDragTargetFormat, (object)to);
+                AppendFormatWords(output, MouseDragTargetFormat, to);
             }
             else
             {
@@ -613,7 +613,7 @@ namespace Solveto.ClickRecorder
         public static void MenuPopupStart(TextWriter output, TargetInfo target)
         {
             var format = MenuPopupStartFormat;
-            AppendFormatWords(output, format, (object)target);
+            AppendFormatWords(output, format, target);
             MakeSentence(output);
         }
 
