@@ -28,8 +28,7 @@ namespace Solveto.ClickRecorder
         public static string GetString(string name)
         {
             var rm = TextResources.ResourceManager;
-            var value = rm.GetString(name);
-            return value;
+            return rm.GetString(name);
         }
 
         static void AppendFormatWords(TextWriter output, string format, params object[] args)
@@ -146,8 +145,7 @@ namespace Solveto.ClickRecorder
 
         public static string RemoveInvalidChars(string s)
         {
-            var sr = StringHelper.Replace(s, _InvalidChars, '\0');
-            return sr;
+            return StringHelper.Replace(s, _InvalidChars, '\0');
         }
 
         static string GetRoleText(TargetInfo target)
@@ -407,8 +405,7 @@ namespace Solveto.ClickRecorder
 
         public static bool IsCaptureKey(Keys key)
         {
-            var keyCode = GetKeyCodeNameToCapture(key);
-            return keyCode != null;
+            return GetKeyCodeNameToCapture(key) != null;
         }
 
         private static string GetKeyCodeNameToCapture(Keys key)
@@ -445,9 +442,7 @@ namespace Solveto.ClickRecorder
                 keys.Add(ModifierKeyAlt);
             if (!string.IsNullOrEmpty(name))
                 keys.Add(name);
-            var value = StringHelper.ToString(keys, "+");
-
-            return value;
+            return StringHelper.ToString(keys, "+");
         }
 
         public static void KeyPress(TextWriter output, Keys key)
@@ -465,8 +460,7 @@ namespace Solveto.ClickRecorder
                 case 0: return MouseButton0;
                 case 1: return MouseButton1;
             }
-            var value = string.Format(MouseButtonFormat, index);
-            return value;
+            return string.Format(MouseButtonFormat, index);
         }
 
         public static void Mouse(TextWriter output, CaptureItemType type, CaptureTargetItem item, int buttonId, Keys modifierKeys)
