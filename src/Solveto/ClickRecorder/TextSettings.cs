@@ -363,7 +363,7 @@ namespace Solveto.ClickRecorder
 
         static string[] CreateKeyNames()
         {
-            var a = new string[256];
+            var keyNames = new string[256];
 
             var cultureInfo = CultureInfo; 
             Logging.Assert(cultureInfo != null, "CultureInfo");
@@ -386,9 +386,9 @@ namespace Solveto.ClickRecorder
                             key = key.Substring(prefix.Length);
                             var keyCode = (Keys)Enum.Parse(typeof(Keys), key);
                             var iKeyCode = (int)keyCode;
-                            if (a[iKeyCode] == null)
+                            if (keyNames[iKeyCode] == null)
                             {
-                                a[iKeyCode] = (string)dictionaryEnumerator.Value;
+                                keyNames[iKeyCode] = (string)dictionaryEnumerator.Value;
                             }
                         }
 
@@ -400,7 +400,7 @@ namespace Solveto.ClickRecorder
                 cultureInfo = cultureInfoParent;
             }
 
-            return a;
+            return keyNames;
         }
 
         public static bool IsCaptureKey(Keys key)
@@ -419,10 +419,10 @@ namespace Solveto.ClickRecorder
 
         public static string GetKeyDisplayName(Keys key)
         {
-            var iKey = key & Keys.KeyCode;
-            var name = GetKeyCodeNameToCapture(iKey);
-            if (string.IsNullOrEmpty(name) && iKey != 0)
-                name = iKey.ToString();
+            var keyCode = key & Keys.KeyCode;
+            var name = GetKeyCodeNameToCapture(keyCode);
+            if (string.IsNullOrEmpty(name) && keyCode != 0)
+                name = keyCode.ToString();
             name = GetKeyNameWithModifiers(name, key);
 
             return name;
