@@ -306,19 +306,19 @@ namespace Solveto.ClickRecorder
 
         private bool TryDrawIconMask(IntPtr hIcon, Point location)
         {
-            Bitmap bmp1 = null;
-            Bitmap bmp2 = null;
+            Bitmap mask = null;
+            Bitmap color = null;
             try
             {
                 try
                 {
-                    IconHelper.BitmapsFromHicon(hIcon, out bmp1, out bmp2);
-                    if (bmp1 != null && bmp1.PixelFormat == PixelFormat.Format1bppIndexed && bmp2 == null)
+                    IconHelper.BitmapsFromHicon(hIcon, out mask, out color);
+                    if (mask != null && mask.PixelFormat == PixelFormat.Format1bppIndexed && color == null)
                     {
                         Point pt = location;
                         TranslateToBitmapCoordinate(ref pt);
                         Bitmap dest = GetBitmap();
-                        BitmapHelper.DrawIconMask(dest, bmp1, pt);
+                        BitmapHelper.DrawIconMask(dest, mask, pt);
                         return true;
                     }
                 }
@@ -330,10 +330,10 @@ namespace Solveto.ClickRecorder
             }
             finally
             {
-                if (bmp1 != null)
-                    bmp1.Dispose();
-                if (bmp2 != null)
-                    bmp2.Dispose();
+                if (mask != null)
+                    mask.Dispose();
+                if (color != null)
+                    color.Dispose();
             }
             return false;
         }
