@@ -113,9 +113,7 @@ namespace Solveto.ClickRecorder
                     Uri = uriBase;
                     Logging.Assert(_Package == null, "Package");
                     Logging.Assert(_ImageStorage == null, "ImageStore");
-                    FileMode mode = FileMode.Create;
-                    FileAccess faccess = FileAccess.ReadWrite;
-                    OpenFile(mode, faccess);
+                    OpenFile(FileMode.Create, FileAccess.ReadWrite);
                 }
                 SaveImages(progress);
                 SaveData();
@@ -139,9 +137,7 @@ namespace Solveto.ClickRecorder
             Logging.ValidateArgumentIsNotNullNorEmpty(path, "path");
             CaptureDocument doc;
             Uri uri = new Uri(Path.GetFullPath(path));
-            FileMode fileMode = FileMode.Open;
-            FileAccess fileAccess = FileAccess.Read;
-            Package pkg = Package.Open(path, fileMode, fileAccess);
+            Package pkg = Package.Open(path, FileMode.Open, FileAccess.Read);
             try
             {
                 doc = CaptureDocument.LoadData(pkg);
@@ -339,8 +335,7 @@ namespace Solveto.ClickRecorder
         {
             var formatter = new BinaryFormatter();
             formatter.Binder = new DocumentBinder();
-            object doc = formatter.Deserialize(stm);
-            return (CaptureDocument)doc;
+            return (CaptureDocument)formatter.Deserialize(stm);
         }
 
 
@@ -348,8 +343,7 @@ namespace Solveto.ClickRecorder
         {
             var formatter = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
             formatter.Binder = new DocumentBinder();
-            object doc = formatter.Deserialize(stm);
-            return (CaptureDocument)doc;
+            return (CaptureDocument)formatter.Deserialize(stm);
         }
 
 

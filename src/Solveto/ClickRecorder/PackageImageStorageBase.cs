@@ -82,8 +82,7 @@ namespace Solveto.ClickRecorder
                 // the bitmap keeps reading its stream, so it gets a copy that stays open after the part's stream is closed
                 var mem = new MemoryStream();
                 stm.CopyTo(mem);
-                var bmp = new System.Drawing.Bitmap(mem);
-                return bmp;
+                return new System.Drawing.Bitmap(mem);
             }
         }
 
@@ -99,8 +98,7 @@ namespace Solveto.ClickRecorder
             PackagePart part = pkg.CreatePart(relative, codec.MimeType);
             using (Stream stm = part.GetStream(FileMode.Create, FileAccess.ReadWrite))
             {
-                var image2 = image.Bitmap;
-                image2.Save(stm, codec, null);
+                image.Bitmap.Save(stm, codec, null);
             }
             image.SetStorage(this, index);
         }
