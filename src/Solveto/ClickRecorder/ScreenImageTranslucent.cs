@@ -163,18 +163,18 @@ namespace Solveto.ClickRecorder
         /// </remarks>
         private static unsafe void CalculateTranslucency(BitmapData bmp1, BitmapData bmp0)
         {
-            byte* end0 = (byte*)bmp1.Scan0.ToPointer() + (bmp1.Stride * bmp1.Height);
-            byte* p0 = (byte*)bmp1.Scan0.ToPointer();
-            byte* p1 = (byte*)bmp0.Scan0.ToPointer();
-            for (; p0 != end0; p0 += bmp1.Stride, p1 += bmp0.Stride)
+            byte* endWhite = (byte*)bmp1.Scan0.ToPointer() + (bmp1.Stride * bmp1.Height);
+            byte* pWhite = (byte*)bmp1.Scan0.ToPointer();
+            byte* pBlack = (byte*)bmp0.Scan0.ToPointer();
+            for (; pWhite != endWhite; pWhite += bmp1.Stride, pBlack += bmp0.Stride)
             {
-                uint* pix0 = (uint*)p0;
-                uint* pix0_end = pix0 + bmp1.Width;
-                uint* pix1 = (uint*)p1;
-                for (; pix0 < pix0_end; ++pix0, ++pix1)
+                uint* pixWhite = (uint*)pWhite;
+                uint* pixWhiteEnd = pixWhite + bmp1.Width;
+                uint* pixBlack = (uint*)pBlack;
+                for (; pixWhite < pixWhiteEnd; ++pixWhite, ++pixBlack)
                 {
-                    uint c1 = *pix0; Logging.Assert((c1 & 0xFF000000) == 0xFF000000, "c1={0:X8}", c1);
-                    uint c0 = *pix1; Logging.Assert((c0 & 0xFF000000) == 0xFF000000, "c0={0:X8}", c0);
+                    uint c1 = *pixWhite; Logging.Assert((c1 & 0xFF000000) == 0xFF000000, "c1={0:X8}", c1);
+                    uint c0 = *pixBlack; Logging.Assert((c0 & 0xFF000000) == 0xFF000000, "c0={0:X8}", c0);
 
                     if (c1 != c0)
                     {
@@ -185,7 +185,7 @@ namespace Solveto.ClickRecorder
                         if (alpha <= 0)
                         {
                             Logging.Assert(alpha == 0, "alpha={0}", alpha);
-                            *pix0 = 0; // alpha = 0, and so the premultiplied colour is 0
+                            *pixWhite = 0; // alpha = 0, and so the premultiplied colour is 0
                             continue;
                         }
                         else if (alpha > 0xFF)
@@ -195,7 +195,7 @@ namespace Solveto.ClickRecorder
                         }
                         else
                         {
-                            *pix0 = (c0 & 0xFFFFFF) | (alpha << 24);
+                            *pixWhite = (c0 & 0xFFFFFF) | (alpha << 24);
                         }
                     }
                 }
