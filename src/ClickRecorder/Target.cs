@@ -104,10 +104,10 @@ namespace ClickRecorder
 
             for (int i = 0; i < Parents.Length; i++)
             {
-                Target e = Parents[i];
-                if (e.AccessibleRole == role)
+                Target parent = Parents[i];
+                if (parent.AccessibleRole == role)
                 {
-                    return e;
+                    return parent;
                 }
             }
             return null;
@@ -151,10 +151,10 @@ namespace ClickRecorder
 
         public static string? GetAccessibleRoleText(AccessibleRole role)
         {
-            string? x = Accessible.GetRoleText(role);
-            if (x == null || x.Length == 0)
+            string? roleText = Accessible.GetRoleText(role);
+            if (roleText == null || roleText.Length == 0)
                 return null;
-            return x;
+            return roleText;
         }
 
         #endregion
