@@ -210,7 +210,7 @@ namespace ClickRecorder
             Logging.Assert(DefaultTarget != null, "DefaultTarget");
             foreach (AccessibleRole role in Enum.GetValues(typeof(AccessibleRole)))
             {
-                Logging.Verbose("{0}={1}", role, GetTargetName((string?)null, role, (string?)null));
+                Logging.Verbose("{0}={1}", role, GetTargetName(null, role, null));
             }
         }
 
