@@ -134,12 +134,12 @@ namespace Solveto.Drawing
 
             int[] items = { original.Left, original.Top, original.Right, original.Bottom, pt.X, pt.Y };
             ushort offset = _Value;
-            int v1, v2, v3, v4;
-            v1 = items[offset&7]; offset >>= 4;
-            v2 = items[offset & 7]; offset >>= 4;
-            v3 = items[offset & 7]; offset >>= 4;
-            v4 = items[offset & 7];
-            return DrawingHelper.RectangleFromLTRBAnyOrder(v2, v1, v4, v3);
+            int top, left, bottom, right;
+            top = items[offset&7]; offset >>= 4;
+            left = items[offset & 7]; offset >>= 4;
+            bottom = items[offset & 7]; offset >>= 4;
+            right = items[offset & 7];
+            return DrawingHelper.RectangleFromLTRBAnyOrder(left, top, right, bottom);
         }
     }
 }
