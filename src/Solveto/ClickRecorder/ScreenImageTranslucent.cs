@@ -52,11 +52,11 @@ namespace Solveto.ClickRecorder
                 Bitmap bmpb = null;
                 try
                 {
-                    var bg = _WhiteBackground ?? (_WhiteBackground = new Form() { BackColor = Color.White, FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false });
-                    bmpw = CaptureScreenImageTranslucent(dc, boundsScreen, bg, hWnd);
+                    var bgWhite = _WhiteBackground ?? (_WhiteBackground = new Form() { BackColor = Color.White, FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false });
+                    bmpw = CaptureScreenImageTranslucent(dc, boundsScreen, bgWhite, hWnd);
 
-                    var bg1 = _BlackBackground ?? (_BlackBackground = new Form() { BackColor = Color.Black, FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false });
-                    bmpb = CaptureScreenImageTranslucent(dc, boundsScreen, bg1, hWnd);
+                    var bgBlack = _BlackBackground ?? (_BlackBackground = new Form() { BackColor = Color.Black, FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false });
+                    bmpb = CaptureScreenImageTranslucent(dc, boundsScreen, bgBlack, hWnd);
 
                     return new ScreenImageTranslucent(boundsScreen.Location, bmpw, bmpb);
                 }
