@@ -90,19 +90,19 @@ namespace Solveto.ClickRecorder
         /// <summary>Create an instance if not yet and return it.</summary>
         public static TempImageStorage GetDefaultTempImageStorage()
         {
-            var isu = _Instance;
-            if (isu == null)
-                _Instance = (isu = new TempImageStorage());
-            return isu;
+            var instance = _Instance;
+            if (instance == null)
+                _Instance = (instance = new TempImageStorage());
+            return instance;
         }
         /// <summary>Close the default <see cref="TempImageStorage"/> instance.</summary>
         public static void CloseDefaultTempImageStorage()
         {
-            var isu = _Instance;
-            if (isu == null)
+            var instance = _Instance;
+            if (instance == null)
                 return;
             _Instance = null;
-            isu.Close();
+            instance.Close();
         }
     }
 }

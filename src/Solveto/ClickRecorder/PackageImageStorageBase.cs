@@ -132,10 +132,10 @@ namespace Solveto.ClickRecorder
             int iimgMax = 0;
             foreach (var part in pkg.GetParts())
             {
-                string str = part.ContentType;
+                string contentType = part.ContentType;
                 var uri = part.Uri;
-                Logging.Verbose("{0}.SaveImages: {1} {2}", this, uri, str);
-                if (str.StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+                Logging.Verbose("{0}.SaveImages: {1} {2}", this, uri, contentType);
+                if (contentType.StartsWith("image/", StringComparison.OrdinalIgnoreCase))
                 {
                     string name = Path.GetFileNameWithoutExtension(uri.OriginalString);
                     int ifile;
