@@ -161,9 +161,9 @@ namespace Solveto.ClickRecorder
                         item.DeleteImages();
                     }
 
-                    CaptureTargetItem pi = item as CaptureTargetItem;
-                    if (pi != null)
-                        fWasDrawOver = (pi.CompositionFlags != CaptureItemCompositionFlags.None);
+                    CaptureTargetItem targetItem = item as CaptureTargetItem;
+                    if (targetItem != null)
+                        fWasDrawOver = (targetItem.CompositionFlags != CaptureItemCompositionFlags.None);
                     else
                     {
                         Logging.Fail("item={0}", item);
