@@ -43,8 +43,7 @@ namespace Solveto.ClickRecorder
                 return;
             }
 
-            var io = new TargetInfoImageObject(target, bounds);
-            base.Add(io);
+            base.Add(new TargetInfoImageObject(target, bounds));
         }
         /// <summary>
         /// Add a window captured image for the composion image.

@@ -84,10 +84,7 @@ namespace Solveto.ClickRecorder
 	    /// <returns></returns>
 		protected virtual Bitmap GetBitmap()
 		{
-			var bmp = LoadBitmapFromStorage();
-			if (bmp != null)
-				return bmp;
-			return null;
+			return LoadBitmapFromStorage();
 		} // GetBitmap()
 
 		protected virtual void DisposeImage()
