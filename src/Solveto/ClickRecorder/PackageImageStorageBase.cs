@@ -82,8 +82,7 @@ namespace Solveto.ClickRecorder
                 // the bitmap keeps reading its stream, so it gets a copy that stays open after the part's stream is closed
                 var mem = new MemoryStream();
                 stm.CopyTo(mem);
-                var bmp = new System.Drawing.Bitmap(mem);
-                return bmp;
+                return new System.Drawing.Bitmap(mem);
             }
         }
 
@@ -99,8 +98,7 @@ namespace Solveto.ClickRecorder
             PackagePart part = pkg.CreatePart(relative, codec.MimeType);
             using (Stream stm = part.GetStream(FileMode.Create, FileAccess.ReadWrite))
             {
-                var image2 = image.Bitmap;
-                image2.Save(stm, codec, null);
+                image.Bitmap.Save(stm, codec, null);
             }
             image.SetStorage(this, index);
         }
@@ -134,10 +132,10 @@ namespace Solveto.ClickRecorder
             int iimgMax = 0;
             foreach (var part in pkg.GetParts())
             {
-                string str = part.ContentType;
+                string contentType = part.ContentType;
                 var uri = part.Uri;
-                Logging.Verbose("{0}.SaveImages: {1} {2}", this, uri, str);
-                if (str.StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+                Logging.Verbose("{0}.SaveImages: {1} {2}", this, uri, contentType);
+                if (contentType.StartsWith("image/", StringComparison.OrdinalIgnoreCase))
                 {
                     string name = Path.GetFileNameWithoutExtension(uri.OriginalString);
                     int ifile;

@@ -28,8 +28,7 @@ namespace Solveto.ClickRecorder
         public static string GetString(string name)
         {
             var rm = TextResources.ResourceManager;
-            var value = rm.GetString(name);
-            return value;
+            return rm.GetString(name);
         }
 
         static void AppendFormatWords(TextWriter output, string format, params object[] args)
@@ -146,8 +145,7 @@ namespace Solveto.ClickRecorder
 
         public static string RemoveInvalidChars(string s)
         {
-            var sr = StringHelper.Replace(s, _InvalidChars, '\0');
-            return sr;
+            return StringHelper.Replace(s, _InvalidChars, '\0');
         }
 
         static string GetRoleText(TargetInfo target)
@@ -365,7 +363,7 @@ namespace Solveto.ClickRecorder
 
         static string[] CreateKeyNames()
         {
-            var a = new string[256];
+            var keyNames = new string[256];
 
             var cultureInfo = CultureInfo; 
             Logging.Assert(cultureInfo != null, "CultureInfo");
@@ -388,9 +386,9 @@ namespace Solveto.ClickRecorder
                             key = key.Substring(prefix.Length);
                             var keyCode = (Keys)Enum.Parse(typeof(Keys), key);
                             var iKeyCode = (int)keyCode;
-                            if (a[iKeyCode] == null)
+                            if (keyNames[iKeyCode] == null)
                             {
-                                a[iKeyCode] = (string)dictionaryEnumerator.Value;
+                                keyNames[iKeyCode] = (string)dictionaryEnumerator.Value;
                             }
                         }
 
@@ -402,13 +400,12 @@ namespace Solveto.ClickRecorder
                 cultureInfo = cultureInfoParent;
             }
 
-            return a;
+            return keyNames;
         }
 
         public static bool IsCaptureKey(Keys key)
         {
-            var keyCode = GetKeyCodeNameToCapture(key);
-            return keyCode != null;
+            return GetKeyCodeNameToCapture(key) != null;
         }
 
         private static string GetKeyCodeNameToCapture(Keys key)
@@ -422,10 +419,10 @@ namespace Solveto.ClickRecorder
 
         public static string GetKeyDisplayName(Keys key)
         {
-            var iKey = key & Keys.KeyCode;
-            var name = GetKeyCodeNameToCapture(iKey);
-            if (string.IsNullOrEmpty(name) && iKey != 0)
-                name = iKey.ToString();
+            var keyCode = key & Keys.KeyCode;
+            var name = GetKeyCodeNameToCapture(keyCode);
+            if (string.IsNullOrEmpty(name) && keyCode != 0)
+                name = keyCode.ToString();
             name = GetKeyNameWithModifiers(name, key);
 
             return name;
@@ -445,9 +442,7 @@ namespace Solveto.ClickRecorder
                 keys.Add(ModifierKeyAlt);
             if (!string.IsNullOrEmpty(name))
                 keys.Add(name);
-            var value = StringHelper.ToString(keys, "+");
-
-            return value;
+            return StringHelper.ToString(keys, "+");
         }
 
         public static void KeyPress(TextWriter output, Keys key)
@@ -465,18 +460,17 @@ namespace Solveto.ClickRecorder
                 case 0: return MouseButton0;
                 case 1: return MouseButton1;
             }
-            var value = string.Format(MouseButtonFormat, index);
-            return value;
+            return string.Format(MouseButtonFormat, index);
         }
 
         public static void Mouse(TextWriter output, CaptureItemType type, CaptureTargetItem item, int buttonId, Keys modifierKeys)
         {
             var hotTrackTarget = Parents(output, item);
 
-            if ((int)modifierKeys != 0)
+            if (modifierKeys != 0)
             {
                 Logging.Assert((modifierKeys & Keys.KeyCode) == 0, "{0}", modifierKeys);
-                var modifiers = (object)GetKeyDisplayName(modifierKeys);
+                var modifiers = GetKeyDisplayName(modifierKeys);
                 AppendFormatWords(output, MouseModifierKeyFormat, modifiers);
             }
 
@@ -516,17 +510,17 @@ namespace Solveto.ClickRecorder
                 if (to != null && from.IsTargetSame(to))
                 {
                     Logging.Assert(to.CaptureType == CaptureItemType.MouseUp, "to={0}", to);
-                    AppendFormatWords(output, MouseDragTargetFormat, (object)to);
+                    AppendFormatWords(output, MouseDragTargetFormat, to);
                 }
                 else
                 {
-                    AppendFormatWords(output, MouseDragFromToFormat, (object)from, (object)to);
+                    AppendFormatWords(output, MouseDragFromToFormat, from, to);
                 }
             }
             else if (to != null)
             {
                 Logging.Assert(to.CaptureType == CaptureItemType.MouseUp, "to={0}", to);
-                AppendFormatWords(output, MouseDragTargetFormat, (object)to);
+                AppendFormatWords(output, MouseDragTargetFormat, to);
             }
             else
             {
@@ -613,7 +607,7 @@ namespace Solveto.ClickRecorder
         public static void MenuPopupStart(TextWriter output, TargetInfo target)
         {
             var format = MenuPopupStartFormat;
-            AppendFormatWords(output, format, (object)target);
+            AppendFormatWords(output, format, target);
             MakeSentence(output);
         }
 
