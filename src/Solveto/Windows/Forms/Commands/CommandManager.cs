@@ -89,7 +89,7 @@ namespace Solveto.Windows.Forms.Commands
 		{
 			text = GetText(text);
 			Command c = new Command(name, text, -1, onExecute, onUpdate, Shortcut.None);
-			Add((CommandGroup)c);
+			Add(c);
 			return c;
 		}
 
@@ -106,7 +106,7 @@ namespace Solveto.Windows.Forms.Commands
 		{
 			string text = GetText(name.ToString());
 			Command c = new Command(name, text, imageIndex, handler, updateHandler, shortcut);
-			Add((CommandGroup)c);
+			Add(c);
 			return c;
 		}
 		/// <summary>テキスト、イメージ、Executeイベントハンドラを指定して、
@@ -115,7 +115,7 @@ namespace Solveto.Windows.Forms.Commands
 		{
 			text = GetText(text);
 			Command c = new Command(name, text, imageIndex, onExecute, onUpdate, shortcut);
-			Add((CommandGroup)c);
+			Add(c);
 			return c;
 		}
 
@@ -194,9 +194,9 @@ namespace Solveto.Windows.Forms.Commands
 			ResourceManager rm = ResourceManager;
 			if (rm == null)
 				return text;
-			string id = rm.GetString(text);
-			if (id != null)
-				return id;
+			string resourceText = rm.GetString(text);
+			if (resourceText != null)
+				return resourceText;
 			else
 				return text;
 		}
@@ -258,13 +258,11 @@ namespace Solveto.Windows.Forms.Commands
 			}
 			else if (name is string)
 			{
-				string s = (string)name;
-				command = this[s];
+				command = this[(string)name];
 			}
 			else if (name is Enum)
 			{
-				Enum e = (Enum)name;
-				command = this[e];
+				command = this[(Enum)name];
 			}
 
 			if (command == null)
@@ -293,7 +291,7 @@ namespace Solveto.Windows.Forms.Commands
 				if (name is Menu)
 				{
 					// Menuの場合はそのまま
-					commands.Add(((Menu)name));
+					commands.Add(name);
 				}
 				else
 				{
