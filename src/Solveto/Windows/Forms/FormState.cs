@@ -40,8 +40,7 @@ namespace Solveto.Windows.Forms
 				if (o == null)
 					return null;
 				Logging.Assert(o is String, @"Settings[{0}]={1}", _SettingsKeyName, o);
-				var s = o as String;
-				return s;
+				return o as String;
 			}
 			protected override void SaveValue(string value)
 			{
@@ -71,13 +70,11 @@ namespace Solveto.Windows.Forms
 			}
 			protected override string LoadValue()
 			{
-				RegistryKey key = RegistryKey;
-				return (string) key.GetValue(RegistryKeyName);
+				return (string) RegistryKey.GetValue(RegistryKeyName);
 			}
 			protected override void SaveValue(String value)
 			{
-				RegistryKey key = RegistryKey;
-				key.SetValue(RegistryKeyName, value);
+				RegistryKey.SetValue(RegistryKeyName, value);
 			}
 		}
 
@@ -244,11 +241,9 @@ namespace Solveto.Windows.Forms
 
 		public bool Load()
 		{
-			Form form = Form;
 			try
 			{
-				String sValue = LoadValue();
-				Value = sValue;
+				Value = LoadValue();
 				return true;
 			}
 			catch
@@ -260,8 +255,7 @@ namespace Solveto.Windows.Forms
 		public void Save()
 		{
 			SaveStates();
-			String sValue = Value;
-			SaveValue(sValue);
+			SaveValue(Value);
 		}
 
 		public String Value
@@ -287,20 +281,20 @@ namespace Solveto.Windows.Forms
 				String[] p = value.Split(',');
 				if (p.Length < 4)
 					throw new FormatException(@"FormStateSaver.Value " + value + " contains less than 4 comma-delimitted values");
-				var p0 = new Point(int.Parse(p[0]), int.Parse(p[1]));
-				var p2 = new Size(int.Parse(p[2]), int.Parse(p[3]));
-				LastNormalClientRectangle = new Rectangle(p0, p2);
-				form.Location = p0;
-				form.Size = p2;
+				var location = new Point(int.Parse(p[0]), int.Parse(p[1]));
+				var size = new Size(int.Parse(p[2]), int.Parse(p[3]));
+				LastNormalClientRectangle = new Rectangle(location, size);
+				form.Location = location;
+				form.Size = size;
 				form.StartPosition = FormStartPosition.Manual;
 				EnsureInScreen();
 				if (p.Length > 4)
 				{
-					var s4 = (FormWindowState) Enum.Parse(typeof (FormWindowState), p[4]);
-					switch (s4)
+					var windowState = (FormWindowState) Enum.Parse(typeof (FormWindowState), p[4]);
+					switch (windowState)
 					{
 						case FormWindowState.Maximized:
-							form.WindowState = s4;
+							form.WindowState = windowState;
 							break;
 					}
 				}
