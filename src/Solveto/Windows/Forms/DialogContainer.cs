@@ -128,8 +128,7 @@ namespace Solveto.Windows.Forms
 				button.Click += onClick;
 			}
 
-			TableLayoutPanel panel = tableLayoutPanel1;
-			panel.Controls.Add(button, 0, 1);
+			tableLayoutPanel1.Controls.Add(button, 0, 1);
 		}
 
 		protected override void OnParentChanged(EventArgs e)

@@ -86,8 +86,7 @@ namespace Solveto.Windows.Forms
             result.Show();
             result.Update();
 
-            var instances = _Instances;
-            instances.Add(result);
+            _Instances.Add(result);
 
             return result;
         }

@@ -76,9 +76,7 @@ namespace Solveto.Windows.Forms
 			{
 				if (value)
 				{
-					WebBrowser web = WebBrowser;
-
-					web.Visible = true;
+					WebBrowser.Visible = true;
 				}
 				else
 				{
