@@ -57,8 +57,7 @@ namespace Solveto.Windows.Forms
 					byte[] postBytes = enc.GetBytes(data);
 
 					// サーバに送信
-					WebBrowser web = _DialogContainer.WebBrowser;
-					web.Navigate(uri, null, postBytes, "Content-Type: application/x-www-form-urlencoded; charset=UTF-8");
+					_DialogContainer.WebBrowser.Navigate(uri, null, postBytes, "Content-Type: application/x-www-form-urlencoded; charset=UTF-8");
 				}
 				else
 				{
@@ -79,8 +78,8 @@ namespace Solveto.Windows.Forms
 		void OnWebBrowserDocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
 		{
 			WebBrowser web = _DialogContainer.WebBrowser;
-			string id = HtmlHelper.GetValueById(web.Document, "ReceiveSuccess");
-			if (id != null)
+			string receiveSuccess = HtmlHelper.GetValueById(web.Document, "ReceiveSuccess");
+			if (receiveSuccess != null)
 			{
 				_Error = null;
 				_DialogContainer.OKButtonText = null;
