@@ -99,21 +99,21 @@ namespace Solveto.Windows.Forms
 			Logging.Verbose("Format=" + string.Join(", ", data.GetFormats(false)));
 
 			//プロパティから各DataObject値を取得する。
-			object type = data.GetData(DataFormats.FileDrop);
-			if (type != null)
+			object droppedData = data.GetData(DataFormats.FileDrop);
+			if (droppedData != null)
 			{
-				var files = type as string[];
+				var files = droppedData as string[];
 				if (files != null && files.Length > 0)
 				{
 					if (DragDropFiles != null)
 					{
-						var fise = new FileInfo[files.Length];
+						var fileInfos = new FileInfo[files.Length];
 						for (int i=0; i<files.Length; i++)
 						{
 							Logging.Verbose("File[{0}]={1}", i, files[i]);
-							fise[i] = new FileInfo(files[i]);
+							fileInfos[i] = new FileInfo(files[i]);
 						}
-						var args = new DragDropEventArgs<FileInfo[]>(e, fise, isPreview);
+						var args = new DragDropEventArgs<FileInfo[]>(e, fileInfos, isPreview);
 						DragDropFiles(sender, args);
 						if(args.Effect != DragDropEffects.None) {
 							e.Effect = args.Effect;
@@ -122,22 +122,22 @@ namespace Solveto.Windows.Forms
 					}
 				}
 				else
-					Logging.Fail("Unknown type {0}", type);
+					Logging.Fail("Unknown type {0}", droppedData);
 			}
 
-			type = data.GetData("UniformResourceLocator");
-			if(type != null) {
-				var m = type as Stream;
-				if (m != null)
+			droppedData = data.GetData("UniformResourceLocator");
+			if(droppedData != null) {
+				var stream = droppedData as Stream;
+				if (stream != null)
 				{
 					string url;
-					using (StreamReader s = new StreamReader(m, Encoding.Default)) {
+					using (StreamReader s = new StreamReader(stream, Encoding.Default)) {
 						url = s.ReadToEnd().Trim(new char[] { '\0', ' ', '\r', '\n' });
 					}
 					Logging.Verbose("Url={0}", url);
 				}
 				else
-					Logging.Fail("Unknown type {0}", type);
+					Logging.Fail("Unknown type {0}", droppedData);
 			}
 		}
 
