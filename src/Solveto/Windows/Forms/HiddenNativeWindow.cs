@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
+using Solveto.Win32;
 
 namespace Solveto.Windows.Forms
 {
@@ -32,14 +33,14 @@ namespace Solveto.Windows.Forms
 			cp.Caption = Text;
 			cp.ClassName = "STATIC";
 			cp.X = cp.Y = cp.Width = cp.Height = 0;
-			cp.Style = 0x20000000; // WS_MINIMIZE
+			cp.Style = (int)WinUser.WindowStyles.Minimize;
 			cp.ExStyle = 0;
 			OperatingSystem os = Environment.OSVersion;
 			if (os.Platform == PlatformID.Win32NT)
 			{
 				if (os.Version.Major >= 5)
 				{
-					cp.ExStyle |= 0x08000000; // WS_EX_NOACTIVATE
+					cp.ExStyle |= (int)WinUser.ExtendedWindowStyles.NoActivate;
 				}
 			}
 			CreateHandle(cp);
