@@ -106,8 +106,7 @@ namespace Solveto
                         var fi = new FileInfo(uri.LocalPath);
                         if (fi.Exists)
                         {
-                            var fileStream = fi.OpenRead();
-                            return fileStream;
+                            return fi.OpenRead();
                         }
                     }
                     else

@@ -46,9 +46,9 @@ namespace Solveto.Collection {
             // Returns the first matching item in enumeration order and stops there. When nothing
             // matches, the result is default(T), which looks the same as a match whose value
             // equals default(T).
-            foreach (T _T in collection) {
-                if (match(_T)) {
-                    return _T;
+            foreach (T item in collection) {
+                if (match(item)) {
+                    return item;
                 }
             }
             return default(T);
@@ -58,11 +58,11 @@ namespace Solveto.Collection {
             Logging.ValidateArgumentIsNotNull(to, "to");
             Logging.ValidateArgumentIsNotNull(collection, "collection");
 
-            List<T> _List = to as List<T>;
+            List<T> list = to as List<T>;
             // Any List<T>, including a subclass, goes through List<T>.AddRange and skips the
             // per-item loop below.
-            if (_List != null) {
-                _List.AddRange(collection);
+            if (list != null) {
+                list.AddRange(collection);
                 return;
             }
 
@@ -87,21 +87,21 @@ namespace Solveto.Collection {
             // When the source knows its count, CopyTo fills an array of exactly that size in one
             // call. Other sequences are first buffered in a List<T>, because their length is
             // unknown until they are enumerated.
-            ICollection<T> _ICollection = collection as ICollection<T>;
+            ICollection<T> asCollection = collection as ICollection<T>;
             int n;
-            if (_ICollection != null) {
-                n = _ICollection.Count;
+            if (asCollection != null) {
+                n = asCollection.Count;
                 if (n > 0) {
                     T[] dest = new T[n];
-                    _ICollection.CopyTo(dest, 0);
+                    asCollection.CopyTo(dest, 0);
                     return dest;
                 }
             } else {
-                List<T> _List = new List<T>();
-                _List.AddRange(collection);
-                n = _List.Count;
+                List<T> list = new List<T>();
+                list.AddRange(collection);
+                n = list.Count;
                 if (n > 0) {
-                    return _List.ToArray();
+                    return list.ToArray();
                 }
             }
             // An empty source returns the caller's empty array when one is given, so callers can
@@ -114,9 +114,9 @@ namespace Solveto.Collection {
             // made through the result also change the source. With forceCopy, a new list is always
             // built.
             if (!forceCopy) {
-                List<T> _List = source as List<T>;
-                if (_List != null) {
-                    return _List;
+                List<T> list = source as List<T>;
+                if (list != null) {
+                    return list;
                 }
             }
             return new List<T>(source);
@@ -127,9 +127,9 @@ namespace Solveto.Collection {
 
             // Only the non-generic ICollection is tested, so a type that implements just
             // ICollection<T> still gives -1 here, as does any lazy sequence.
-            ICollection _ICollection = collection as ICollection;
-            if (_ICollection != null) {
-                return _ICollection.Count;
+            ICollection asCollection = collection as ICollection;
+            if (asCollection != null) {
+                return asCollection.Count;
             }
             return -1;
         }
@@ -137,9 +137,9 @@ namespace Solveto.Collection {
         public static int GetCount(IEnumerable collection) {
             Logging.ValidateArgumentIsNotNull(collection, "collection");
 
-            ICollection _ICollection = collection as ICollection;
-            if (_ICollection != null) {
-                return _ICollection.Count;
+            ICollection asCollection = collection as ICollection;
+            if (asCollection != null) {
+                return asCollection.Count;
             }
             int n = 0;
             // A sequence without a stored count is walked to its end, which runs any lazy query
@@ -162,14 +162,14 @@ namespace Solveto.Collection {
         public static void EnsureCapacity<T>(ICollection<T> collection, int min) {
             Logging.ValidateArgumentIsNotNull(collection, "collection");
 
-            List<T> _List = collection as List<T>;
-            if (_List != null) {
-                int n = _List.Capacity;
+            List<T> list = collection as List<T>;
+            if (list != null) {
+                int n = list.Capacity;
                 if (n < min) {
                     // For example, capacity 0 with min 2 becomes max(4, 2) = 4. Capacity 10 with
                     // min 15 becomes max(20, 15) = 20, and capacity 10 with min 50 becomes 50.
                     n = Math.Max((n == 0) ? InitialCapacity : 2 * n, min);
-                    _List.Capacity = n;
+                    list.Capacity = n;
                 }
             }
         }
@@ -179,9 +179,9 @@ namespace Solveto.Collection {
 
             // T must be the list's exact element type: TrimExcess<object> on a List<int> finds no
             // List<object> and does nothing.
-            List<T> _List = collection as List<T>;
-            if (_List != null) {
-                _List.TrimExcess();
+            List<T> list = collection as List<T>;
+            if (list != null) {
+                list.TrimExcess();
             }
         }
 
