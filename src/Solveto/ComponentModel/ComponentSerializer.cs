@@ -79,8 +79,7 @@ namespace Solveto.ComponentModel {
 				}
 				var tc = pd.Converter;
 				if (tc != null && tc.CanConvertFrom(value.GetType())) {
-					var ov = tc.ConvertFrom(value);
-					pd.SetValue(target, ov);
+					pd.SetValue(target, tc.ConvertFrom(value));
 					return true;
 				} else {
 					Debug.Fail("Cannot convert {1} ({2}) for property {0}, try anyway.", name, value, value.GetType());

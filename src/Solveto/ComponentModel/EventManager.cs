@@ -274,8 +274,7 @@ namespace Solveto.ComponentModel
         /// </summary>
         public void FireProgressChanged(object sender, int value, int max, object userState)
         {
-            int p = GetPercentProgress(value, max);
-            FireProgressChanged(sender, p, userState);
+            FireProgressChanged(sender, GetPercentProgress(value, max), userState);
         }
 
         public static int GetPercentProgress(int value, int max)

@@ -38,8 +38,7 @@ namespace Solveto.Diagnostics
         private XmlNode ToXmlNode()
         {
             XmlDocument doc = new XmlDocument();
-            string text = ToXmlString();
-            doc.LoadXml(text);
+            doc.LoadXml(ToXmlString());
             return doc;
         }
 
@@ -379,10 +378,8 @@ namespace Solveto.Diagnostics
                 try
                 {
                     writer.WriteAttributeString("Name", module.ModuleName);
-                    IntPtr value = module.BaseAddress;
-                    writer.WriteAttributeString("Address", ToString(value));
-                    int size = module.ModuleMemorySize;
-                    writer.WriteAttributeString("Size", ToHexString(size));
+                    writer.WriteAttributeString("Address", ToString(module.BaseAddress));
+                    writer.WriteAttributeString("Size", ToHexString(module.ModuleMemorySize));
                     if (isMain)
                     {
                         writer.WriteAttributeString("IsMain", "true");
@@ -567,8 +564,8 @@ namespace Solveto.Diagnostics
             Logging.ValidateArgumentIsNotNull(writer, "writer");
             Logging.ValidateArgumentIsNotNull(obj, "obj");
 
-            PropertyDescriptorCollection attributes = TypeDescriptor.GetProperties(obj);
-            foreach (PropertyDescriptor property in attributes)
+            PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(obj);
+            foreach (PropertyDescriptor property in properties)
             {
                 object value = property.GetValue(obj);
                 if (value == null)
