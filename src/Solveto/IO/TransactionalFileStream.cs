@@ -129,7 +129,7 @@ namespace Solveto.IO {
         /// Clears the destination so the File.Move in Commit can succeed, because File.Move does
         /// not overwrite an existing file.
         /// </summary>
-        private void RotateBackup() {
+        private void DeleteTarget() {
             FileInfo target = this._FileInfo;
             if (target.Exists) {
                 target.Delete();
@@ -173,7 +173,7 @@ namespace Solveto.IO {
             this.stm.Close();
             this.stm = null;
 
-            this.RotateBackup();
+            this.DeleteTarget();
 
             File.Move(tmpPath, target.FullName);
             // Refresh updates the cached FileInfo so that Exists and Length describe the newly
