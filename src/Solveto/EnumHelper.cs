@@ -148,8 +148,7 @@ namespace Solveto
 
             if ( selectedItem is TextAndValuePair<T> )
             {
-                TextAndValuePair<T> pair = (TextAndValuePair<T>)selectedItem;
-                return pair.Value;
+                return ((TextAndValuePair<T>)selectedItem).Value;
             }
             else
             {

@@ -171,8 +171,7 @@ namespace Solveto.Drawing.Imaging
 
         private Graphics CreateMeasurementGraphics(PrintDocument document, PageSettings pgs)
         {
-            PrinterSettings printerSettings = document.PrinterSettings;
-            return printerSettings.CreateMeasurementGraphics(pgs);
+            return document.PrinterSettings.CreateMeasurementGraphics(pgs);
         }
 
         private void DisposeGraphics(bool save)

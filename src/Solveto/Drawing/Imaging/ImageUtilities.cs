@@ -18,8 +18,7 @@ namespace Solveto.Drawing.Imaging
 			{
 				foreach (string ext in ici.FilenameExtension.Split(';'))
 				{
-					string ext2 = ext.TrimStart('*');
-					if (String.Equals(ext2, extension, StringComparison.OrdinalIgnoreCase))
+					if (String.Equals(ext.TrimStart('*'), extension, StringComparison.OrdinalIgnoreCase))
 					{
 						Logging.Verbose(@"ImageCodecInfo for {0} -> {1}", extension, ici.CodecName);
 						return ici;
