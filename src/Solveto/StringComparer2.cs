@@ -101,8 +101,7 @@ namespace Solveto
 
         public override int GetHashCode(string obj)
         {
-            SortKey sortKey = _CompareInfo.GetSortKey(obj, _CompareOptions);
-            return sortKey.GetHashCode();
+            return _CompareInfo.GetSortKey(obj, _CompareOptions).GetHashCode();
         }
 
         public int IndexOf(string source, char value)
@@ -150,9 +149,7 @@ namespace Solveto
         {
             for (int ich = 0; ich < text.Length; ++ich)
             {
-                var ch = text[ich];
-                var flags = map(ch);
-                if (flags != LCMapFlags.None)
+                if (map(text[ich]) != LCMapFlags.None)
                     return MapStringCore(lcid, text, ich, map);
             }
             return text;
@@ -189,8 +186,7 @@ namespace Solveto
                         break;
                     case LCMapFlags.HalfWidth:
                     case LCMapFlags.FullWidth:
-                        var sub = text.Substring(start, len);
-                        int ilen = LCMapString(lcid, current, sub, len, buffer, buffer.Length);
+                        int ilen = LCMapString(lcid, current, text.Substring(start, len), len, buffer, buffer.Length);
                         if (ilen == 0)
                             throw new Win32Exception();
                         builder.Append(buffer, 0, ilen);
