@@ -48,8 +48,7 @@ namespace Solveto.Threading {
 		}
 
 		public static void FireAsync(SynchronizationContext context, Action<T> handler, T arg) {
-			var async = new AsyncAction<T>(handler, arg);
-			async.FireAsync(context);
+			new AsyncAction<T>(handler, arg).FireAsync(context);
 		}
 	}
 

@@ -66,8 +66,7 @@ namespace Solveto.Threading
 			{
 				Logging.Verbose(@"AsyncEvent.FireAsyncWorker: state={0}", state);
 				Logging.Assert(state != null && state is AsyncEvent, @"State={0}", state);
-				var ae = (AsyncEvent) state;
-				ae.Fire();
+				((AsyncEvent) state).Fire();
 			}
 			catch (Exception ex)
 			{

@@ -43,9 +43,9 @@ namespace Solveto.Win32 {
         private static extern IMalloc SHGetMalloc();
 
         public static void FreeSHMemory(IntPtr ptr) {
-            IMalloc _IMalloc = SHGetMalloc();
-            Logging.Assert(_IMalloc != null, "SHGetMalloc");
-            _IMalloc.Free(ptr);
+            IMalloc malloc = SHGetMalloc();
+            Logging.Assert(malloc != null, "SHGetMalloc");
+            malloc.Free(ptr);
         }
     }
 

@@ -17,8 +17,7 @@ namespace Solveto.Win32
             {
                 if (appKey != null)
                 {
-                    object obj = appKey.GetValue(null);
-                    string value = obj as string;
+                    string value = appKey.GetValue(null) as string;
                     if (!string.IsNullOrEmpty(value))
                     {
                         int start;
@@ -40,8 +39,7 @@ namespace Solveto.Win32
 
                         if (end >= 0)
                         {
-                            string result = value.Substring(start, end - start);
-                            return result;
+                            return value.Substring(start, end - start);
                         }
 
                         Logging.Fail(@"Broken registry {0}", value);

@@ -12,44 +12,40 @@ namespace Solveto.Win32
 	{
 		public static void Create(FileInfo file, Uri uri)
 		{
-			object o = CreateInternetShortcut();
-			var u = (IUniformResourceLocatorW) o;
-			u.SetUrl(uri.ToString(), 0);
-			var f = (IPersistFile) o;
-			f.Save(file.FullName, false);
+			object shortcut = CreateInternetShortcut();
+			var locator = (IUniformResourceLocatorW) shortcut;
+			locator.SetUrl(uri.ToString(), 0);
+			var persistFile = (IPersistFile) shortcut;
+			persistFile.Save(file.FullName, false);
 		}
 
 		public static Uri GetTargetUri(FileInfo file)
 		{
-			object o = CreateInternetShortcut();
-			var f = (IPersistFile) o;
-			f.Load(file.FullName, 0);
-			var u = o as IUniformResourceLocatorW;
-			if (u != null)
+			object shortcut = CreateInternetShortcut();
+			var persistFile = (IPersistFile) shortcut;
+			persistFile.Load(file.FullName, 0);
+			var locator = shortcut as IUniformResourceLocatorW;
+			if (locator != null)
 			{
 				IntPtr ptr;
-				u.GetUrl(out ptr);
+				locator.GetUrl(out ptr);
 				try
 				{
-					string s = Marshal.PtrToStringUni(ptr);
-					var uri = new Uri(s, UriKind.Absolute);
-					return uri;
+					return new Uri(Marshal.PtrToStringUni(ptr), UriKind.Absolute);
 				}
 				finally
 				{
 					Shell32.FreeSHMemory(ptr);
 				}
 			}
-			var a = o as IUniformResourceLocatorA;
-			if (a != null)
+			var ansiLocator = shortcut as IUniformResourceLocatorA;
+			if (ansiLocator != null)
 			{
 				IntPtr ptr;
-				a.GetUrl(out ptr);
+				ansiLocator.GetUrl(out ptr);
 				try
 				{
-					string s = Marshal.PtrToStringAnsi(ptr);
-					var uri = new Uri(s, UriKind.Absolute);
-					return uri;
+					return new Uri(Marshal.PtrToStringAnsi(ptr), UriKind.Absolute);
 				}
 				finally
 				{
@@ -98,8 +94,7 @@ namespace Solveto.Win32
 		}
 		static void ValidateThreadApartmentState(object testObject)
 		{
-			var currentThread = Thread.CurrentThread;
-			ApartmentState currentApartmentState = currentThread.GetApartmentState();
+			ApartmentState currentApartmentState = Thread.CurrentThread.GetApartmentState();
 			switch (currentApartmentState)
 			{
 				case ApartmentState.STA:
@@ -107,9 +102,9 @@ namespace Solveto.Win32
 
 				default:
 					Logging.Assert(testObject == null || !(testObject is IUniformResourceLocatorW), @"IUniformResourceLocatorW is supported in ApartmentState.{0}?", currentApartmentState);
-					var s = String.Format(@"AparatmentState.{0} not supported", currentApartmentState);
-					Logging.Fail(s);
-					throw new NotSupportedException(s);
+					var message = String.Format(@"AparatmentState.{0} not supported", currentApartmentState);
+					Logging.Fail(message);
+					throw new NotSupportedException(message);
 			}
 		}
 
