@@ -54,8 +54,7 @@ namespace Solveto.Win32
                 // If the exception is a IOException
                 // and the IOException comes from URT
                 // we check GetLastWin32Error.
-                int code128 = Marshal.GetLastWin32Error();
-                return (Code)code128;
+                return (Code)Marshal.GetLastWin32Error();
             }
 
             Logging.Fail(e, "Cannot find Win32Error.Code");

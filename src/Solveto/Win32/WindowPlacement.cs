@@ -32,16 +32,16 @@ namespace Solveto.Win32
         public static WindowPlacement Parse(string value)
         {
             Logging.ValidateArgumentIsNotNull(value, "value");
-            string[] p = value.Split(',');
-            if (p.Length < 4)
+            string[] parts = value.Split(',');
+            if (parts.Length < 4)
                 throw new FormatException(value);
             var ci = CultureInfo.InvariantCulture;
             var placement = new WindowPlacement
             {
-                NormalBounds = new Rectangle(int.Parse(p[0], ci), int.Parse(p[1], ci), int.Parse(p[2], ci), int.Parse(p[3], ci)),
+                NormalBounds = new Rectangle(int.Parse(parts[0], ci), int.Parse(parts[1], ci), int.Parse(parts[2], ci), int.Parse(parts[3], ci)),
             };
-            if (p.Length > 4)
-                placement.WindowState = (FormWindowState)Enum.Parse(typeof(FormWindowState), p[4].Trim());
+            if (parts.Length > 4)
+                placement.WindowState = (FormWindowState)Enum.Parse(typeof(FormWindowState), parts[4].Trim());
             return placement;
         }
 
