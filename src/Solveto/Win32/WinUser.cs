@@ -3,26 +3,24 @@ using System.Collections;
 using System.Drawing;
 using System.Runtime.InteropServices;
 
-using nint = System.IntPtr;
-
 namespace Solveto.Win32
 {
     public class WinUser
     {
         public struct COPYDATASTRUCT
         {
-            private nint dwData;
+            private IntPtr dwData;
             private int cbData;
-            private nint lpData;
+            private IntPtr lpData;
 
-            public COPYDATASTRUCT(nint dwData, int cbData, nint lpData)
+            public COPYDATASTRUCT(IntPtr dwData, int cbData, IntPtr lpData)
             {
                 this.dwData = dwData;
                 this.cbData = cbData;
                 this.lpData = lpData;
             }
 
-            public nint Tag { get { return dwData; } }
+            public IntPtr Tag { get { return dwData; } }
             public byte[] Data {
                 get
                 {
@@ -52,8 +50,8 @@ namespace Solveto.Win32
         }
 
         [DllImport("user32", SetLastError = true)]
-        public static extern nint FindWindowEx(nint hwndParent,
-            nint hwndChildAfter, string lpszClass,
+        public static extern IntPtr FindWindowEx(IntPtr hwndParent,
+            IntPtr hwndChildAfter, string lpszClass,
             string lpszWindow);
 
         public enum WindowMessage
@@ -92,62 +90,62 @@ namespace Solveto.Win32
         }
 
         [DllImport("user32")]
-        public static extern nint GetDesktopWindow();
+        public static extern IntPtr GetDesktopWindow();
 
         [DllImport("user32", EntryPoint = "PostMessage", SetLastError = true)]
-        private static extern bool PostMessageCore(nint hWnd, WindowMessage Msg, nint wParam, nint lParam);
+        private static extern bool PostMessageCore(IntPtr hWnd, WindowMessage Msg, IntPtr wParam, IntPtr lParam);
 
-        public static bool PostMessage(nint hWnd, WindowMessage msg, int wParam, int lParam)
+        public static bool PostMessage(IntPtr hWnd, WindowMessage msg, int wParam, int lParam)
         {
-            return PostMessageCore(hWnd, msg, new nint(wParam), new nint(lParam));
+            return PostMessageCore(hWnd, msg, new IntPtr(wParam), new IntPtr(lParam));
         }
 
         [DllImport("user32", EntryPoint = "SetWindowPos", SetLastError = true)]
-        private static extern bool SetWindowPosCore(nint hWnd, nint hWndInsertAfter, int X, int Y, int cx, int cy, SetWindowPosFlags uFlags);
+        private static extern bool SetWindowPosCore(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, SetWindowPosFlags uFlags);
 
-        public static bool SetWindowPos(nint hWnd, nint hWndInsertAfter, Rectangle bounds, SetWindowPosFlags flags)
+        public static bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, Rectangle bounds, SetWindowPosFlags flags)
         {
             return SetWindowPosCore(hWnd, hWndInsertAfter, bounds.X, bounds.Y, bounds.Width, bounds.Height, flags);
         }
 
         [DllImport("user32", SetLastError = true)]
-        public static extern nint SetActiveWindow(nint hWnd);
+        public static extern IntPtr SetActiveWindow(IntPtr hWnd);
 
         [DllImport("user32", SetLastError = true)]
-        public static extern bool SetForegroundWindow(nint hWnd);
+        public static extern bool SetForegroundWindow(IntPtr hWnd);
 
         [DllImport("user32", SetLastError = true)]
-        public static extern int SendMessage(nint hWnd, 
+        public static extern int SendMessage(IntPtr hWnd, 
             WindowMessage Msg, int wParam, int lParam);
 
 
         [DllImport("user32", EntryPoint = "SendMessage")]
-        public static extern int SendMessageCopyData(nint hWnd, 
+        public static extern int SendMessageCopyData(IntPtr hWnd, 
            WindowMessage Msg, 
-           nint hWndSender,
+           IntPtr hWndSender,
            [In] ref COPYDATASTRUCT data);
 
         [DllImport("user32", SetLastError = true)]
-        public static extern bool RegisterHotKey(nint hWnd, int id, int fsModifiers, int vk);
+        public static extern bool RegisterHotKey(IntPtr hWnd, int id, int fsModifiers, int vk);
 
 
         [DllImport("user32", SetLastError = true)]
-        public static extern bool UnregisterHotKey(nint hWnd, int id);
+        public static extern bool UnregisterHotKey(IntPtr hWnd, int id);
         
-        public static nint[] FindWindows(string className, string windowName)
+        public static IntPtr[] FindWindows(string className, string windowName)
         {
-            nint window = nint.Zero;
+            IntPtr window = IntPtr.Zero;
             ArrayList list = new ArrayList();
             for (;;)
             {
-                window = FindWindowEx(nint.Zero, window, className, windowName);
-                if (window == nint.Zero)
+                window = FindWindowEx(IntPtr.Zero, window, className, windowName);
+                if (window == IntPtr.Zero)
                 {
                     break;
                 }
                 list.Add(window);
             }
-            return (nint[])list.ToArray(typeof(nint));
+            return (IntPtr[])list.ToArray(typeof(IntPtr));
         }
     }
 }
