@@ -173,7 +173,7 @@ namespace Solveto.Win32
             }
         }
 
-        [ComImport, Guid("85CB6900-4D95-11CF-960C-0080C7F4EE85"), TypeLibType(0x1040)]
+        [ComImport, Guid("85CB6900-4D95-11CF-960C-0080C7F4EE85"), TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
         interface IShellWindows : IEnumerable
         {
             [DispId(0x60020000)]
@@ -182,28 +182,28 @@ namespace Solveto.Win32
             object Item(object index);
             [DispId(-4)]
             new IEnumerator GetEnumerator();
-            [TypeLibFunc((short)0x0040)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
             [DispId(0x60020003)]
             void Register(object pid, int HWND, int swClass, out int plCookie);
-            [TypeLibFunc((short)0x0040)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
             [DispId(0x60020004)]
             void RegisterPending(int lThreadId, ref object pvarloc, ref object pvarlocRoot, int swClass, out int plCookie);
-            [TypeLibFunc((short)0x0040)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
             [DispId(0x60020005)]
             void Revoke(int lCookie);
-            [TypeLibFunc((short)0x0040)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
             [DispId(0x60020006)]
             void OnNavigate(int lCookie, ref object pvarloc);
-            [TypeLibFunc((short)0x0040)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
             [DispId(0x60020007)]
             void OnActivated(int lCookie, bool fActive);
-            [TypeLibFunc((short)0x0040)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
             [DispId(0x60020008)]
             object FindWindowSW(ref object pvarloc, ref object pvarlocRoot, int swClass, out int pHWND, int swfwOptions);
-            [TypeLibFunc((short)0x0040)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
             [DispId(0x60020009)]
             void OnCreated(int lCookie, object punk);
-            [TypeLibFunc((short)0x0040)]
+            [TypeLibFunc(TypeLibFuncFlags.FHidden)]
             [DispId(0x6002000A)]
             void ProcessAttachDetach(bool fAttach);
         }
