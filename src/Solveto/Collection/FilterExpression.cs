@@ -220,9 +220,9 @@ namespace Solveto.Collection
             List<string> list_somewhere = new List<string>();
             List<string> list_excludes = new List<string>();
 
-            foreach (string item1 in items)
+            foreach (string rawItem in items)
             {
-                string item = item1.Trim(); // in case user spaces it out
+                string item = rawItem.Trim(); // in case user spaces it out
                 if (item == null)
                 {
                     continue;
